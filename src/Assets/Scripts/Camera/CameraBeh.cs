@@ -1,0 +1,13 @@
+using UnityEngine;
+
+public class CameraBeh : MonoBehaviour {
+
+
+	void Start () {
+	
+	}
+	
+	void Update () {
+	
+	}
+}

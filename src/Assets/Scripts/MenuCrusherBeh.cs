@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class MenuCrusherBeh : MonoBehaviour {
+
+    public void Deactivate () {
+        gameObject.SetActive (false);
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class PauseMenuHelper : MonoBehaviour 
+{
+	public void TogglePaused()
+	{
+		GameMan.GM.TogglePaused();
+	}
+}
