@@ -21,7 +21,7 @@ namespace UnityEngine
         static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
         static int batchDepth;
 
-        // Called once per fixed step after FixedUpdate (the physics stand-in hooks in here).
+        // Called once per fixed step after FixedUpdate (the physics stand-in hooks in here, from a module initializer).
         public static event Action<float> FixedStep;
         // Called once per frame before Update (stand-ins that advance by themselves hook in here).
         public static event Action<float> FrameStep;
@@ -248,7 +248,6 @@ namespace UnityEngine
             foreach (GameObject go in objects.ToArray()) if (go.transform.parent == null) DestroyNow(go);
             objects.Clear(); pendingAwake.Clear(); pendingDestroy.Clear(); invokes.Clear();
             batchDepth = 0;
-            FixedStep = null; FrameStep = null;
             Time.Reset();
             Input.Reset();
             SceneManager.Reset();
