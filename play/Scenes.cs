@@ -1,0 +1,52 @@
+// The game's scenes as the start builds them: the build list (0 splash, 1 main menu, 2 tutorial, 3–27 levels 1–25,
+// 28 finale), the project's layers, and each scene's objects with their inspector references set; blank art.
+using System;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace Play
+{
+    public static partial class Scenes
+    {
+        public const int Splash = 0, MainMenu = 1, Tutorial = 2, Finale = 28;
+
+        public static readonly string[] Layers = { "Default", "TransparentFX", "Ignore Raycast", null, "Water", "UI", null, null,
+            "Player", "Pickable", "Checkpoint", "Deadly", "DeadlyTrigger", "Explosive", "IgnoreRigidBody", "Indestructible" };
+
+        public static void RegisterLayers()
+        {
+            for (int i = 0; i < Layers.Length; i++) LayerMask.SetLayerName(i, Layers[i]);
+        }
+
+        public static void RegisterBuildList()
+        {
+            SceneManager.Register(Splash, "Splash", BuildSplash);
+            SceneManager.Register(MainMenu, "MainMenu", BuildMainMenu);
+            SceneManager.Register(Tutorial, "Tutorial", () => BuildLevel(Tutorial));
+            for (int i = 3; i < Finale; i++) { int index = i; SceneManager.Register(index, "Level" + (index - 2), () => BuildLevel(index)); }
+            SceneManager.Register(Finale, "Finale", () => BuildLevel(Finale));
+        }
+
+        // Each empty inspector reference of the component gets a placeholder child of that type.
+        public static void FillReferences(Component c)
+        {
+            foreach (FieldInfo f in c.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+            {
+                if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
+                if (f.GetCustomAttribute<HideInInspector>() != null || f.GetValue(c) as UnityEngine.Object) continue;
+                if (f.FieldType == typeof(GameObject)) f.SetValue(c, Child(c.gameObject, f.Name));
+                else if (typeof(Component).IsAssignableFrom(f.FieldType) && !f.FieldType.IsAbstract)
+                    f.SetValue(c, f.FieldType == typeof(Transform) ? Child(c.gameObject, f.Name).transform : Child(c.gameObject, f.Name).AddComponent(f.FieldType));
+            }
+        }
+
+        public static GameObject Child(GameObject parent, string name)
+        {
+            GameObject g = new GameObject(name);
+            g.transform.SetParent(parent.transform, false);
+            return g;
+        }
+    }
+}
