@@ -537,7 +537,7 @@ public class AudioMan : MonoBehaviour
         mainThemeSource.volume = mainThemeVol * OptionsMan.OM.musicVol;
     }
 
-    public void RestartThemeTrack(float delay)
+    public void RestartThemeTrack(float delay = 0f)
     {
         mainThemeSource.Stop();
         mainThemeSource.PlayDelayed(delay);
