@@ -1,0 +1,19 @@
+// Stand-in for UnityEngine.Canvas and CanvasGroup (Unity engine UI): keep their values, draw nothing.
+namespace UnityEngine
+{
+    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
+
+    [RequireComponent(typeof(RectTransform))]
+    public sealed class Canvas : Behaviour
+    {
+        public RenderMode renderMode;
+        public int sortingOrder;
+    }
+
+    public sealed class CanvasGroup : Behaviour
+    {
+        float a = 1f;
+        public float alpha { get { return a; } set { a = Mathf.Clamp01(value); } }
+        public bool interactable = true, blocksRaycasts = true, ignoreParentGroups;
+    }
+}
