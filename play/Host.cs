@@ -74,7 +74,7 @@ namespace Play
             const int steps = 10;
             for (int i = 0; i <= steps; i++)
             {
-                Input.mousePosition = ToScreen(Vector2.Lerp(new Vector2(x1, y1), new Vector2(x2, y2), i / (float)steps));
+                Input.mousePosition = ToScreen(Vector3.Lerp(new Vector3(x1, y1), new Vector3(x2, y2), i / (float)steps));
                 if (i == 0) Input.SetMouseButton(0, true);
                 Engine.Step(FrameTime);
             }

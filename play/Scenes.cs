@@ -30,16 +30,58 @@ namespace Play
         }
 
         // Each empty inspector reference of the component gets a placeholder child of that type.
-        public static void FillReferences(Component c)
+        public static void FillReferences(Component c, int depth = 2)
         {
             foreach (FieldInfo f in c.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
             {
                 if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
                 if (f.GetCustomAttribute<HideInInspector>() != null || f.GetValue(c) as UnityEngine.Object) continue;
                 if (f.FieldType == typeof(GameObject)) f.SetValue(c, Child(c.gameObject, f.Name));
+                else if (f.FieldType == typeof(Transform)) f.SetValue(c, Child(c.gameObject, f.Name).transform);
                 else if (typeof(Component).IsAssignableFrom(f.FieldType) && !f.FieldType.IsAbstract)
-                    f.SetValue(c, f.FieldType == typeof(Transform) ? Child(c.gameObject, f.Name).transform : Child(c.gameObject, f.Name).AddComponent(f.FieldType));
+                {
+                    Component placeholder = Child(c.gameObject, f.Name).AddComponent(f.FieldType);
+                    f.SetValue(c, placeholder);
+                    if (depth > 0 && f.FieldType.Assembly == typeof(GameMan).Assembly) FillReferences(placeholder, depth - 1);
+                }
+                else if (Asset(f.FieldType, f.Name) is UnityEngine.Object asset) f.SetValue(c, asset);
             }
+        }
+
+        // Blank art and silent sound for an asset reference.
+        public static UnityEngine.Object Asset(Type type, string name)
+        {
+            if (type == typeof(AudioClip)) return new AudioClip(name);
+            if (type == typeof(Sprite)) return new Sprite { name = name };
+            if (type == typeof(Material)) return new Material { name = name };
+            if (type == typeof(AnimationClip)) return new AnimationClip { name = name };
+            return null;
+        }
+
+        public static GameObject MainCamera(float x, float y)
+        {
+            GameObject cam = new GameObject("Main Camera") { tag = "MainCamera" };
+            cam.transform.position = new Vector3(x, y, -10f);
+            Camera c = cam.AddComponent<Camera>();
+            c.orthographic = true;
+            c.orthographicSize = 10f;
+            cam.AddComponent<AudioSource>();
+            return cam;
+        }
+
+        public static T Add<T>(GameObject parent, string name) where T : Component
+        {
+            return Child(parent, name).AddComponent<T>();
+        }
+
+        static void BuildSplash()
+        {
+            MainCamera(0f, 0f);
+            new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+            GameObject splash = new GameObject("Splash");
+            FillReferences(splash.AddComponent<LoadNextLevelAfterTime>());
+            splash.AddComponent<SplashScreenBeh>();
+            FillReferences(splash.AddComponent<SplashScreenAnimationHelper>());
         }
 
         public static GameObject Child(GameObject parent, string name)
