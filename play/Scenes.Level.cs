@@ -1,13 +1,123 @@
-// A level scene (build index 2–28) as the start builds it.
+// A level scene (build index 2–28) as the start builds it: managers by tag, the HUD, the player with its
+// components, a checkpoint, the start marker and portals, an exit portal, the camera; blank art.
 using UnityEngine;
 
 namespace Play
 {
     public static partial class Scenes
     {
+        public static readonly Vector2 MarkerPosition = new Vector2(-5f, 1f), StartPosition = new Vector2(0f, 1f), CheckpointPosition = new Vector2(15f, 1f), ExitPosition = new Vector2(40f, 1f);
+
         static void BuildLevel(int index)
         {
-            MainCamera(0f, 0f);
+            GameObject gameManager = new GameObject("GameManager") { tag = "GameManager" };
+            GameMan gm = gameManager.AddComponent<GameMan>();
+            MainCamera(StartPosition.x, StartPosition.y);
+            new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+            new GameObject("ProjectileParent") { tag = "ProjectileParent" };
+            Block("Ground", new Vector2(0f, -1f), new Vector2(200f, 2f));
+
+            GameObject marker = new GameObject("StartMarker") { tag = "StartMarker" };
+            marker.transform.position = MarkerPosition;
+
+            Manager<OptionsMan>("OptionsManager", "OptionsManager");
+            Manager<AudioMan>("AudioManager", "AudioManager");
+            Manager<ParticleMan>("ParticleManager", "ParticleManager");
+            Hud();
+            Player();
+
+            TBEventController tbec = Manager<TBEventController>("TBEventController", "Untagged");
+            tbec.respawnMessages = new[] { "Back again." };
+            tbec.acidDeathMessages = new[] { "That burns!" };
+            tbec.fireDeathMessages = new[] { "Too hot!" };
+            tbec.elecDeathMessages = new[] { "Shocking." };
+            tbec.closeCallMessages = new[] { "Close one." };
+            tbec.camDestMessages = new[] { "No more watching." };
+            tbec.slimeDestMessages = new[] { "Sorry, slime." };
+            tbec.energyPickupMessages = new[] { "Energy!" };
+
+            GameObject checkpoint = new GameObject("Checkpoint") { tag = "Checkpoint" };
+            checkpoint.transform.position = CheckpointPosition;
+            FillReferences(checkpoint.AddComponent<CheckpointBeh>());
+
+            PortalBeh start = Portal("StartPortal", StartPosition);
+            Portal("ExitPortal", ExitPosition);
+
+            FillReferences(gm);
+            gm.isTutorial = index == Tutorial;
+            gm.mainMenuLevelIndex = MainMenu;
+            gm.startingPortal = start;
+            gm.objsToDisableOnStart = new GameObject[0];
+        }
+
+        static T Manager<T>(string name, string tag) where T : Component
+        {
+            GameObject g = new GameObject(name) { tag = tag };
+            T c = g.AddComponent<T>();
+            FillReferences(c);
+            return c;
+        }
+
+        public static GameObject Block(string name, Vector2 position, Vector2 size)
+        {
+            GameObject g = new GameObject(name);
+            g.transform.position = position;
+            g.AddComponent<BoxCollider2D>().size = size;
+            g.AddComponent<SpriteRenderer>();
+            return g;
+        }
+
+        static PortalBeh Portal(string name, Vector2 position)
+        {
+            GameObject g = new GameObject(name) { tag = "Portal" };
+            g.transform.position = position;
+            CircleCollider2D col = g.AddComponent<CircleCollider2D>();
+            col.isTrigger = true;
+            g.AddComponent<Animator>();
+            PortalBeh portal = g.AddComponent<PortalBeh>();
+            FillReferences(portal);
+            return portal;
+        }
+
+        static void Player()
+        {
+            GameObject p = new GameObject("Player") { tag = "Player", layer = LayerMask.NameToLayer("Player") };
+            p.transform.position = MarkerPosition;
+            p.AddComponent<Rigidbody2D>();
+            p.AddComponent<CircleCollider2D>().radius = 0.5f;
+            p.AddComponent<Animator>();
+            p.AddComponent<SpriteRenderer>();
+            GameObject hit = Child(p, "PlayerHit");
+            hit.tag = "PlayerHit";
+            hit.AddComponent<CircleCollider2D>().isTrigger = true;
+            hit.GetComponent<CircleCollider2D>().radius = 0.45f;
+            Child(p, "Particles");
+            foreach (System.Type t in new[] { typeof(InputBeh), typeof(PlayerBeh), typeof(PlayerDeathMan), typeof(PlayerAnimationBeh), typeof(DeadlyTriggerBeh) })
+                FillReferences(p.GetComponent(t) ?? p.AddComponent(t));
+            InputBeh input = p.GetComponent<InputBeh>();
+            input.maxPullDis = 5f;
+            input.minPullDis = 0.5f;
+            p.GetComponent<PlayerBeh>().flingSpeed = 3f;
+            PlayerBeh pb = p.GetComponent<PlayerBeh>();
+            if (pb.physMat == null) pb.physMat = new PhysicsMaterial2D();
+            p.GetComponent<Rigidbody2D>().sharedMaterial = pb.physMat;
+        }
+
+        static void Hud()
+        {
+            GameObject g = new GameObject("HUD") { tag = "HudManager" };
+            g.AddComponent<RectTransform>();
+            HUDMan hud = g.AddComponent<HUDMan>();
+            FillReferences(hud);
+            hud.MenuButton.AddComponent<UnityEngine.UI.Button>();
+            hud.tbTexts = new[] { Add<TMPro.TextMeshProUGUI>(hud.gameObject, "tbTextLeft"), Add<TMPro.TextMeshProUGUI>(hud.gameObject, "tbTextRight") };
+            hud.tbBubbleCanvasGroups = new[] { hud.tbLeftBubbleCanvasGroup, hud.tbRightBubbleCanvasGroup };
+            hud.tbTextRects = new[] { (RectTransform)hud.tbTexts[0].transform, (RectTransform)hud.tbTexts[1].transform };
+            hud.tbBubbleRects = new[] { Add<RectTransform>(hud.gameObject, "tbBubbleLeft"), Add<RectTransform>(hud.gameObject, "tbBubbleRight") };
+            hud.levelCompleteStars = new[] { Add<UnityEngine.UI.Image>(hud.gameObject, "Star1"), Add<UnityEngine.UI.Image>(hud.gameObject, "Star2"), Add<UnityEngine.UI.Image>(hud.gameObject, "Star3") };
+            hud.levelReqOverlayStars = new[] { Add<UnityEngine.UI.Image>(hud.gameObject, "ReqStar1"), Add<UnityEngine.UI.Image>(hud.gameObject, "ReqStar2"), Add<UnityEngine.UI.Image>(hud.gameObject, "ReqStar3") };
+            hud.energyBarLeft.material = hud.energyBarMat;
+            hud.energyBarRight.material = hud.energyBarMat;
         }
     }
 }

@@ -35,12 +35,15 @@ namespace Play
             foreach (FieldInfo f in c.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
             {
                 if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
+                if (f.GetValue(c) == null && f.FieldType.IsArray) f.SetValue(c, Array.CreateInstance(f.FieldType.GetElementType(), 0));
+                if (f.GetValue(c) == null && f.FieldType == typeof(string)) f.SetValue(c, "");
                 if (f.GetCustomAttribute<HideInInspector>() != null || f.GetValue(c) as UnityEngine.Object) continue;
-                if (f.FieldType == typeof(GameObject)) f.SetValue(c, Child(c.gameObject, f.Name));
-                else if (f.FieldType == typeof(Transform)) f.SetValue(c, Child(c.gameObject, f.Name).transform);
+                if (f.FieldType == typeof(GameObject)) f.SetValue(c, Placeholder(c.gameObject, f.Name));
+                else if (f.FieldType == typeof(Transform)) f.SetValue(c, Placeholder(c.gameObject, f.Name).transform);
                 else if (typeof(Component).IsAssignableFrom(f.FieldType) && !f.FieldType.IsAbstract)
                 {
-                    Component placeholder = Child(c.gameObject, f.Name).AddComponent(f.FieldType);
+                    GameObject g = Placeholder(c.gameObject, f.Name);
+                    Component placeholder = g.GetComponent(f.FieldType) ?? g.AddComponent(f.FieldType);
                     f.SetValue(c, placeholder);
                     if (depth > 0 && f.FieldType.Assembly == typeof(GameMan).Assembly) FillReferences(placeholder, depth - 1);
                 }
@@ -88,6 +91,18 @@ namespace Play
         {
             GameObject g = new GameObject(name);
             g.transform.SetParent(parent.transform, false);
+            return g;
+        }
+
+        // A placeholder object holds what art usually holds: a blank sprite, a canvas group, particles, an animator.
+        static GameObject Placeholder(GameObject parent, string name)
+        {
+            GameObject g = Child(parent, name);
+            if (parent.transform is RectTransform) g.AddComponent<RectTransform>();
+            g.AddComponent<SpriteRenderer>().sprite = new Sprite { name = name };
+            g.AddComponent<CanvasGroup>();
+            g.AddComponent<ParticleSystem>();
+            g.AddComponent<Animator>();
             return g;
         }
     }

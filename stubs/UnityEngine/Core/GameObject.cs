@@ -65,10 +65,11 @@ namespace UnityEngine
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
         public Component AddComponent(Type type)
         {
+            Component c = AddComponentInternal(type);
             foreach (RequireComponent req in type.GetCustomAttributes<RequireComponent>(true))
                 foreach (Type t in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
                     if (t != null && GetComponent(t) == null) AddComponent(t);
-            Component c = AddComponentInternal(type);
+            if (c is RectTransform) return transform;
             Engine.ComponentAdded(c);
             return c;
         }

@@ -164,7 +164,7 @@ namespace UnityEngine
             Vector2 tangent = rel - n * vn;
             float vt = tangent.magnitude, jt = 0f;
             if (vt > 1e-6f) { tangent /= vt; jt = Mathf.Min(vt / sum, friction * j); }
-            Vector2 impulse = n * j + tangent * jt;
+            Vector2 impulse = n * j - tangent * jt;
             if (ia > 0f) a.velocity -= impulse * ia;
             if (ib > 0f) b.velocity += impulse * ib;
         }

@@ -318,7 +318,7 @@ public class InputBeh : MonoBehaviour {
 
 			//Dot product used to calculate direction of fling. Dot product is 1 when moving in the up dir
 			//and -1 when moving downwards.
-			float dot = Vector2.Dot (Vector2.up, flingVec);
+			float dot = Vector2.Dot (Vector2.up, flingVec.normalized);
 
 			//Add 0.5 to the dot product so that it is a value between -0.5 and 1.5
 			//and clamp it to a value between 0 and 1.
