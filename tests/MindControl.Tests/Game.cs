@@ -3,6 +3,7 @@ using System;
 using System.IO;
 using Play;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -21,6 +22,15 @@ namespace MindControl.Tests
         }
 
         public void Run(params string[] lines) { foreach (string l in lines) Host.Run(l); }
+
+        // The tutorial (scene 2, free and never locked), built through the start's scene code, its loading screen past.
+        public void Tutorial(int frames = 300)
+        {
+            Scenes.RegisterLayers();
+            Scenes.RegisterBuildList();
+            SceneManager.Load(Scenes.Tutorial);
+            Host.Frames(frames);
+        }
 
         public void Dispose()
         {
