@@ -90,7 +90,8 @@ public class SuckUpPlayerTrigger : MonoBehaviour {
         PlayerBeh.PB.SetCollisionEnabled (false);
         followSplineBeh.StartMoving (0, 0, 0.0f, false);
 
-        StartCoroutine(ReleasePlayerAfterTime());
+        ReleaseAfterTimeCo = ReleasePlayerAfterTime();
+        StartCoroutine (ReleaseAfterTimeCo);
     }
 
     IEnumerator ReleasePlayerAfterTime() {
