@@ -93,5 +93,68 @@ namespace MindControl.Tests
             Assert.False(Get<FloatingEnergyPowerupBeh>("Energy").State);
             Assert.True(PlayerBeh.PB.CurEnergy > 90f);
         }
+
+        static Game SuckedUp()
+        {
+            Game game = new Game();
+            game.Tutorial();
+            game.Run("spawn BoxCollider2D+SuckUpPlayerTrigger Tube 3 0.5", "set Tube.BoxCollider2D.isTrigger true", "call Tube/trigger.GameObject.SetActive false",
+                "set Tube.SuckUpPlayerTrigger.trigger Tube", "set Tube.SuckUpPlayerTrigger.splineMover Tube/followSplineBeh",
+                "set Tube/followSplineBeh.FollowSpline.spline Tube/suckUpSpline", "set Tube/followSplineBeh.FollowSpline.moveObject Tube/moveObjBeh",
+                "set Tube/moveObjBeh.MoveObject.speed 5", "set Tube/suckUpSpline.Spline.points 3,0.5;3,6;10,6", "set Tube.SuckUpPlayerTrigger.releaseTime 3",
+                "frames 10", "move Player 2.9 0.5", "frames 60");
+            Assert.Equal(Host.Find("Tube/followSplineBeh").transform, PlayerBeh.PB.transform.parent);
+            Assert.False(InputBeh.IB.InputEnabled);
+            return game;
+        }
+
+        [Fact]
+        public void TheSuckUpTubeCarriesThePlayerAlongItsSplineAndReleasesIt()
+        {
+            using var game = SuckedUp();
+            game.Run("frames 100");
+            Assert.Null(PlayerBeh.PB.transform.parent);
+            Assert.Equal(10f, PlayerBeh.PB.transform.position.x, 1);
+            Assert.True(InputBeh.IB.InputEnabled);
+            game.Run("frames 60");
+            Assert.True(Get<BoxCollider2D>("Tube/releaseColBlocker").enabled);
+        }
+
+        [Fact]
+        public void AfterARespawnTheSuckUpTubesOldReleaseNoLongerFires()
+        {
+            using var game = SuckedUp();
+            game.Run("call Tube.SuckUpPlayerTrigger.Load", "frames 300");
+            Assert.False(Get<BoxCollider2D>("Tube/releaseColBlocker").enabled);
+        }
+
+        [Fact]
+        public void ATractorBeamCarriesThePlayerAndItsLeverReversesIt()
+        {
+            using var game = new Game();
+            game.Tutorial();
+            game.Run("spawn Animator+TractorSwitchBeh Switch -3 2", "spawn Rigidbody2D+TractorBeamBeh Beam 3 0", "set Beam.Rigidbody2D.bodyType Kinematic",
+                "set Beam.TractorBeamBeh.tractorSwitch Switch", "set Switch.TractorSwitchBeh.tractorBeam Beam",
+                "spawn BoxCollider2D+TractorLeverBeh Lever -3 0.5", "set Lever.TractorLeverBeh.tractorSwitch Switch",
+                "move Beam/destTractor 3 8", "call Beam.TractorBeamBeh.InitialiseBeam", "frames 5", "move Player 3 0.6", "frames 60");
+            Assert.True(PlayerBeh.PB.Rb.velocity.y > 0.5f && PlayerBeh.PB.transform.position.y > 1f);
+            game.Run("move Player -3 4", "frames 60");
+            Assert.True(Get<TractorBeamBeh>("Beam").Reversed);
+            game.Run("move Player 3 5", "frames 60");
+            Assert.True(PlayerBeh.PB.Rb.velocity.y < -0.5f);
+        }
+
+        [Fact]
+        public void AWallSlimeSquashedByAHardHitIsSavedAndCountedAtLevelComplete()
+        {
+            using var game = new Game();
+            game.Tutorial();
+            game.Run("spawn UniqueId+BoxCollider2D+WallSlimeBeh Slime 4 0.5", "set Slime.UniqueId.uniqueId slime1", "set Slime.GameObject.tag PersistentObj",
+                "set GameManager.GameMan.persistentObjects Slime", "frames 60", "drag 0.3 0.5 3 0.5", "frames 30");
+            Assert.False(Get<WallSlimeBeh>("Slime").alive);
+            game.Run("move Player 40 1", "frames 300");
+            Assert.False(Files.Load<bool>(Files.persistentObjs, "slime1" + Files.collectSlimeKilledTag));
+            Assert.Equal(1, Files.Load<int>(Files.achievementProgress, Files.slimesKilledTag));
+        }
     }
 }
