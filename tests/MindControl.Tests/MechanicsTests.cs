@@ -156,5 +156,35 @@ namespace MindControl.Tests
             Assert.False(Files.Load<bool>(Files.persistentObjs, "slime1" + Files.collectSlimeKilledTag));
             Assert.Equal(1, Files.Load<int>(Files.achievementProgress, Files.slimesKilledTag));
         }
+
+        [Fact]
+        public void ATimerButtonPowersItsAirlockOnlyForItsActiveTime()
+        {
+            using var game = new Game();
+            game.Tutorial();
+            game.Run("spawn Animator+BoxCollider2D+AirlockBeh Airlock 6 0.5", "set Airlock.BoxCollider2D.isTrigger true",
+                "spawn Animator+BoxCollider2D+ButtonToggleBeh Timer -2 0.5", "set Timer.ButtonToggleBeh.targets Airlock",
+                "frames 60", "drag 0.3 0.5 -3 0.5", "frames 10");
+            Assert.True(Get<ButtonToggleBeh>("Timer").State);
+            game.Run("drag -1 0.5 3 0.5", "frames 60");
+            Assert.Equal("AirlockEntered", Get<Animator>("Airlock").triggerLog.Last());
+            game.Run("frames 400");
+            Assert.False(Get<ButtonToggleBeh>("Timer").State);
+        }
+
+        [Fact]
+        public void AZeroGravityZoneHoldsThePlayerAfloatUntilItLeavesAndASteamJetLiftsIt()
+        {
+            using var game = new Game();
+            game.Tutorial();
+            game.Run("spawn BoxCollider2D+ZeroGravityZoneBeh Zone 3 4", "set Zone.BoxCollider2D.isTrigger true", "set Zone.BoxCollider2D.size 4,4",
+                "spawn BoxCollider2D+SteamJetBeh Jet -10 0", "set Jet.BoxCollider2D.isTrigger true", "set Jet.BoxCollider2D.size 2,3", "frames 5", "move Player 3 4", "frames 60");
+            Assert.True(PlayerBeh.PB.transform.position.y > 3f);
+            Assert.Equal(0f, PlayerBeh.PB.Rb.gravityScale);
+            game.Run("move Player -6 4", "frames 60");
+            Assert.Equal(1f, PlayerBeh.PB.Rb.gravityScale);
+            game.Run("move Player -10 1", "frames 30");
+            Assert.True(PlayerBeh.PB.transform.position.y > 2f);
+        }
     }
 }
