@@ -194,6 +194,7 @@ namespace Play
             if (s == "null") return null;
             if (type == typeof(GameObject)) return Find(s);
             if (typeof(Component).IsAssignableFrom(type)) return Find(s).GetComponent(type) ?? throw new ArgumentException(s + " has no " + type.Name);
+            if (Scenes.Asset(type, s) is UnityEngine.Object asset) return asset;
             throw new ArgumentException("can't set a " + type.Name);
         }
 

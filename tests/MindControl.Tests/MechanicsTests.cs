@@ -71,27 +71,31 @@ namespace MindControl.Tests
         }
 
         [Fact]
-        public void AMovingPlatformFollowsItsWaypointsAndCarriesThePlayer()
+        public void AMovingPlatformFollowsItsWaypointsAndCarriesThePlayerAndARotatingObjectTurns()
         {
             using var game = new Game();
             game.Tutorial();
             game.Run("spawn SpriteRenderer+WaypointBeh WP0 5 3", "spawn SpriteRenderer+WaypointBeh WP1 10 3", "spawn BoxCollider2D+MovingObjectBeh Plat 5 3",
-                "set Plat.MovingObjectBeh.waypoints WP0;WP1", "set Plat.MovingObjectBeh.curWaypoint WP0", "move Player 5 4", "frames 60");
+                "set Plat.MovingObjectBeh.waypoints WP0;WP1", "set Plat.MovingObjectBeh.curWaypoint WP0",
+                "spawn RotatingObjectBeh Rot -5 8", "set Rot.Rigidbody2D.bodyType Kinematic", "move Player 5 4", "frames 60");
             Transform plat = Host.Find("Plat").transform;
             Assert.InRange(plat.position.x, 7f, 10f);
             Assert.Equal(plat, PlayerBeh.PB.transform.parent);
             Assert.Equal(plat.position.x, PlayerBeh.PB.transform.position.x, 2);
+            Assert.InRange(Host.Find("Rot").transform.eulerAngles.z, 250f, 290f);
         }
 
         [Fact]
-        public void AnEnergyPowerupReachedByThePlayerRefillsEnergyAndGoes()
+        public void AnEnergyPowerupAndAStarReachedByThePlayerAreCollected()
         {
             using var game = new Game();
             game.Tutorial();
             game.Run("spawn CircleCollider2D+FloatingEnergyPowerupBeh Energy 1.5 0.5", "set Energy.CircleCollider2D.isTrigger true",
-                "set Energy.FloatingEnergyPowerupBeh.energyBonus 50", "set Player.PlayerBeh.curEnergy 40", "move Player 0.6 0.5", "frames 30");
+                "set Energy.FloatingEnergyPowerupBeh.energyBonus 50",
+                "spawn SpriteRenderer+CircleCollider2D+StarBeh Star 1.5 0.5", "set Star.CircleCollider2D.isTrigger true", "set Star.StarBeh.floatAmp 0", "set Player.PlayerBeh.curEnergy 40", "move Player 0.6 0.5", "frames 30");
             Assert.False(Get<FloatingEnergyPowerupBeh>("Energy").State);
             Assert.True(PlayerBeh.PB.CurEnergy > 90f);
+            Assert.False(Get<StarBeh>("Star").State);
         }
 
         static Game SuckedUp()
@@ -145,16 +149,20 @@ namespace MindControl.Tests
         }
 
         [Fact]
-        public void AWallSlimeSquashedByAHardHitIsSavedAndCountedAtLevelComplete()
+        public void AWallSlimeAndAWallCameraDestroyedByHardHitsAreSavedAndCountedAtLevelComplete()
         {
             using var game = new Game();
             game.Tutorial();
             game.Run("spawn UniqueId+BoxCollider2D+WallSlimeBeh Slime 4 0.5", "set Slime.UniqueId.uniqueId slime1", "set Slime.GameObject.tag PersistentObj",
-                "set GameManager.GameMan.persistentObjects Slime", "frames 60", "drag 0.3 0.5 3 0.5", "frames 30");
+                "spawn UniqueId+BoxCollider2D+WallCameraBeh Cam -3 0.5", "set Cam.WallCameraBeh.brokenCams broken", "set Cam.GameObject.tag PersistentObj",
+                "set GameManager.GameMan.persistentObjects Slime;Cam", "frames 60", "drag 0.3 0.5 3 0.5", "frames 30");
             Assert.False(Get<WallSlimeBeh>("Slime").alive);
+            for (int i = 0; i < 2; i++) game.Run("move Player 0 0.5", "frames 30", "drag 0 0.5 -3 0.5", "frames 30");
+            Assert.True(Host.Find("Cam/sparks").activeSelf);
             game.Run("move Player 40 1", "frames 300");
             Assert.False(Files.Load<bool>(Files.persistentObjs, "slime1" + Files.collectSlimeKilledTag));
             Assert.Equal(1, Files.Load<int>(Files.achievementProgress, Files.slimesKilledTag));
+            Assert.Equal(1, Files.Load<int>(Files.achievementProgress, Files.camerasDestTag));
         }
 
         [Fact]
