@@ -1,0 +1,198 @@
+using System.Linq;
+using Play;
+using UnityEngine;
+using Xunit;
+
+namespace MindControl.Tests
+{
+    public class MechanicsTests
+    {
+        static T Get<T>(string name) where T : Component { return Host.Find(name).GetComponent<T>(); }
+
+        [Fact]
+        public void AButtonHitByThePlayerOpensItsDoor()
+        {
+            using var game = new Game();
+            game.Tutorial();
+            game.Run("spawn Animator+BoxCollider2D+ButtonBeh Button -2 0.5", "spawn DoorBeh Door 5 0.5", "set Button.ButtonBeh.targets Door",
+                "frames 60", "drag 0.3 0.5 -3 0.5", "frames 60");
+            Assert.True(Get<ButtonBeh>("Button").State);
+            Assert.Equal("DoorOpen", Get<Animator>("Door/door").triggerLog.Last());
+        }
+
+        [Fact]
+        public void AChargedBatteryPlacedInAGeneratorPowersItsTargets()
+        {
+            using var game = new Game();
+            game.Tutorial();
+            game.Run("spawn DoorBeh Door 8 0.5", "spawn SpriteRenderer+GeneratorBeh Gen 4 0.5", "set Gen.GeneratorBeh.targets Door",
+                "spawn SpriteRenderer+Rigidbody2D+BoxCollider2D+PickableBeh+BatteryBeh Battery 4 3", "set Battery.GameObject.tag Pickable", "frames 120");
+            Assert.Equal(new Vector3(4f, 0.5f, 0f), Host.Find("Battery").transform.position);
+            Assert.Equal("DoorOpen", Get<Animator>("Door/door").triggerLog.Last());
+        }
+
+        [Fact]
+        public void AnOrbDispenserShootsOutItsOrbWhenTheClipIsReady()
+        {
+            using var game = new Game();
+            game.Tutorial();
+            game.Run("spawn SpriteRenderer+Rigidbody2D+CircleCollider2D+PickableBeh+OrbBeh Ball 20 3", "set Ball.GameObject.tag Pickable",
+                "spawn SpriteRenderer+OrbDispenserBeh Disp 3 4", "set Disp.OrbDispenserBeh.orb Ball", "set Disp.OrbDispenserBeh.dispenseOnStart true", "frames 30");
+            Assert.False(Get<CircleCollider2D>("Ball").enabled);
+            Assert.True(Get<Animator>("Disp/orb").GetBool("Dispense"));
+            game.Run("set Disp.OrbDispenserBeh.readyToSpawn true", "frames 2");
+            Assert.True(Get<CircleCollider2D>("Ball").enabled);
+            Assert.True(Get<Rigidbody2D>("Ball").velocity.y < -10f);
+            Assert.Equal(3f, Host.Find("Ball").transform.position.x, 2);
+        }
+
+        [Fact]
+        public void ATeleporterMovesThePlayerToItsPair()
+        {
+            using var game = new Game();
+            game.Tutorial();
+            foreach (string t in new[] { "TeleA 3 0.5", "TeleB 20 3" }) game.Run("spawn CircleCollider2D+TeleporterBeh " + t);
+            foreach (string t in new[] { "TeleA", "TeleB" })
+                game.Run($"call {t}/trigger.GameObject.SetActive false", $"call {t}/otherTele.GameObject.SetActive false",
+                    $"set {t}.TeleporterBeh.trigger {t}", $"set {t}.CircleCollider2D.isTrigger true", $"call {t}.TeleporterBeh.SetState true");
+            game.Run("set TeleA.TeleporterBeh.otherTele TeleB", "set TeleB.TeleporterBeh.otherTele TeleA", "frames 60", "drag 0.3 0.5 3 0.5", "frames 20");
+            Assert.True(PlayerBeh.PB.transform.position.x > 19f);
+        }
+
+        [Fact]
+        public void ABoosterBlockSendsAFallingPlayerUpAtItsCap()
+        {
+            using var game = new Game();
+            game.Tutorial();
+            game.Run("spawn BoxCollider2D+TiledSpriteRenderer+BasicBounceBeh+BoosterBlockBeh Boost 5 0.5", "frames 5", "move Player 5 4");
+            float up = 0f;
+            for (int i = 0; i < 60; i++) { game.Run("frames 1"); up = Mathf.Max(up, PlayerBeh.PB.Rb.velocity.y); }
+            Assert.InRange(up, 10f, 12f);
+        }
+
+        [Fact]
+        public void AMovingPlatformFollowsItsWaypointsAndCarriesThePlayerAndARotatingObjectTurns()
+        {
+            using var game = new Game();
+            game.Tutorial();
+            game.Run("spawn SpriteRenderer+WaypointBeh WP0 5 3", "spawn SpriteRenderer+WaypointBeh WP1 10 3", "spawn BoxCollider2D+MovingObjectBeh Plat 5 3",
+                "set Plat.MovingObjectBeh.waypoints WP0;WP1", "set Plat.MovingObjectBeh.curWaypoint WP0",
+                "spawn RotatingObjectBeh Rot -5 8", "set Rot.Rigidbody2D.bodyType Kinematic", "move Player 5 4", "frames 60");
+            Transform plat = Host.Find("Plat").transform;
+            Assert.InRange(plat.position.x, 7f, 10f);
+            Assert.Equal(plat, PlayerBeh.PB.transform.parent);
+            Assert.Equal(plat.position.x, PlayerBeh.PB.transform.position.x, 2);
+            Assert.InRange(Host.Find("Rot").transform.eulerAngles.z, 250f, 290f);
+        }
+
+        [Fact]
+        public void AnEnergyPowerupAndAStarReachedByThePlayerAreCollected()
+        {
+            using var game = new Game();
+            game.Tutorial();
+            game.Run("spawn CircleCollider2D+FloatingEnergyPowerupBeh Energy 1.5 0.5", "set Energy.CircleCollider2D.isTrigger true",
+                "set Energy.FloatingEnergyPowerupBeh.energyBonus 50",
+                "spawn SpriteRenderer+CircleCollider2D+StarBeh Star 1.5 0.5", "set Star.CircleCollider2D.isTrigger true", "set Star.StarBeh.floatAmp 0", "set Player.PlayerBeh.curEnergy 40", "move Player 0.6 0.5", "frames 30");
+            Assert.False(Get<FloatingEnergyPowerupBeh>("Energy").State);
+            Assert.True(PlayerBeh.PB.CurEnergy > 90f);
+            Assert.False(Get<StarBeh>("Star").State);
+        }
+
+        static Game SuckedUp()
+        {
+            Game game = new Game();
+            game.Tutorial();
+            game.Run("spawn BoxCollider2D+SuckUpPlayerTrigger Tube 3 0.5", "set Tube.BoxCollider2D.isTrigger true", "call Tube/trigger.GameObject.SetActive false",
+                "set Tube.SuckUpPlayerTrigger.trigger Tube", "set Tube.SuckUpPlayerTrigger.splineMover Tube/followSplineBeh",
+                "set Tube/followSplineBeh.FollowSpline.spline Tube/suckUpSpline", "set Tube/followSplineBeh.FollowSpline.moveObject Tube/moveObjBeh",
+                "set Tube/moveObjBeh.MoveObject.speed 5", "set Tube/suckUpSpline.Spline.points 3,0.5;3,6;10,6", "set Tube.SuckUpPlayerTrigger.releaseTime 3",
+                "frames 10", "move Player 2.9 0.5", "frames 60");
+            Assert.Equal(Host.Find("Tube/followSplineBeh").transform, PlayerBeh.PB.transform.parent);
+            Assert.False(InputBeh.IB.InputEnabled);
+            return game;
+        }
+
+        [Fact]
+        public void TheSuckUpTubeCarriesThePlayerAlongItsSplineAndReleasesIt()
+        {
+            using var game = SuckedUp();
+            game.Run("frames 100");
+            Assert.Null(PlayerBeh.PB.transform.parent);
+            Assert.Equal(10f, PlayerBeh.PB.transform.position.x, 1);
+            Assert.True(InputBeh.IB.InputEnabled);
+            game.Run("frames 60");
+            Assert.True(Get<BoxCollider2D>("Tube/releaseColBlocker").enabled);
+        }
+
+        [Fact]
+        public void AfterARespawnTheSuckUpTubesOldReleaseNoLongerFires()
+        {
+            using var game = SuckedUp();
+            game.Run("call Tube.SuckUpPlayerTrigger.Load", "frames 300");
+            Assert.False(Get<BoxCollider2D>("Tube/releaseColBlocker").enabled);
+        }
+
+        [Fact]
+        public void ATractorBeamCarriesThePlayerAndItsLeverReversesIt()
+        {
+            using var game = new Game();
+            game.Tutorial();
+            game.Run("spawn Animator+TractorSwitchBeh Switch -3 2", "spawn Rigidbody2D+TractorBeamBeh Beam 3 0", "set Beam.Rigidbody2D.bodyType Kinematic",
+                "set Beam.TractorBeamBeh.tractorSwitch Switch", "set Switch.TractorSwitchBeh.tractorBeam Beam",
+                "spawn BoxCollider2D+TractorLeverBeh Lever -3 0.5", "set Lever.TractorLeverBeh.tractorSwitch Switch",
+                "move Beam/destTractor 3 8", "call Beam.TractorBeamBeh.InitialiseBeam", "frames 5", "move Player 3 0.6", "frames 60");
+            Assert.True(PlayerBeh.PB.Rb.velocity.y > 0.5f && PlayerBeh.PB.transform.position.y > 1f);
+            game.Run("move Player -3 4", "frames 60");
+            Assert.True(Get<TractorBeamBeh>("Beam").Reversed);
+            game.Run("move Player 3 5", "frames 60");
+            Assert.True(PlayerBeh.PB.Rb.velocity.y < -0.5f);
+        }
+
+        [Fact]
+        public void AWallSlimeAndAWallCameraDestroyedByHardHitsAreSavedAndCountedAtLevelComplete()
+        {
+            using var game = new Game();
+            game.Tutorial();
+            game.Run("spawn UniqueId+BoxCollider2D+WallSlimeBeh Slime 4 0.5", "set Slime.UniqueId.uniqueId slime1", "set Slime.GameObject.tag PersistentObj",
+                "spawn UniqueId+BoxCollider2D+WallCameraBeh Cam -3 0.5", "set Cam.WallCameraBeh.brokenCams broken", "set Cam.GameObject.tag PersistentObj",
+                "set GameManager.GameMan.persistentObjects Slime;Cam", "frames 60", "drag 0.3 0.5 3 0.5", "frames 30");
+            Assert.False(Get<WallSlimeBeh>("Slime").alive);
+            for (int i = 0; i < 2; i++) game.Run("move Player 0 0.5", "frames 30", "drag 0 0.5 -3 0.5", "frames 30");
+            Assert.True(Host.Find("Cam/sparks").activeSelf);
+            game.Run("move Player 40 1", "frames 300");
+            Assert.False(Files.Load<bool>(Files.persistentObjs, "slime1" + Files.collectSlimeKilledTag));
+            Assert.Equal(1, Files.Load<int>(Files.achievementProgress, Files.slimesKilledTag));
+            Assert.Equal(1, Files.Load<int>(Files.achievementProgress, Files.camerasDestTag));
+        }
+
+        [Fact]
+        public void ATimerButtonPowersItsAirlockOnlyForItsActiveTime()
+        {
+            using var game = new Game();
+            game.Tutorial();
+            game.Run("spawn Animator+BoxCollider2D+AirlockBeh Airlock 6 0.5", "set Airlock.BoxCollider2D.isTrigger true",
+                "spawn Animator+BoxCollider2D+ButtonToggleBeh Timer -2 0.5", "set Timer.ButtonToggleBeh.targets Airlock",
+                "frames 60", "drag 0.3 0.5 -3 0.5", "frames 10");
+            Assert.True(Get<ButtonToggleBeh>("Timer").State);
+            game.Run("drag -1 0.5 3 0.5", "frames 60");
+            Assert.Equal("AirlockEntered", Get<Animator>("Airlock").triggerLog.Last());
+            game.Run("frames 400");
+            Assert.False(Get<ButtonToggleBeh>("Timer").State);
+        }
+
+        [Fact]
+        public void AZeroGravityZoneHoldsThePlayerAfloatUntilItLeavesAndASteamJetLiftsIt()
+        {
+            using var game = new Game();
+            game.Tutorial();
+            game.Run("spawn BoxCollider2D+ZeroGravityZoneBeh Zone 3 4", "set Zone.BoxCollider2D.isTrigger true", "set Zone.BoxCollider2D.size 4,4",
+                "spawn BoxCollider2D+SteamJetBeh Jet -10 0", "set Jet.BoxCollider2D.isTrigger true", "set Jet.BoxCollider2D.size 2,3", "frames 5", "move Player 3 4", "frames 60");
+            Assert.True(PlayerBeh.PB.transform.position.y > 3f);
+            Assert.Equal(0f, PlayerBeh.PB.Rb.gravityScale);
+            game.Run("move Player -6 4", "frames 60");
+            Assert.Equal(1f, PlayerBeh.PB.Rb.gravityScale);
+            game.Run("move Player -10 1", "frames 30");
+            Assert.True(PlayerBeh.PB.transform.position.y > 2f);
+        }
+    }
+}
