@@ -36,7 +36,7 @@ namespace Play
             {
                 case "frames": Frames(int.Parse(w[1])); break;
                 case "load": if (w[1] != "0") throw new ArgumentException("only the game's own code changes scenes: load 0 restarts the player"); Start(); break;
-                case "spawn": Spawn(Type(w[1]), w[2], F(w[3]), F(w[4])); break;
+                case "spawn": Spawn(w[1].Split('+').Select(Type).ToArray(), w[2], F(w[3]), F(w[4])); break;
                 case "set": Set(w[1], string.Join(" ", w.Skip(2))); break;
                 case "call": Console.WriteLine("> " + Describe(Call(w[1], w.Skip(2).ToArray()))); break;
                 case "print": Console.WriteLine(w[1] + " = " + Describe(Get(w[1]))); break;
@@ -108,13 +108,18 @@ namespace Play
         }
 
         // Places a level object as a scene would hold it: each empty inspector reference gets a placeholder child of its type.
-        public static GameObject Spawn(Type type, string name, float x, float y)
+        // Type1+Type2 places several components on the one object (e.g. the collider a hazard's object holds);
+        // Parent/name places it as a child of Parent, at local x y (under an inactive parent it wakes when the parent is activated).
+        public static GameObject Spawn(Type type, string name, float x, float y) { return Spawn(new[] { type }, name, x, y); }
+
+        public static GameObject Spawn(Type[] types, string name, float x, float y)
         {
             Engine.BeginBatch();
-            GameObject g = new GameObject(name);
-            g.transform.position = new Vector3(x, y, 0f);
-            Component c = g.AddComponent(type);
-            Scenes.FillReferences(c);
+            int slash = name.LastIndexOf('/');
+            GameObject g = new GameObject(name.Substring(slash + 1));
+            if (slash > 0) g.transform.SetParent(Find(name.Substring(0, slash)).transform, false);
+            g.transform.localPosition = new Vector3(x, y, 0f);
+            foreach (Type type in types) Scenes.FillReferences(g.GetComponent(type) ?? g.AddComponent(type));
             Engine.EndBatch();
             return g;
         }
