@@ -1,5 +1,6 @@
 // A level scene (build index 2–28) as the start builds it: managers by tag, the HUD, the player with its
 // components, a checkpoint, the start marker and portals, an exit portal, the camera; blank art.
+using System.Linq;
 using UnityEngine;
 
 namespace Play
@@ -12,6 +13,7 @@ namespace Play
         {
             GameObject gameManager = new GameObject("GameManager") { tag = "GameManager" };
             GameMan gm = gameManager.AddComponent<GameMan>();
+            gameManager.AddComponent<PauseTimeScript>();
             MainCamera(StartPosition.x, StartPosition.y);
             new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
             new GameObject("ProjectileParent") { tag = "ProjectileParent" };
@@ -40,13 +42,12 @@ namespace Play
             checkpoint.transform.position = CheckpointPosition;
             FillReferences(checkpoint.AddComponent<CheckpointBeh>());
 
-            PortalBeh start = Portal("StartPortal", StartPosition);
+            gm.startingPortal = Portal("StartPortal", StartPosition);
             Portal("ExitPortal", ExitPosition);
 
             FillReferences(gm);
             gm.isTutorial = index == Tutorial;
             gm.mainMenuLevelIndex = MainMenu;
-            gm.startingPortal = start;
             gm.objsToDisableOnStart = new GameObject[0];
         }
 
@@ -94,6 +95,14 @@ namespace Play
             Child(p, "Particles");
             foreach (System.Type t in new[] { typeof(InputBeh), typeof(PlayerBeh), typeof(PlayerDeathMan), typeof(PlayerAnimationBeh), typeof(DeadlyTriggerBeh) })
                 FillReferences(p.GetComponent(t) ?? p.AddComponent(t));
+            PlayerDeathMan pdm = p.GetComponent<PlayerDeathMan>();
+            Object.DestroyImmediate(pdm.targetCol.gameObject);
+            pdm.targetCol = hit.GetComponent<CircleCollider2D>();
+            foreach (GameObject prefab in new[] { pdm.cutPlayerOnePrefab, pdm.cutPlayerTwoPrefab })
+            {
+                prefab.AddComponent<Rigidbody2D>();
+                prefab.SetActive(false);
+            }
             InputBeh input = p.GetComponent<InputBeh>();
             input.maxPullDis = 5f;
             input.minPullDis = 0.5f;
@@ -116,6 +125,13 @@ namespace Play
             hud.tbBubbleRects = new[] { Add<RectTransform>(hud.gameObject, "tbBubbleLeft"), Add<RectTransform>(hud.gameObject, "tbBubbleRight") };
             hud.levelCompleteStars = new[] { Add<UnityEngine.UI.Image>(hud.gameObject, "Star1"), Add<UnityEngine.UI.Image>(hud.gameObject, "Star2"), Add<UnityEngine.UI.Image>(hud.gameObject, "Star3") };
             hud.levelReqOverlayStars = new[] { Add<UnityEngine.UI.Image>(hud.gameObject, "ReqStar1"), Add<UnityEngine.UI.Image>(hud.gameObject, "ReqStar2"), Add<UnityEngine.UI.Image>(hud.gameObject, "ReqStar3") };
+            hud.pauseAnim.gameObject.AddComponent<PauseMenuHelper>();
+            TutorialController tc = hud.tuteCon;
+            tc.tutePanels = new[] { "TuteFling", "TuteEnergy", "TuteCheckpoint" }.Select(n => Add<CanvasGroup>(tc.gameObject, n).gameObject).ToArray();
+            tc.tuteStateNames = tc.tutePanels.Select(t => t.name).ToArray();
+            tc.tuteTextArr = new[] { "Drag anywhere to fling.NEWLINEThe longer the drag, the harder the fling.", "Each fling uses energy.NEWLINEIt refills when you land.", "Touch a checkpoint to restart there." };
+            tc.tuteTextPanelSizes = new[] { 400f, 400f, 400f };
+            tc.fadeIncr = 2f;
             hud.energyBarLeft.material = hud.energyBarMat;
             hud.energyBarRight.material = hud.energyBarMat;
         }

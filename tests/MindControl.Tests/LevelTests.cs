@@ -1,0 +1,142 @@
+using Play;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace MindControl.Tests
+{
+    public class LevelTests
+    {
+        static GameObject Find(string name) { return Host.Find(name); }
+
+        [Fact]
+        public void LevelStartsBehindTheLoadingScreenThenThePlayerLeavesThePortalWithHudAndTimer()
+        {
+            using var game = new Game();
+            game.Tutorial(20);
+            Assert.Equal(1f, HUDMan.HM.loadingScreen.alpha);
+            Assert.False(InputBeh.IB.InputEnabled);
+            Assert.Equal(0f, GameMan.GM.GetLevelTime());
+            game.Run("frames 300");
+            Assert.Equal(0f, HUDMan.HM.loadingScreen.alpha);
+            Assert.Equal(1f, HUDMan.HM.gameHudCanvasGroup.alpha);
+            Assert.True(InputBeh.IB.InputEnabled);
+            Assert.Equal(Vector3.one, PlayerBeh.PB.transform.localScale);
+            Assert.InRange(PlayerBeh.PB.transform.position.x, 0f, 1f);
+            Assert.True(GameMan.GM.GetLevelTime() > 0f);
+            Assert.NotEqual(Utilities.FormatTime(0f), HUDMan.HM.time.text);
+        }
+
+        [Fact]
+        public void DragFlingsThePlayerSpendingEnergyThatRegeneratesAndTooLittleEnergyDoesNotFling()
+        {
+            using var game = new Game();
+            game.Tutorial();
+            game.Run("drag 0 0 0 2.5");
+            Assert.True(PlayerBeh.PB.GetComponent<Rigidbody2D>().velocity.y > 5f);
+            float spent = PlayerBeh.PB.CurEnergy;
+            Assert.InRange(spent, 1f, 99f);
+            game.Run("frames 30");
+            Assert.True(PlayerBeh.PB.CurEnergy > spent);
+            Assert.True(HUDMan.HM.radialEnergyBarImg.fillAmount < 1f);
+
+            game.Run("set Player.PlayerBeh.energyRegenRate 0", "set Player.PlayerBeh.CurEnergy 4");
+            float vy = PlayerBeh.PB.GetComponent<Rigidbody2D>().velocity.y;
+            game.Run("drag 0 0 0 5");
+            Assert.Equal(4f, PlayerBeh.PB.CurEnergy);
+            Assert.True(PlayerBeh.PB.GetComponent<Rigidbody2D>().velocity.y < vy);
+        }
+
+        [Fact]
+        public void BackPausesTimeAndAudioAndThePauseMenuButtonsContinueRestartAndLeave()
+        {
+            using var game = new Game();
+            game.Tutorial();
+            game.Run("button Back");
+            Assert.True(HUDMan.HM.pauseAnim.IsTriggerSet("Pause"));
+            game.Run("call HUD/pauseAnim.PauseMenuHelper.TogglePaused");
+            Assert.Equal(0f, Time.timeScale);
+            Assert.True(AudioListener.pause);
+            Assert.False(InputBeh.IB.InputEnabled);
+            game.Run("call HUD.HUDMan.ContinuePressed", "call HUD/pauseAnim.PauseMenuHelper.TogglePaused");
+            Assert.Equal(GameMan.GM.gameTimeScale, Time.timeScale);
+            Assert.False(AudioListener.pause);
+            Assert.True(InputBeh.IB.InputEnabled);
+
+            game.Run("set OptionsManager.OptionsMan.confRestartLevel true", "call HUD.HUDMan.RestartLevelPressed");
+            Assert.True(HUDMan.HM.restartLevelConfBox.activeSelf);
+            GameMan before = GameMan.GM;
+            game.Run("call HUD.HUDMan.RestartLevel", "frames 300");
+            Assert.NotSame(before, GameMan.GM);
+            Assert.Equal(Scenes.Tutorial, SceneManager.GetActiveScene().buildIndex);
+
+            game.Run("set OptionsManager.OptionsMan.confMainMenu true", "call HUD.HUDMan.MainMenuPressed");
+            Assert.True(HUDMan.HM.mainMenuConfBox.activeSelf);
+            game.Run("call HUD.HUDMan.GoToMainMenu", "frames 10");
+            Assert.Equal(Scenes.MainMenu, SceneManager.GetActiveScene().buildIndex);
+        }
+
+        [Fact]
+        public void DeathIsCountedAndRespawnsAtTheLastCheckpointOrReloadsTheLevelWithoutOne()
+        {
+            using var game = new Game();
+            game.Tutorial();
+            game.Run("call Player.PlayerDeathMan.Death SAW");
+            Assert.True(PlayerBeh.PB.Dead);
+            Assert.Equal(1, GameMan.GM.NumDeaths);
+            Assert.Equal(1, Files.Load<int>(Files.achievementProgress, Files.timesDiedTag));
+            GameMan first = GameMan.GM;
+            game.Run("frames 300");
+            Assert.NotSame(first, GameMan.GM);
+            Assert.False(PlayerBeh.PB.Dead);
+            Assert.True(InputBeh.IB.InputEnabled);
+
+            GameMan second = GameMan.GM;
+            game.Run("move Player 15 1", "frames 10", "move Player 10 1", "call Player.PlayerDeathMan.Death LASER", "frames 120");
+            Assert.Same(second, GameMan.GM);
+            Assert.False(PlayerBeh.PB.Dead);
+            Assert.Equal(2, Files.Load<int>(Files.achievementProgress, Files.timesDiedTag));
+            Assert.InRange(PlayerBeh.PB.transform.position.x, 14f, 16f);
+        }
+
+        [Fact]
+        public void ExitPortalCompletesTheLevelWithStarsBestTimeAndTheNextLevelUnlocked()
+        {
+            using var game = new Game();
+            game.Tutorial();
+            game.Run("move Player 40 1", "frames 200");
+            Assert.True(HUDMan.HM.tutorialCompleteScreen.activeSelf);
+            Assert.True(Files.Load<bool>(Files.gameInfo, Files.tutorialCompleteTag));
+            Assert.False(Files.Load<bool>(Files.levelDetails, "Level 1" + Files.lockedTag));
+            game.Run("call HUD.HUDMan.NextLevelPressed", "frames 300");
+            Assert.Equal(Scenes.Tutorial + 1, SceneManager.GetActiveScene().buildIndex);
+
+            game.Run("move Player 40 1", "frames 300");
+            Assert.True(HUDMan.HM.levelCompleteScreen.activeSelf);
+            Assert.Equal(new[] { true, true, true }, GameMan.GM.EarntStars);
+            Assert.Equal(Utilities.FormatTime(Files.Load<float>(Files.levelDetails, "Level 1" + Files.bestTimeTag)), HUDMan.HM.levelTimeText.text);
+            Assert.Equal("New Best Time", HUDMan.HM.levelTimeHeadingText.text);
+            Assert.False(Files.Load<bool>(Files.levelDetails, "Level 2" + Files.lockedTag));
+            Assert.True(HUDMan.HM.nextLevelButton.activeSelf);
+        }
+
+        [Fact]
+        public void TutorialPanelsShowTheirTextAndTheClosePromptHidesThem()
+        {
+            using var game = new Game();
+            game.Tutorial();
+            TutorialController tc = HUDMan.HM.tuteCon;
+            game.Run("call HUD.HUDMan.CheckTutorial");
+            Assert.True(tc.ShowingTutorial);
+            Assert.StartsWith("Drag anywhere to fling.\n", tc.tuteText.text);
+            game.Run("call HUD.HUDMan.TutorialTriggerEntered 1", "frames 120");
+            Assert.True(tc.tutePanels[1].activeSelf);
+            Assert.False(tc.tutePanels[0].activeSelf);
+            Assert.Equal(1f, tc.canvasGroups[1].alpha, 2);
+            Assert.StartsWith("Each fling uses energy.", tc.tuteText.text);
+            game.Run("call HUD/tuteCon.TutorialController.ClosePromptPressed", "frames 120");
+            Assert.False(tc.ShowingTutorial);
+            Assert.False(tc.tutePanels[1].activeSelf);
+        }
+    }
+}
