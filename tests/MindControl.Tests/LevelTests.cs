@@ -138,5 +138,64 @@ namespace MindControl.Tests
             Assert.False(tc.ShowingTutorial);
             Assert.False(tc.tutePanels[1].activeSelf);
         }
+            [Fact]
+        public void ThoughtBubbleTriggerShowsItsMessagesWithInputHeldAndTheDeathMessageFollowsADeathInALevel()
+        {
+            using var game = new Game();
+            game.Tutorial();
+            game.Run("spawn ThoughtBubbleTrigger+BoxCollider2D TB 5 1", "set TB.BoxCollider2D.isTrigger true", "set TB.BoxCollider2D.size 2,4",
+                "set TB.ThoughtBubbleTrigger.messages Where am I?;What is this place?", "set TB.ThoughtBubbleTrigger.displayTimes 1;1",
+                "set TB.ThoughtBubbleTrigger.disableInputForDisplayTime true", "set TB.ThoughtBubbleTrigger.inputDisableTime 1",
+                "spawn ThoughtBubbleCloseTrigger+BoxCollider2D Close 10 1", "set Close.BoxCollider2D.isTrigger true", "move Player 5 1", "frames 5");
+            Assert.Contains(HUDMan.HM.tbTexts, t => t.text == "Where am I?");
+            Assert.False(InputBeh.IB.InputEnabled);
+            game.Run("frames 80");
+            Assert.Contains(HUDMan.HM.tbTexts, t => t.text == "What is this place?");
+            game.Run("frames 200");
+            Assert.True(InputBeh.IB.InputEnabled);
+            Assert.True(HUDMan.HM.FreeToDisplayThoughtBubble());
+
+            game.Run("move Player 2 1", "frames 5", "move Player 5 1", "frames 5");
+            Assert.True(HUDMan.HM.FreeToDisplayThoughtBubble());
+            game.Run("spawn ThoughtBubbleTrigger+BoxCollider2D TB2 8 1", "set TB2.BoxCollider2D.isTrigger true", "set TB2.ThoughtBubbleTrigger.messages Hmm.",
+                "set TB2.ThoughtBubbleTrigger.displayTimes 5", "move Player 8 1", "frames 5");
+            Assert.False(HUDMan.HM.FreeToDisplayThoughtBubble());
+            game.Run("move Player 10 1", "frames 5");
+            Assert.True(HUDMan.HM.FreeToDisplayThoughtBubble());
+            Assert.False(Find("Close").activeSelf);
+
+            game.Run("move Player 40 1", "frames 200", "call HUD.HUDMan.NextLevelPressed", "frames 300", "call Player.PlayerDeathMan.Death FIRE", "frames 5");
+            Assert.Contains(HUDMan.HM.tbTexts, t => t.text == "Too hot!");
+        }
+            [Fact]
+        public void HoldingTheMouseOnAPickableCarriesItAndReleasingDropsIt()
+        {
+            using var game = new Game();
+            game.Tutorial();
+            game.Run("spawn PickableBeh+BoxCollider2D+SpriteRenderer+PickableSpriteSwitchBeh Box 3 0.5", "set Box.GameObject.tag Pickable", "set Box.GameObject.layer 9", "frames 30");
+            PickableBeh box = Find("Box").GetComponent<PickableBeh>();
+            Vector3 player = PlayerBeh.PB.transform.position;
+            game.Run("drag 3 0.5 3.4 0.9");
+            Assert.True(Vector3.Distance(new Vector3(3.4f, 0.9f, 0f), box.transform.position) < 0.1f);
+            Assert.False(box.BeingMoved);
+            Assert.Equal(1f, box.GetComponent<Rigidbody2D>().gravityScale);
+            Assert.True(Vector3.Distance(player, PlayerBeh.PB.transform.position) < 0.1f);
+            game.Run("frames 60");
+            Assert.Equal(0.5f, box.transform.position.y, 1);
+        }
+            [Fact]
+        public void PersistentObjectSavedAtTheCheckpointIsRestoredOnRespawn()
+        {
+            using var game = new Game();
+            game.Tutorial();
+            game.Run("spawn PickableBeh+BoxCollider2D+SpriteRenderer+PickableSpriteSwitchBeh+ObjectPersistence Box 3 0.5", "set Box.GameObject.tag Pickable",
+                "frames 30", "move Player 15 1", "frames 10", "move Box 8 0.5", "move Player 10 1", "frames 30");
+            Transform box = Find("Box").transform;
+            Assert.Equal(8f, box.position.x, 1);
+            game.Run("call Player.PlayerDeathMan.Death ELEC", "frames 200");
+            Assert.False(PlayerBeh.PB.Dead);
+            Assert.Equal(3f, box.position.x, 1);
+            Assert.Equal(15f, PlayerBeh.PB.transform.position.x, 1);
+        }
     }
 }
