@@ -49,6 +49,44 @@ namespace Play
             gm.isTutorial = index == Tutorial;
             gm.mainMenuLevelIndex = MainMenu;
             gm.objsToDisableOnStart = new GameObject[0];
+            if (index == Finale) FinaleParts(Host.Spawn(typeof(FinaleBeh), "Finale", 30f, 1f).GetComponent<FinaleBeh>());
+        }
+
+        // The finale's parts as scene 28 holds them: the player's and the aliens' thought bubbles, the aliens' bubble UI,
+        // markers along the way, the outro helper; FinaleBeh's steps are then called as its animation events call them.
+        public static FinaleBeh FinaleParts(FinaleBeh f)
+        {
+            GameObject player = GameObject.FindGameObjectWithTag("Player");
+            if (f.GetComponent<Animator>() == null) f.gameObject.AddComponent<Animator>();
+            f.playerAnimBeh = player.GetComponent<PlayerAnimationBeh>();
+            f.playerAnim = player.GetComponent<Animator>();
+            f.playerTBs = Bubbles(f, "PlayerTB", 7, "What was that alarm?");
+            f.mainAlien1TBs = Bubbles(f, "Alien1TB", 6, "The specimen has escaped!");
+            f.mainAlien2TBs = Bubbles(f, "Alien2TB", 5, "Freeze it!");
+            f.alienCP1Message = "Power failure in the core.";
+            f.alienCP2Message = "Send the guards.";
+            foreach (AlienBeh a in new[] { f.alienCP1, f.alienCP2, f.mainAlien1, f.mainAlien2 })
+            {
+                a.tbTexts = new[] { Add<TMPro.TextMeshProUGUI>(a.gameObject, "tbTextLeft"), Add<TMPro.TextMeshProUGUI>(a.gameObject, "tbTextRight") };
+                a.tbTextRects = new[] { (RectTransform)a.tbTexts[0].transform, (RectTransform)a.tbTexts[1].transform };
+                a.tbBubbleRects = new[] { Add<RectTransform>(a.gameObject, "tbBubbleLeft"), Add<RectTransform>(a.gameObject, "tbBubbleRight") };
+                a.tbBubbleCanvasGroups = new[] { a.tbLeftBubbleCanvasGroup, a.tbRightBubbleCanvasGroup };
+            }
+            f.posPlayerMarker.position = f.transform.position + new Vector3(2f, 0f);
+            f.playerMoveToMarker.position = f.tubeMoveToMarker.position = f.transform.position + new Vector3(2f, 4f);
+            Add<OutroAnimationHelper>(f.gameObject, "Outro").finaleBeh = f;
+            return f;
+        }
+
+        static ThoughtBubbleTrigger[] Bubbles(FinaleBeh f, string name, int n, string message)
+        {
+            return Enumerable.Range(0, n).Select(i =>
+            {
+                ThoughtBubbleTrigger tb = Add<ThoughtBubbleTrigger>(f.gameObject, name + i);
+                tb.messages = new[] { message + " (" + i + ")" };
+                tb.displayTimes = new[] { 1f };
+                return tb;
+            }).ToArray();
         }
 
         static T Manager<T>(string name, string tag) where T : Component
@@ -132,6 +170,14 @@ namespace Play
             tc.tuteTextArr = new[] { "Drag anywhere to fling.NEWLINEThe longer the drag, the harder the fling.", "Each fling uses energy.NEWLINEIt refills when you land.", "Touch a checkpoint to restart there." };
             tc.tuteTextPanelSizes = new[] { 400f, 400f, 400f };
             tc.fadeIncr = 2f;
+            hud.creditsParent = Add<RectTransform>(hud.creditPanel, "Credits");
+            foreach (string credit in new[] { "Mind Control", "Design and code", "Thanks for playing" })
+            {
+                GameObject c = Child(hud.creditsParent.gameObject, credit);
+                c.AddComponent<RectTransform>();
+                c.AddComponent<CanvasGroup>();
+                c.AddComponent<CreditTextBeh>().displayTime = 1f;
+            }
             hud.energyBarLeft.material = hud.energyBarMat;
             hud.energyBarRight.material = hud.energyBarMat;
         }

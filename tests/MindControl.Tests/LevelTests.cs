@@ -197,5 +197,54 @@ namespace MindControl.Tests
             Assert.Equal(3f, box.position.x, 1);
             Assert.Equal(15f, PlayerBeh.PB.transform.position.x, 1);
         }
+            static AudioSource Source(string name) { return (AudioSource)typeof(AudioMan).GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(AudioMan.AM); }
+
+        [Fact]
+        public void LevelMusicAndAmbienceStartKeepPlayingThroughThePauseFadeAndGiveWayToTheLevelCompleteTrack()
+        {
+            using var game = new Game();
+            game.Tutorial();
+            AudioSource music = Source("mainThemeSource"), ambience = Source("ambienceSource");
+            Assert.Equal("mainThemeTrack", music.clip.name);
+            Assert.Equal("gameAmbience", ambience.clip.name);
+            Assert.True(music.isPlaying && ambience.isPlaying);
+            game.Run("button Back", "call HUD/pauseAnim.PauseMenuHelper.TogglePaused", "frames 10");
+            Assert.True(AudioListener.pause);
+            Assert.True(music.isPlaying && music.time > 0f);
+            game.Run("call HUD.HUDMan.ContinuePressed", "call HUD/pauseAnim.PauseMenuHelper.TogglePaused", "call AudioManager.AudioMan.FadeOutMainTheme 1", "frames 30");
+            Assert.InRange(music.volume, 0.01f, 0.49f);
+            game.Run("frames 60");
+            Assert.Equal(0f, music.volume);
+            game.Run("move Player 40 1", "frames 200");
+            Assert.Equal("levelCompleteTrack", music.clip.name);
+            Assert.True(music.isPlaying);
+        }
+            [Fact]
+        public void FinaleRunsThroughItsStepsToTheCreditsAndBackToTheMenu()
+        {
+            using var game = new Game();
+            game.Tutorial();
+            FinaleBeh f = Scenes.FinaleParts(Host.Spawn(typeof(FinaleBeh), "Finale", 5f, 0.5f).GetComponent<FinaleBeh>());
+            game.Run("frames 2", "call Finale.FinaleBeh.SetState true", "frames 120");
+            Assert.False(InputBeh.IB.InputEnabled);
+            Assert.Equal(7f, PlayerBeh.PB.transform.position.x, 1);
+            Assert.Contains(HUDMan.HM.tbTexts, t => t.text == "What was that alarm? (0)");
+            game.Run("call Finale.FinaleBeh.SwitchToAlienControlDesk", "frames 130");
+            Assert.Equal("Power failure in the core.", f.alienCP1.tbTexts[0].text);
+            Assert.True(f.alienControlDeskCam.gameObject.activeSelf);
+            game.Run("frames 400");
+            Assert.False(f.alienControlDeskCam.gameObject.activeSelf);
+            Assert.Contains(HUDMan.HM.tbTexts, t => t.text == "What was that alarm? (1)");
+            game.Run("call Finale.FinaleBeh.AliensEnter", "frames 300");
+            Assert.Equal("The specimen has escaped! (0)", f.mainAlien1.tbTexts[0].text);
+            game.Run("call Finale.FinaleBeh.AliensPart1", "frames 300", "call Finale.FinaleBeh.AliensPart2", "frames 300", "call Finale.FinaleBeh.AliensPart3", "frames 300");
+            Assert.Equal("Freeze it! (2)", f.mainAlien2.tbTexts[0].text);
+            game.Run("call Finale/Outro.OutroAnimationHelper.OutroTB", "frames 60");
+            Assert.Equal(1f, f.outroTBCanvasGroup.alpha);
+            game.Run("call Finale.FinaleBeh.AliensPart4", "frames 2400");
+            Assert.True(HUDMan.HM.creditPanel.activeSelf);
+            game.Run("frames 1200");
+            Assert.Equal(Scenes.MainMenu, SceneManager.GetActiveScene().buildIndex);
+        }
     }
 }
