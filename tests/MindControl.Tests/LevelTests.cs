@@ -28,6 +28,23 @@ namespace MindControl.Tests
         }
 
         [Fact]
+        public void IntroHoldsInputWithTheSkipButtonAndSkipIntroStartsTheGameAndTheTutorial()
+        {
+            using var game = new Game();
+            game.Tutorial(5);
+            game.Run("set GameManager.GameMan.hasIntroAnimation true", "set GameManager.GameMan.introAnimationName IntroAnimationTutorial",
+                "set GameManager.GameMan.startingPortal null", "frames 100");
+            Assert.True(HUDMan.HM.skipButton.activeSelf);
+            Assert.False(InputBeh.IB.InputEnabled);
+            game.Run("call HUD.HUDMan.SkipIntro", "frames 200");
+            Assert.False(HUDMan.HM.skipButton.activeSelf);
+            Assert.True(InputBeh.IB.InputEnabled);
+            Assert.True(HUDMan.HM.tuteCon.ShowingTutorial);
+            Assert.True(GameMan.GM.GetLevelTime() > 0f);
+            Assert.Equal(Scenes.MarkerPosition.x, PlayerBeh.PB.transform.position.x, 1);
+        }
+
+        [Fact]
         public void DragFlingsThePlayerSpendingEnergyThatRegeneratesAndTooLittleEnergyDoesNotFling()
         {
             using var game = new Game();
