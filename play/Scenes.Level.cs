@@ -1,5 +1,6 @@
 // A level scene (build index 2–28) as the start builds it: managers by tag, the HUD, the player with its
 // components, a checkpoint, the start marker and portals, an exit portal, the camera; blank art.
+using System.Linq;
 using UnityEngine;
 
 namespace Play
@@ -12,6 +13,7 @@ namespace Play
         {
             GameObject gameManager = new GameObject("GameManager") { tag = "GameManager" };
             GameMan gm = gameManager.AddComponent<GameMan>();
+            gameManager.AddComponent<PauseTimeScript>();
             MainCamera(StartPosition.x, StartPosition.y);
             new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
             new GameObject("ProjectileParent") { tag = "ProjectileParent" };
@@ -40,14 +42,51 @@ namespace Play
             checkpoint.transform.position = CheckpointPosition;
             FillReferences(checkpoint.AddComponent<CheckpointBeh>());
 
-            PortalBeh start = Portal("StartPortal", StartPosition);
+            gm.startingPortal = Portal("StartPortal", StartPosition);
             Portal("ExitPortal", ExitPosition);
 
             FillReferences(gm);
             gm.isTutorial = index == Tutorial;
             gm.mainMenuLevelIndex = MainMenu;
-            gm.startingPortal = start;
             gm.objsToDisableOnStart = new GameObject[0];
+            if (index == Finale) FinaleParts(Host.Spawn(typeof(FinaleBeh), "Finale", 30f, 1f).GetComponent<FinaleBeh>());
+        }
+
+        // The finale's parts as scene 28 holds them: the player's and the aliens' thought bubbles, the aliens' bubble UI,
+        // markers along the way, the outro helper; FinaleBeh's steps are then called as its animation events call them.
+        public static FinaleBeh FinaleParts(FinaleBeh f)
+        {
+            GameObject player = GameObject.FindGameObjectWithTag("Player");
+            if (f.GetComponent<Animator>() == null) f.gameObject.AddComponent<Animator>();
+            f.playerAnimBeh = player.GetComponent<PlayerAnimationBeh>();
+            f.playerAnim = player.GetComponent<Animator>();
+            f.playerTBs = Bubbles(f, "PlayerTB", 7, "What was that alarm?");
+            f.mainAlien1TBs = Bubbles(f, "Alien1TB", 6, "The specimen has escaped!");
+            f.mainAlien2TBs = Bubbles(f, "Alien2TB", 5, "Freeze it!");
+            f.alienCP1Message = "Power failure in the core.";
+            f.alienCP2Message = "Send the guards.";
+            foreach (AlienBeh a in new[] { f.alienCP1, f.alienCP2, f.mainAlien1, f.mainAlien2 })
+            {
+                a.tbTexts = new[] { Add<TMPro.TextMeshProUGUI>(a.gameObject, "tbTextLeft"), Add<TMPro.TextMeshProUGUI>(a.gameObject, "tbTextRight") };
+                a.tbTextRects = new[] { (RectTransform)a.tbTexts[0].transform, (RectTransform)a.tbTexts[1].transform };
+                a.tbBubbleRects = new[] { Add<RectTransform>(a.gameObject, "tbBubbleLeft"), Add<RectTransform>(a.gameObject, "tbBubbleRight") };
+                a.tbBubbleCanvasGroups = new[] { a.tbLeftBubbleCanvasGroup, a.tbRightBubbleCanvasGroup };
+            }
+            f.posPlayerMarker.position = f.transform.position + new Vector3(2f, 0f);
+            f.playerMoveToMarker.position = f.tubeMoveToMarker.position = f.transform.position + new Vector3(2f, 4f);
+            Add<OutroAnimationHelper>(f.gameObject, "Outro").finaleBeh = f;
+            return f;
+        }
+
+        static ThoughtBubbleTrigger[] Bubbles(FinaleBeh f, string name, int n, string message)
+        {
+            return Enumerable.Range(0, n).Select(i =>
+            {
+                ThoughtBubbleTrigger tb = Add<ThoughtBubbleTrigger>(f.gameObject, name + i);
+                tb.messages = new[] { message + " (" + i + ")" };
+                tb.displayTimes = new[] { 1f };
+                return tb;
+            }).ToArray();
         }
 
         static T Manager<T>(string name, string tag) where T : Component
@@ -94,6 +133,14 @@ namespace Play
             Child(p, "Particles");
             foreach (System.Type t in new[] { typeof(InputBeh), typeof(PlayerBeh), typeof(PlayerDeathMan), typeof(PlayerAnimationBeh), typeof(DeadlyTriggerBeh) })
                 FillReferences(p.GetComponent(t) ?? p.AddComponent(t));
+            PlayerDeathMan pdm = p.GetComponent<PlayerDeathMan>();
+            Object.DestroyImmediate(pdm.targetCol.gameObject);
+            pdm.targetCol = hit.GetComponent<CircleCollider2D>();
+            foreach (GameObject prefab in new[] { pdm.cutPlayerOnePrefab, pdm.cutPlayerTwoPrefab })
+            {
+                prefab.AddComponent<Rigidbody2D>();
+                prefab.SetActive(false);
+            }
             InputBeh input = p.GetComponent<InputBeh>();
             input.maxPullDis = 5f;
             input.minPullDis = 0.5f;
@@ -116,6 +163,21 @@ namespace Play
             hud.tbBubbleRects = new[] { Add<RectTransform>(hud.gameObject, "tbBubbleLeft"), Add<RectTransform>(hud.gameObject, "tbBubbleRight") };
             hud.levelCompleteStars = new[] { Add<UnityEngine.UI.Image>(hud.gameObject, "Star1"), Add<UnityEngine.UI.Image>(hud.gameObject, "Star2"), Add<UnityEngine.UI.Image>(hud.gameObject, "Star3") };
             hud.levelReqOverlayStars = new[] { Add<UnityEngine.UI.Image>(hud.gameObject, "ReqStar1"), Add<UnityEngine.UI.Image>(hud.gameObject, "ReqStar2"), Add<UnityEngine.UI.Image>(hud.gameObject, "ReqStar3") };
+            hud.pauseAnim.gameObject.AddComponent<PauseMenuHelper>();
+            TutorialController tc = hud.tuteCon;
+            tc.tutePanels = new[] { "TuteFling", "TuteEnergy", "TuteCheckpoint" }.Select(n => Add<CanvasGroup>(tc.gameObject, n).gameObject).ToArray();
+            tc.tuteStateNames = tc.tutePanels.Select(t => t.name).ToArray();
+            tc.tuteTextArr = new[] { "Drag anywhere to fling.NEWLINEThe longer the drag, the harder the fling.", "Each fling uses energy.NEWLINEIt refills when you land.", "Touch a checkpoint to restart there." };
+            tc.tuteTextPanelSizes = new[] { 400f, 400f, 400f };
+            tc.fadeIncr = 2f;
+            hud.creditsParent = Add<RectTransform>(hud.creditPanel, "Credits");
+            foreach (string credit in new[] { "Mind Control", "Design and code", "Thanks for playing" })
+            {
+                GameObject c = Child(hud.creditsParent.gameObject, credit);
+                c.AddComponent<RectTransform>();
+                c.AddComponent<CanvasGroup>();
+                c.AddComponent<CreditTextBeh>().displayTime = 1f;
+            }
             hud.energyBarLeft.material = hud.energyBarMat;
             hud.energyBarRight.material = hud.energyBarMat;
         }

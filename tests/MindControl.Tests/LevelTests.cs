@@ -1,0 +1,267 @@
+using Play;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace MindControl.Tests
+{
+    public class LevelTests
+    {
+        static GameObject Find(string name) { return Host.Find(name); }
+
+        [Fact]
+        public void LevelStartsBehindTheLoadingScreenThenThePlayerLeavesThePortalWithHudAndTimer()
+        {
+            using var game = new Game();
+            game.Tutorial(20);
+            Assert.Equal(1f, HUDMan.HM.loadingScreen.alpha);
+            Assert.False(InputBeh.IB.InputEnabled);
+            Assert.Equal(0f, GameMan.GM.GetLevelTime());
+            game.Run("frames 300");
+            Assert.Equal(0f, HUDMan.HM.loadingScreen.alpha);
+            Assert.Equal(1f, HUDMan.HM.gameHudCanvasGroup.alpha);
+            Assert.True(InputBeh.IB.InputEnabled);
+            Assert.Equal(Vector3.one, PlayerBeh.PB.transform.localScale);
+            Assert.InRange(PlayerBeh.PB.transform.position.x, 0f, 1f);
+            Assert.True(GameMan.GM.GetLevelTime() > 0f);
+            Assert.NotEqual(Utilities.FormatTime(0f), HUDMan.HM.time.text);
+        }
+
+        [Fact]
+        public void IntroHoldsInputWithTheSkipButtonAndSkipIntroStartsTheGameAndTheTutorial()
+        {
+            using var game = new Game();
+            game.Tutorial(5);
+            game.Run("set GameManager.GameMan.hasIntroAnimation true", "set GameManager.GameMan.introAnimationName IntroAnimationTutorial",
+                "set GameManager.GameMan.startingPortal null", "frames 100");
+            Assert.True(HUDMan.HM.skipButton.activeSelf);
+            Assert.False(InputBeh.IB.InputEnabled);
+            game.Run("call HUD.HUDMan.SkipIntro", "frames 200");
+            Assert.False(HUDMan.HM.skipButton.activeSelf);
+            Assert.True(InputBeh.IB.InputEnabled);
+            Assert.True(HUDMan.HM.tuteCon.ShowingTutorial);
+            Assert.True(GameMan.GM.GetLevelTime() > 0f);
+            Assert.Equal(Scenes.MarkerPosition.x, PlayerBeh.PB.transform.position.x, 1);
+        }
+
+        [Fact]
+        public void DragFlingsThePlayerSpendingEnergyThatRegeneratesAndTooLittleEnergyDoesNotFling()
+        {
+            using var game = new Game();
+            game.Tutorial();
+            game.Run("drag 0 0 0 2.5");
+            Assert.True(PlayerBeh.PB.GetComponent<Rigidbody2D>().velocity.y > 5f);
+            float spent = PlayerBeh.PB.CurEnergy;
+            Assert.InRange(spent, 1f, 99f);
+            game.Run("frames 30");
+            Assert.True(PlayerBeh.PB.CurEnergy > spent);
+            Assert.True(HUDMan.HM.radialEnergyBarImg.fillAmount < 1f);
+
+            game.Run("set Player.PlayerBeh.energyRegenRate 0", "set Player.PlayerBeh.CurEnergy 4");
+            float vy = PlayerBeh.PB.GetComponent<Rigidbody2D>().velocity.y;
+            game.Run("drag 0 0 0 5");
+            Assert.Equal(4f, PlayerBeh.PB.CurEnergy);
+            Assert.True(PlayerBeh.PB.GetComponent<Rigidbody2D>().velocity.y < vy);
+        }
+
+        [Fact]
+        public void BackPausesTimeAndAudioAndThePauseMenuButtonsContinueRestartAndLeave()
+        {
+            using var game = new Game();
+            game.Tutorial();
+            game.Run("button Back");
+            Assert.True(HUDMan.HM.pauseAnim.IsTriggerSet("Pause"));
+            game.Run("call HUD/pauseAnim.PauseMenuHelper.TogglePaused");
+            Assert.Equal(0f, Time.timeScale);
+            Assert.True(AudioListener.pause);
+            Assert.False(InputBeh.IB.InputEnabled);
+            game.Run("call HUD.HUDMan.ContinuePressed", "call HUD/pauseAnim.PauseMenuHelper.TogglePaused");
+            Assert.Equal(GameMan.GM.gameTimeScale, Time.timeScale);
+            Assert.False(AudioListener.pause);
+            Assert.True(InputBeh.IB.InputEnabled);
+
+            game.Run("set OptionsManager.OptionsMan.confRestartLevel true", "call HUD.HUDMan.RestartLevelPressed");
+            Assert.True(HUDMan.HM.restartLevelConfBox.activeSelf);
+            GameMan before = GameMan.GM;
+            game.Run("call HUD.HUDMan.RestartLevel", "frames 300");
+            Assert.NotSame(before, GameMan.GM);
+            Assert.Equal(Scenes.Tutorial, SceneManager.GetActiveScene().buildIndex);
+
+            game.Run("set OptionsManager.OptionsMan.confMainMenu true", "call HUD.HUDMan.MainMenuPressed");
+            Assert.True(HUDMan.HM.mainMenuConfBox.activeSelf);
+            game.Run("call HUD.HUDMan.GoToMainMenu", "frames 10");
+            Assert.Equal(Scenes.MainMenu, SceneManager.GetActiveScene().buildIndex);
+        }
+
+        [Fact]
+        public void DeathIsCountedAndRespawnsAtTheLastCheckpointOrReloadsTheLevelWithoutOne()
+        {
+            using var game = new Game();
+            game.Tutorial();
+            game.Run("call Player.PlayerDeathMan.Death SAW");
+            Assert.True(PlayerBeh.PB.Dead);
+            Assert.Equal(1, GameMan.GM.NumDeaths);
+            Assert.Equal(1, Files.Load<int>(Files.achievementProgress, Files.timesDiedTag));
+            GameMan first = GameMan.GM;
+            game.Run("frames 300");
+            Assert.NotSame(first, GameMan.GM);
+            Assert.False(PlayerBeh.PB.Dead);
+            Assert.True(InputBeh.IB.InputEnabled);
+
+            GameMan second = GameMan.GM;
+            game.Run("move Player 15 1", "frames 10", "move Player 10 1", "call Player.PlayerDeathMan.Death LASER", "frames 120");
+            Assert.Same(second, GameMan.GM);
+            Assert.False(PlayerBeh.PB.Dead);
+            Assert.Equal(2, Files.Load<int>(Files.achievementProgress, Files.timesDiedTag));
+            Assert.InRange(PlayerBeh.PB.transform.position.x, 14f, 16f);
+        }
+
+        [Fact]
+        public void ExitPortalCompletesTheLevelWithStarsBestTimeAndTheNextLevelUnlocked()
+        {
+            using var game = new Game();
+            game.Tutorial();
+            game.Run("move Player 40 1", "frames 200");
+            Assert.True(HUDMan.HM.tutorialCompleteScreen.activeSelf);
+            Assert.True(Files.Load<bool>(Files.gameInfo, Files.tutorialCompleteTag));
+            Assert.False(Files.Load<bool>(Files.levelDetails, "Level 1" + Files.lockedTag));
+            game.Run("call HUD.HUDMan.NextLevelPressed", "frames 300");
+            Assert.Equal(Scenes.Tutorial + 1, SceneManager.GetActiveScene().buildIndex);
+
+            game.Run("move Player 40 1", "frames 300");
+            Assert.True(HUDMan.HM.levelCompleteScreen.activeSelf);
+            Assert.Equal(new[] { true, true, true }, GameMan.GM.EarntStars);
+            Assert.Equal(Utilities.FormatTime(Files.Load<float>(Files.levelDetails, "Level 1" + Files.bestTimeTag)), HUDMan.HM.levelTimeText.text);
+            Assert.Equal("New Best Time", HUDMan.HM.levelTimeHeadingText.text);
+            Assert.False(Files.Load<bool>(Files.levelDetails, "Level 2" + Files.lockedTag));
+            Assert.True(HUDMan.HM.nextLevelButton.activeSelf);
+        }
+
+        [Fact]
+        public void TutorialPanelsShowTheirTextAndTheClosePromptHidesThem()
+        {
+            using var game = new Game();
+            game.Tutorial();
+            TutorialController tc = HUDMan.HM.tuteCon;
+            game.Run("call HUD.HUDMan.CheckTutorial");
+            Assert.True(tc.ShowingTutorial);
+            Assert.StartsWith("Drag anywhere to fling.\n", tc.tuteText.text);
+            game.Run("call HUD.HUDMan.TutorialTriggerEntered 1", "frames 120");
+            Assert.True(tc.tutePanels[1].activeSelf);
+            Assert.False(tc.tutePanels[0].activeSelf);
+            Assert.Equal(1f, tc.canvasGroups[1].alpha, 2);
+            Assert.StartsWith("Each fling uses energy.", tc.tuteText.text);
+            game.Run("call HUD/tuteCon.TutorialController.ClosePromptPressed", "frames 120");
+            Assert.False(tc.ShowingTutorial);
+            Assert.False(tc.tutePanels[1].activeSelf);
+        }
+            [Fact]
+        public void ThoughtBubbleTriggerShowsItsMessagesWithInputHeldAndTheDeathMessageFollowsADeathInALevel()
+        {
+            using var game = new Game();
+            game.Tutorial();
+            game.Run("spawn ThoughtBubbleTrigger+BoxCollider2D TB 5 1", "set TB.BoxCollider2D.isTrigger true", "set TB.BoxCollider2D.size 2,4",
+                "set TB.ThoughtBubbleTrigger.messages Where am I?;What is this place?", "set TB.ThoughtBubbleTrigger.displayTimes 1;1",
+                "set TB.ThoughtBubbleTrigger.disableInputForDisplayTime true", "set TB.ThoughtBubbleTrigger.inputDisableTime 1",
+                "spawn ThoughtBubbleCloseTrigger+BoxCollider2D Close 10 1", "set Close.BoxCollider2D.isTrigger true", "move Player 5 1", "frames 5");
+            Assert.Contains(HUDMan.HM.tbTexts, t => t.text == "Where am I?");
+            Assert.False(InputBeh.IB.InputEnabled);
+            game.Run("frames 80");
+            Assert.Contains(HUDMan.HM.tbTexts, t => t.text == "What is this place?");
+            game.Run("frames 200");
+            Assert.True(InputBeh.IB.InputEnabled);
+            Assert.True(HUDMan.HM.FreeToDisplayThoughtBubble());
+
+            game.Run("move Player 2 1", "frames 5", "move Player 5 1", "frames 5");
+            Assert.True(HUDMan.HM.FreeToDisplayThoughtBubble());
+            game.Run("spawn ThoughtBubbleTrigger+BoxCollider2D TB2 8 1", "set TB2.BoxCollider2D.isTrigger true", "set TB2.ThoughtBubbleTrigger.messages Hmm.",
+                "set TB2.ThoughtBubbleTrigger.displayTimes 5", "move Player 8 1", "frames 5");
+            Assert.False(HUDMan.HM.FreeToDisplayThoughtBubble());
+            game.Run("move Player 10 1", "frames 5");
+            Assert.True(HUDMan.HM.FreeToDisplayThoughtBubble());
+            Assert.False(Find("Close").activeSelf);
+
+            game.Run("move Player 40 1", "frames 200", "call HUD.HUDMan.NextLevelPressed", "frames 300", "call Player.PlayerDeathMan.Death FIRE", "frames 5");
+            Assert.Contains(HUDMan.HM.tbTexts, t => t.text == "Too hot!");
+        }
+            [Fact]
+        public void HoldingTheMouseOnAPickableCarriesItAndReleasingDropsIt()
+        {
+            using var game = new Game();
+            game.Tutorial();
+            game.Run("spawn PickableBeh+BoxCollider2D+SpriteRenderer+PickableSpriteSwitchBeh Box 3 0.5", "set Box.GameObject.tag Pickable", "set Box.GameObject.layer 9", "frames 30");
+            PickableBeh box = Find("Box").GetComponent<PickableBeh>();
+            Vector3 player = PlayerBeh.PB.transform.position;
+            game.Run("drag 3 0.5 3.4 0.9");
+            Assert.True(Vector3.Distance(new Vector3(3.4f, 0.9f, 0f), box.transform.position) < 0.1f);
+            Assert.False(box.BeingMoved);
+            Assert.Equal(1f, box.GetComponent<Rigidbody2D>().gravityScale);
+            Assert.True(Vector3.Distance(player, PlayerBeh.PB.transform.position) < 0.1f);
+            game.Run("frames 60");
+            Assert.Equal(0.5f, box.transform.position.y, 1);
+        }
+            [Fact]
+        public void PersistentObjectSavedAtTheCheckpointIsRestoredOnRespawn()
+        {
+            using var game = new Game();
+            game.Tutorial();
+            game.Run("spawn PickableBeh+BoxCollider2D+SpriteRenderer+PickableSpriteSwitchBeh+ObjectPersistence Box 3 0.5", "set Box.GameObject.tag Pickable",
+                "frames 30", "move Player 15 1", "frames 10", "move Box 8 0.5", "move Player 10 1", "frames 30");
+            Transform box = Find("Box").transform;
+            Assert.Equal(8f, box.position.x, 1);
+            game.Run("call Player.PlayerDeathMan.Death ELEC", "frames 200");
+            Assert.False(PlayerBeh.PB.Dead);
+            Assert.Equal(3f, box.position.x, 1);
+            Assert.Equal(15f, PlayerBeh.PB.transform.position.x, 1);
+        }
+            static AudioSource Source(string name) { return (AudioSource)typeof(AudioMan).GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(AudioMan.AM); }
+
+        [Fact]
+        public void LevelMusicAndAmbienceStartKeepPlayingThroughThePauseFadeAndGiveWayToTheLevelCompleteTrack()
+        {
+            using var game = new Game();
+            game.Tutorial();
+            AudioSource music = Source("mainThemeSource"), ambience = Source("ambienceSource");
+            Assert.Equal("mainThemeTrack", music.clip.name);
+            Assert.Equal("gameAmbience", ambience.clip.name);
+            Assert.True(music.isPlaying && ambience.isPlaying);
+            game.Run("button Back", "call HUD/pauseAnim.PauseMenuHelper.TogglePaused", "frames 10");
+            Assert.True(AudioListener.pause);
+            Assert.True(music.isPlaying && music.time > 0f);
+            game.Run("call HUD.HUDMan.ContinuePressed", "call HUD/pauseAnim.PauseMenuHelper.TogglePaused", "call AudioManager.AudioMan.FadeOutMainTheme 1", "frames 30");
+            Assert.InRange(music.volume, 0.01f, 0.49f);
+            game.Run("frames 60");
+            Assert.Equal(0f, music.volume);
+            game.Run("move Player 40 1", "frames 200");
+            Assert.Equal("levelCompleteTrack", music.clip.name);
+            Assert.True(music.isPlaying);
+        }
+            [Fact]
+        public void FinaleRunsThroughItsStepsToTheCreditsAndBackToTheMenu()
+        {
+            using var game = new Game();
+            game.Tutorial();
+            FinaleBeh f = Scenes.FinaleParts(Host.Spawn(typeof(FinaleBeh), "Finale", 5f, 0.5f).GetComponent<FinaleBeh>());
+            game.Run("frames 2", "call Finale.FinaleBeh.SetState true", "frames 120");
+            Assert.False(InputBeh.IB.InputEnabled);
+            Assert.Equal(7f, PlayerBeh.PB.transform.position.x, 1);
+            Assert.Contains(HUDMan.HM.tbTexts, t => t.text == "What was that alarm? (0)");
+            game.Run("call Finale.FinaleBeh.SwitchToAlienControlDesk", "frames 130");
+            Assert.Equal("Power failure in the core.", f.alienCP1.tbTexts[0].text);
+            Assert.True(f.alienControlDeskCam.gameObject.activeSelf);
+            game.Run("frames 400");
+            Assert.False(f.alienControlDeskCam.gameObject.activeSelf);
+            Assert.Contains(HUDMan.HM.tbTexts, t => t.text == "What was that alarm? (1)");
+            game.Run("call Finale.FinaleBeh.AliensEnter", "frames 300");
+            Assert.Equal("The specimen has escaped! (0)", f.mainAlien1.tbTexts[0].text);
+            game.Run("call Finale.FinaleBeh.AliensPart1", "frames 300", "call Finale.FinaleBeh.AliensPart2", "frames 300", "call Finale.FinaleBeh.AliensPart3", "frames 300");
+            Assert.Equal("Freeze it! (2)", f.mainAlien2.tbTexts[0].text);
+            game.Run("call Finale/Outro.OutroAnimationHelper.OutroTB", "frames 60");
+            Assert.Equal(1f, f.outroTBCanvasGroup.alpha);
+            game.Run("call Finale.FinaleBeh.AliensPart4", "frames 2400");
+            Assert.True(HUDMan.HM.creditPanel.activeSelf);
+            game.Run("frames 1200");
+            Assert.Equal(Scenes.MainMenu, SceneManager.GetActiveScene().buildIndex);
+        }
+    }
+}
