@@ -128,6 +128,7 @@ namespace Play
             p.AddComponent<SpriteRenderer>();
             GameObject hit = Child(p, "PlayerHit");
             hit.tag = "PlayerHit";
+            hit.layer = LayerMask.NameToLayer("PlayerHit");
             hit.AddComponent<CircleCollider2D>().isTrigger = true;
             hit.GetComponent<CircleCollider2D>().radius = 0.45f;
             Child(p, "Particles");
@@ -144,10 +145,12 @@ namespace Play
             InputBeh input = p.GetComponent<InputBeh>();
             input.maxPullDis = 5f;
             input.minPullDis = 0.5f;
-            p.GetComponent<PlayerBeh>().flingSpeed = 3f;
-            PlayerBeh pb = p.GetComponent<PlayerBeh>();
-            if (pb.physMat == null) pb.physMat = new PhysicsMaterial2D();
-            p.GetComponent<Rigidbody2D>().sharedMaterial = pb.physMat;
+            PlayerBeh player = p.GetComponent<PlayerBeh>();
+            player.flingSpeed = 3f;
+            player.isLandedLayerMask = LayerMask.GetMask("Default", "Pickable", "Indestructible");
+            player.buttonOverlapMask = LayerMask.GetMask("Default");
+            if (player.physMat == null) player.physMat = new PhysicsMaterial2D();
+            p.GetComponent<Rigidbody2D>().sharedMaterial = player.physMat;
         }
 
         static void Hud()

@@ -13,7 +13,7 @@ namespace Play
         public const int Splash = 0, MainMenu = 1, Tutorial = 2, Finale = 28;
 
         public static readonly string[] Layers = { "Default", "TransparentFX", "Ignore Raycast", null, "Water", "UI", null, null,
-            "Player", "Pickable", "Checkpoint", "Deadly", "DeadlyTrigger", "Explosive", "IgnoreRigidBody", "Indestructible" };
+            "Player", "Pickable", "Checkpoint", "Deadly", "DeadlyTrigger", "Explosive", "IgnoreRigidBody", "Indestructible", "PlayerHit" };
 
         public static void RegisterLayers()
         {

@@ -33,8 +33,6 @@ namespace MindControl.Tests
 
         static T Get<T>(string name) { return Host.Find(name).GetComponent<T>(); }
 
-        // Turrets aim at the player's target collider (PlayerDeathMan.targetCol): PlayerHit.
-        static readonly string[] Target = { "call Player/targetCol.GameObject.SetActive false", "set Player.PlayerDeathMan.targetCol Player/PlayerHit" };
 
         [Fact]
         public void CrusherHeadComesDownAndCrushesThePlayerCaughtUnderIt()
@@ -57,13 +55,13 @@ namespace MindControl.Tests
         public void SawKillsOnContactAndRetractsWhenSwitchedOff()
         {
             using Game game = Level("spawn BoxCollider2D+SawBeh Saw 3 0.5", "set Saw.BoxCollider2D.isTrigger true",
-                "set Saw.SawBeh.offPos 3,-1", "frames 5");
+                "set Saw.SawBeh.onPos 3,0.5", "set Saw.SawBeh.offPos 3,-1", "frames 5", "call Saw.SawBeh.SetState false", "frames 60");
+            Assert.Equal(new Vector3(3f, -1f, 0f), Host.Find("Saw").transform.position);
+            Assert.Equal(0, Host.Find("Saw").layer);
+            game.Run("call Saw.SawBeh.SetState true", "frames 60");
             Assert.False(PlayerBeh.PB.Dead);
             game.Run("move Player 2.5 0.5", "frames 3");
             Died(Achievement.DEATH_SAW);
-            game.Run("call Saw.SawBeh.SetState false", "frames 60");
-            Assert.Equal(new Vector3(3f, -1f, 0f), Host.Find("Saw").transform.position);
-            Assert.Equal(0, Host.Find("Saw").layer);
         }
 
         [Fact]
@@ -100,13 +98,13 @@ namespace MindControl.Tests
         [Fact]
         public void FlameThrowerOpensTracksThePlayerAndFires()
         {
-            using Game game = Level(Target);
+            using Game game = Level();
             game.Run("move Player -20 0.5", "spawn SpriteRenderer FT 4.5 1.5", "call FT.GameObject.SetActive false",
                 "spawn Animator+FlameThrowerBeh FT/T 0 0", "spawn SpriteRenderer FT/T/P 0 0", "spawn SpriteRenderer FT/T/P/F 0.6 0",
                 "spawn BoxCollider2D+FlameJetBeh FT/T/P/F/J 0 0", "call FT/T/P/F/J/triggerBox.GameObject.SetActive false",
                 "set FT/T/P/F/J.Transform.eulerAngles 0,0,-90", "set FT/T/P/F/J.GameObject.layer 11");
             game.Run(Set("FT/T/P/F/J.BoxCollider2D", "isTrigger true", "size 0.5,5"));
-            game.Run(Set("FT/T.FlameThrowerBeh", "flameJet FT/T/P/F/J", "gunPivot FT/T/P", "firePos FT/T/P/F", "LOSmask 1"));
+            game.Run(Set("FT/T.FlameThrowerBeh", "flameJet FT/T/P/F/J", "gunPivot FT/T/P", "firePos FT/T/P/F", "LOSmask 65537"));
             game.Run("set FT/T/P/F/J.FlameJetBeh.triggerBox FT/T/P/F/J", "call FT.GameObject.SetActive true", "frames 2", "move Player 8 0.5", "frames 2");
             Assert.True(Get<Animator>("FT/T").IsTriggerSet("Open"));
             Assert.False(PlayerBeh.PB.Dead);
@@ -134,12 +132,12 @@ namespace MindControl.Tests
         [Fact]
         public void MissileLauncherSeesThePlayerAndFiresAPooledMissileThatExplodes()
         {
-            using Game game = Level(Target);
+            using Game game = Level();
             game.Run(MissilePrefab);
             game.Run("move Player 8 0.5", "spawn SpriteRenderer ML 3 1.5", "call ML.GameObject.SetActive false",
                 "spawn Animator+LineRenderer+MissileLauncherBeh ML/L 0 0", "spawn SpriteRenderer ML/L/P 0 0",
                 "spawn SpriteRenderer ML/L/P/F 0.6 0");
-            game.Run(Set("ML/L.MissileLauncherBeh", "gunPivot ML/L/P", "firePos ML/L/P/F", "laserStartPoint ML/L/P/F", "missilePrefab Pre/M", "LOSmaskTargeting 1", "LOSmaskActual 1", "attackTime 0.5", "attackTimeVar 0"));
+            game.Run(Set("ML/L.MissileLauncherBeh", "gunPivot ML/L/P", "firePos ML/L/P/F", "laserStartPoint ML/L/P/F", "missilePrefab Pre/M", "LOSmaskTargeting 65537", "LOSmaskActual 65537", "attackTime 0.5", "attackTimeVar 0"));
             game.Run("call ML.GameObject.SetActive true", "frames 2");
             Assert.True(Get<Animator>("ML/L").IsTriggerSet("Open"));
             Transform pool = Host.Find("ProjectileParent").transform;

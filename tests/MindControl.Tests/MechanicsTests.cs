@@ -159,7 +159,7 @@ namespace MindControl.Tests
             Assert.False(Get<WallSlimeBeh>("Slime").alive);
             for (int i = 0; i < 2; i++) game.Run("move Player 0 0.5", "frames 30", "drag 0 0.5 -3 0.5", "frames 30");
             Assert.True(Host.Find("Cam/sparks").activeSelf);
-            game.Run("move Player 40 1", "frames 300");
+            game.Run("move Player 40 1", "frames 600");
             Assert.False(Files.Load<bool>(Files.persistentObjs, "slime1" + Files.collectSlimeKilledTag));
             Assert.Equal(1, Files.Load<int>(Files.achievementProgress, Files.slimesKilledTag));
             Assert.Equal(1, Files.Load<int>(Files.achievementProgress, Files.camerasDestTag));
