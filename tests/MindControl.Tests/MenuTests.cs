@@ -70,7 +70,7 @@ namespace MindControl.Tests
             Assert.Same(t1.starSprite, t1.deathStar.sprite);
             Assert.Same(t1.noStarSprite, t1.timeStar.sprite);
             for (int i = 0; i < 400 && !t1.timeText.text.StartsWith("Best"); i++) game.Host.Frames(1); // it alternates with the dev time
-            Assert.Equal("Best: " + Utilities.FormatTime(30.5f), t1.timeText.text);
+            Assert.Equal("Best: 00:30.50", t1.timeText.text);
             Assert.True(Tile(2).LevelLocked);
             Assert.Equal("Locked", Tile(2).subtitleText.text);
             Assert.StartsWith("2/", MenuHUDMan.MHM.earntStarsText.text);
