@@ -90,11 +90,12 @@ namespace MindControl.Tests
         {
             using var game = new Game();
             game.Tutorial();
-            game.Run("spawn CircleCollider2D+FloatingEnergyPowerupBeh Energy 1.5 0.5", "set Energy.CircleCollider2D.isTrigger true",
-                "set Energy.FloatingEnergyPowerupBeh.energyBonus 50",
-                "spawn SpriteRenderer+CircleCollider2D+StarBeh Star 1.5 0.5", "set Star.CircleCollider2D.isTrigger true", "set Star.StarBeh.floatAmp 0", "set Player.PlayerBeh.curEnergy 40", "move Player 0.6 0.5", "frames 30");
+            game.Run("spawn CircleCollider2D+FloatingEnergyPowerupBeh Energy 1.5 8", "set Energy.CircleCollider2D.isTrigger true",
+                "set Energy.FloatingEnergyPowerupBeh.energyBonus 50", "set Player.PlayerBeh.energyRegenRate 0",
+                "move Player 1.5 14", "frames 6", "set Player.PlayerBeh.curEnergy 40", "frames 45");
             Assert.False(Get<FloatingEnergyPowerupBeh>("Energy").State);
-            Assert.True(PlayerBeh.PB.CurEnergy > 90f);
+            Assert.Equal(90f, PlayerBeh.PB.CurEnergy);
+            game.Run("spawn SpriteRenderer+CircleCollider2D+StarBeh Star 1.5 0.5", "set Star.CircleCollider2D.isTrigger true", "set Star.StarBeh.floatAmp 0", "move Player 0.6 0.5", "frames 30");
             Assert.False(Get<StarBeh>("Star").State);
         }
 
