@@ -120,6 +120,7 @@ namespace Play
             if (slash > 0) g.transform.SetParent(Find(name.Substring(0, slash)).transform, false);
             g.transform.localPosition = new Vector3(x, y, 0f);
             foreach (Type type in types) Scenes.FillReferences(g.GetComponent(type) ?? g.AddComponent(type));
+            if (g.GetComponent<FinaleBeh>() is FinaleBeh finale) Scenes.FinaleParts(finale);
             Engine.EndBatch();
             return g;
         }

@@ -49,7 +49,7 @@ namespace Play
             gm.isTutorial = index == Tutorial;
             gm.mainMenuLevelIndex = MainMenu;
             gm.objsToDisableOnStart = new GameObject[0];
-            if (index == Finale) FinaleParts(Host.Spawn(typeof(FinaleBeh), "Finale", 30f, 1f).GetComponent<FinaleBeh>());
+            if (index == Finale) Host.Spawn(typeof(FinaleBeh), "Finale", 30f, 1f);
         }
 
         // The finale's parts as scene 28 holds them: the player's and the aliens' thought bubbles, the aliens' bubble UI,

@@ -236,12 +236,13 @@ namespace MindControl.Tests
             Assert.Equal("levelCompleteTrack", music.clip.name);
             Assert.True(music.isPlaying);
         }
-            [Fact]
+        [Fact]
         public void FinaleRunsThroughItsStepsToTheCreditsAndBackToTheMenu()
         {
             using var game = new Game();
             game.Tutorial();
-            FinaleBeh f = Scenes.FinaleParts(Host.Spawn(typeof(FinaleBeh), "Finale", 5f, 0.5f).GetComponent<FinaleBeh>());
+            game.Run("spawn FinaleBeh Finale 5 0.5");
+            FinaleBeh f = Host.Find("Finale").GetComponent<FinaleBeh>();
             game.Run("frames 2", "call Finale.FinaleBeh.SetState true", "frames 120");
             Assert.False(InputBeh.IB.InputEnabled);
             Assert.Equal(7f, PlayerBeh.PB.transform.position.x, 1);
