@@ -58,5 +58,27 @@ namespace MindControl.Tests
             game.Run("call Startle.AlienStartledTrigger.Load");
             Assert.False(anim.IsTriggerSet("StartledAndFleeSequence"));
         }
+            [Fact]
+        public void PurchaseButtonsInALevelShowTheNotInitialisedBoxOfflineAndLeaveTheGameUnpaidOnline()
+        {
+            using var game = new Game();
+            game.Tutorial();
+            var logged = new System.Collections.Generic.List<string>();
+            Debug.Logged += logged.Add;
+            try
+            {
+                game.Run("call HUD.HUDMan.UnlockFullGamePressed");
+                Assert.True(HUDMan.HM.IAPNotInitialisedBox.activeSelf);
+                game.Run("call HUD.HUDMan.SetDisplayIAPNotInitialisedBox false");
+                InternetReachabilityVerifier.Instance.status = InternetReachabilityVerifier.Status.NetVerified;
+                game.Run("call HUD.HUDMan.UnlockFullGamePressed", "call HUD.HUDMan.RestorePurchasesPressed", "frames 5");
+            }
+            finally { Debug.Logged -= logged.Add; }
+            Assert.False(HUDMan.HM.IAPNotInitialisedBox.activeSelf);
+            Assert.Contains(logged, l => l.StartsWith("[SIS] purchase of mindcontrol_unlockfullgame"));
+            Assert.Contains(logged, l => l.StartsWith("[SIS] restore"));
+            Assert.False(SIS.DBManager.isPurchased("mindcontrol_unlockfullgame"));
+            Assert.False(GameMan.GM.CheckFullGameUnlocked());
+        }
     }
 }
