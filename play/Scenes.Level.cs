@@ -22,13 +22,13 @@ namespace Play
             GameObject marker = new GameObject("StartMarker") { tag = "StartMarker" };
             marker.transform.position = MarkerPosition;
 
-            Manager<OptionsMan>("OptionsManager", "OptionsManager");
-            Manager<AudioMan>("AudioManager", "AudioManager");
-            Manager<ParticleMan>("ParticleManager", "ParticleManager");
+            Manager<OptionsMan>("OptionsManager");
+            Manager<AudioMan>("AudioManager");
+            Manager<ParticleMan>("ParticleManager");
             Hud();
             Player();
 
-            TBEventController tbec = Manager<TBEventController>("TBEventController", "Untagged");
+            TBEventController tbec = Manager<TBEventController>("TBEventController");
             tbec.respawnMessages = new[] { "Back again." };
             tbec.acidDeathMessages = new[] { "That burns!" };
             tbec.fireDeathMessages = new[] { "Too hot!" };
@@ -87,14 +87,6 @@ namespace Play
                 tb.displayTimes = new[] { 1f };
                 return tb;
             }).ToArray();
-        }
-
-        static T Manager<T>(string name, string tag) where T : Component
-        {
-            GameObject g = new GameObject(name) { tag = tag };
-            T c = g.AddComponent<T>();
-            FillReferences(c);
-            return c;
         }
 
         public static GameObject Block(string name, Vector2 position, Vector2 size)

@@ -71,14 +71,6 @@ namespace Play
             new GameObject("MenuCrusher").AddComponent<MenuCrusherBeh>();
         }
 
-        // A manager object, named and tagged as the scripts look it up, its inspector references filled.
-        static T Manager<T>(string name) where T : Component
-        {
-            T c = new GameObject(name) { tag = name }.AddComponent<T>();
-            FillReferences(c);
-            return c;
-        }
-
         static void SetRange(Slider s, float min, float max) { s.minValue = min; s.maxValue = max; }
     }
 }

@@ -72,6 +72,14 @@ namespace Play
             return cam;
         }
 
+        // A manager object, named and tagged as the scripts look it up, its inspector references filled.
+        static T Manager<T>(string name) where T : Component
+        {
+            T c = new GameObject(name) { tag = name }.AddComponent<T>();
+            FillReferences(c);
+            return c;
+        }
+
         public static T Add<T>(GameObject parent, string name) where T : Component
         {
             return Child(parent, name).AddComponent<T>();
