@@ -58,6 +58,7 @@ namespace Play
             if (type == typeof(Sprite)) return new Sprite { name = name };
             if (type == typeof(Material)) return new Material { name = name };
             if (type == typeof(AnimationClip)) return new AnimationClip { name = name };
+            if (type == typeof(PhysicsMaterial2D)) return new PhysicsMaterial2D(name);
             return null;
         }
 

@@ -264,5 +264,19 @@ namespace MindControl.Tests
             game.Run("frames 1200");
             Assert.Equal(Scenes.MainMenu, SceneManager.GetActiveScene().buildIndex);
         }
+
+        [Fact]
+        public void TheLevel25LeaveClipTurnsBothAliensToThrustLeftAndTheFirstLooksLeft()
+        {
+            using var game = new Game();
+            game.Tutorial();
+            game.Run("spawn Animator+AlienAnimationHelper Alien1 6 3", "spawn Animator+AlienAnimationHelper Alien2 8 3", "spawn Lvl25AlienLeaveAnimationHelper Leave 7 3",
+                "set Leave.Lvl25AlienLeaveAnimationHelper.alien1Helper Alien1", "set Leave.Lvl25AlienLeaveAnimationHelper.alien2Helper Alien2",
+                "frames 2", "call Leave.Lvl25AlienLeaveAnimationHelper.SwitchAliensToMoveThrust");
+            Animator a1 = Find("Alien1").GetComponent<Animator>(), a2 = Find("Alien2").GetComponent<Animator>();
+            Assert.True(a1.GetBool("MoveThrust") && a2.GetBool("MoveThrust"));
+            Assert.Equal(new[] { "RotateThrustLeft", "MoveEyeLeft" }, a1.triggerLog);
+            Assert.Equal(new[] { "RotateThrustLeft" }, a2.triggerLog);
+        }
     }
 }

@@ -195,5 +195,79 @@ namespace MindControl.Tests
             game.Run("move Player -10 1", "frames 30");
             Assert.True(PlayerBeh.PB.transform.position.y > 2f);
         }
+
+        [Fact]
+        public void AMagneticBlockPullsThePlayerInAndHoldsItUntilSwitchedOff()
+        {
+            using var game = new Game();
+            game.Tutorial();
+            game.Run("spawn Rigidbody2D+BoxCollider2D+BasicBounceBeh+ParentOnContactBeh+MagneticBlockBeh Mag 6 4", "set Mag.Rigidbody2D.bodyType Kinematic",
+                "set Mag.BoxCollider2D.enabled false", "spawn ParticleSystem Mag/particles/p 0 0", "spawn ParticleSystem Mag/trigger/p 0 0", "spawn ParticleSystem Mag/col/p 0 0",
+                "set Mag/trigger.BoxCollider2D.isTrigger true", "set Mag/trigger.BoxCollider2D.size 5,1", "set Mag/trigger.BoxCollider2D.offset 2.5,0",
+                "frames 2", "move Player 7.1 5", "frames 60");
+            Assert.Same(Host.Find("Mag").transform, PlayerBeh.PB.transform.parent);
+            Assert.Equal(0f, PlayerBeh.PB.Rb.gravityScale);
+            game.Run("call Mag.MagneticBlockBeh.SetState false", "frames 60");
+            Assert.Null(PlayerBeh.PB.transform.parent);
+            Assert.True(PlayerBeh.PB.transform.position.y < 1f);
+        }
+
+        [Fact]
+        public void AFieldDoorHoldsThePlayerUpUntilToggledOff()
+        {
+            using var game = new Game();
+            game.Tutorial();
+            game.Run("spawn FieldDoorBeh Field 2 3", "move Field/otherSource 6 3", "frames 2", "call Field.FieldDoorBeh.SetState true", "move Player 4 6", "frames 90");
+            Assert.True(PlayerBeh.PB.transform.position.y > 3f);
+            game.Run("call Field.FieldDoorBeh.ToggleState", "frames 60");
+            Assert.True(PlayerBeh.PB.transform.position.y < 1f);
+            Assert.False(Get<AudioSource>("Field").isPlaying);
+        }
+
+        [Fact]
+        public void ABlockParentsThePlayerOnContactAndTheSpeedModeratorSpeedsAFarPlatformOnly()
+        {
+            using var game = new Game();
+            game.Tutorial();
+            game.Run("spawn BoxCollider2D+ParentOnContactBeh Block 5 2", "move Player 5 4", "frames 60");
+            Assert.Same(Host.Find("Block").transform, PlayerBeh.PB.transform.parent);
+            game.Run("move Player 9 3", "frames 60");
+            Assert.Null(PlayerBeh.PB.transform.parent);
+            game.Run("spawn SpriteRenderer+WaypointBeh WP0 30 3", "spawn SpriteRenderer+WaypointBeh WP1 35 3", "spawn BoxCollider2D+MovingObjectBeh+MovingObjSpeedModerator Plat 30 3",
+                "set Plat.MovingObjectBeh.waypoints WP0;WP1", "set Plat.MovingObjectBeh.curWaypoint WP0", "frames 30");
+            Assert.Equal(5f, Get<MovingObjectBeh>("Plat").moveSpeed);
+            game.Run("move Player 31 6", "frames 2");
+            Assert.Equal(3f, Get<MovingObjectBeh>("Plat").moveSpeed);
+        }
+
+        [Fact]
+        public void AWallSlimesEyeFollowsThePlayer()
+        {
+            using var game = new Game();
+            game.Tutorial();
+            game.Run("spawn UniqueId+BoxCollider2D+WallSlimeBeh Slime 4 2", "set Slime.UniqueId.uniqueId slime1", "call Slime.GameObject.SetActive false",
+                "spawn WallSlimeEyeBeh Slime/Eye 0 0.3", "call Slime/Eye/wsb.GameObject.SetActive false", "set Slime/Eye.WallSlimeEyeBeh.wsb Slime",
+                "set Slime.WallSlimeBeh.eyes Slime/Eye", "set Slime.WallSlimeBeh.LOSmaskTargeting 65536", "call Slime.GameObject.SetActive true", "frames 90");
+            Transform pupil = Host.Find("Slime/Eye/pupil").transform;
+            Assert.True(pupil.position.x < 3.95f);
+            game.Run("move Player 8 0.5", "frames 90");
+            Assert.True(pupil.position.x > 4.05f);
+        }
+
+        [Fact]
+        public void ADeadBatteryComesBackUnchargedInItsDispenserWhenTheClipFinishes()
+        {
+            using var game = new Game();
+            game.Tutorial();
+            game.Run("spawn SpriteRenderer+BoxCollider2D+PickableBeh+BatteryBeh+BatteryDeathMan Battery 6 0.5", "set Battery.GameObject.tag Pickable",
+                "set Battery.GameObject.layer 9", "spawn SpriteRenderer+BatteryDispenseBeh Disp 8 3", "set Disp.BatteryDispenseBeh.battery Battery",
+                "frames 2", "call Battery.BatteryDeathMan.Death EXPLODE", "frames 30");
+            Animator anim = Host.Find("Disp").GetComponentInChildren<Animator>();
+            Assert.True(anim.GetBool("Dispense"));
+            game.Run("call Disp.BatteryDispenseBeh.FinishesSpawningBattery", "frames 60");
+            Assert.False(anim.GetBool("Dispense"));
+            Assert.True(Get<BatteryBeh>("Battery").State && !Get<BatteryBeh>("Battery").Charged && !Get<PickableBeh>("Battery").Dead);
+            Assert.Equal(new Vector3(8f, 3f, 0f), Host.Find("Battery").transform.position);
+        }
     }
 }
