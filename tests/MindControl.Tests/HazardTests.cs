@@ -180,7 +180,7 @@ namespace MindControl.Tests
             Assert.False(PlayerBeh.PB.Dead);
             game.Run("move Player 2.4 0.5", "frames 3");
             Died(Achievement.DEATH_ELEC);
-            Assert.Equal(Host.Find("Block").transform, Host.Find("Player").transform.parent);
+            Assert.Same(Host.Find("Block").transform, Host.Find("Player").transform.parent);
             game.Run("call Block.ElectricitySoundBeh.SetState false", "call Block.ElectrifiedBlockBeh.SetState false");
             Assert.Equal(0f, Get<AudioSource>("Block").volume);
             Assert.False(Get<BoxCollider2D>("Block").enabled);
@@ -238,11 +238,11 @@ namespace MindControl.Tests
             Assert.Equal("burnedOrbSprite", Get<SpriteRenderer>("Orb").sprite.name);
             game.Run("frames 15");
             Assert.False(Get<BatteryBeh>("Battery").State);
-            Assert.Equal(Host.Find("Disp").transform, Host.Find("Battery").transform.parent);
+            Assert.Same(Host.Find("Disp").transform, Host.Find("Battery").transform.parent);
             Assert.Equal(Host.Find("Disp/batteryDockedTranform").transform.position, Host.Find("Battery").transform.position);
             game.Run("frames 60");
             Assert.False(Get<OrbBeh>("Orb").State);
-            Assert.Equal(Host.Find("ODisp").transform, Host.Find("Orb").transform.parent);
+            Assert.Same(Host.Find("ODisp").transform, Host.Find("Orb").transform.parent);
             Assert.False(PlayerBeh.PB.Dead);
         }
     }

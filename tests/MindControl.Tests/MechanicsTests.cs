@@ -80,7 +80,7 @@ namespace MindControl.Tests
                 "spawn RotatingObjectBeh Rot -5 8", "set Rot.Rigidbody2D.bodyType Kinematic", "move Player 5 4", "frames 60");
             Transform plat = Host.Find("Plat").transform;
             Assert.InRange(plat.position.x, 7f, 10f);
-            Assert.Equal(plat, PlayerBeh.PB.transform.parent);
+            Assert.Same(plat, PlayerBeh.PB.transform.parent);
             Assert.Equal(plat.position.x, PlayerBeh.PB.transform.position.x, 2);
             Assert.InRange(Host.Find("Rot").transform.eulerAngles.z, 250f, 290f);
         }
@@ -108,7 +108,7 @@ namespace MindControl.Tests
                 "set Tube/followSplineBeh.FollowSpline.spline Tube/suckUpSpline", "set Tube/followSplineBeh.FollowSpline.moveObject Tube/moveObjBeh",
                 "set Tube/moveObjBeh.MoveObject.speed 5", "set Tube/suckUpSpline.Spline.points 3,0.5;3,6;10,6", "set Tube.SuckUpPlayerTrigger.releaseTime 3",
                 "frames 10", "move Player 2.9 0.5", "frames 60");
-            Assert.Equal(Host.Find("Tube/followSplineBeh").transform, PlayerBeh.PB.transform.parent);
+            Assert.Same(Host.Find("Tube/followSplineBeh").transform, PlayerBeh.PB.transform.parent);
             Assert.False(InputBeh.IB.InputEnabled);
             return game;
         }
