@@ -8,7 +8,6 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum RuntimePlatform { WindowsPlayer = 2, LinuxPlayer = 13, Android = 11, IPhonePlayer = 8 }
     public enum DeviceType { Unknown, Handheld, Console, Desktop }
 
     public static class Application
@@ -25,13 +24,6 @@ namespace UnityEngine
         }
         public static string dataPath => Directory.GetCurrentDirectory();
         public static bool isPlaying => true;
-        public static bool isEditor => false;
-        public static bool isMobilePlatform => false;
-        public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
-        public static int targetFrameRate { get; set; } = -1;
-        public static string version => "1.0";
-        public static void OpenURL(string url) { Debug.Log("[Application] OpenURL " + url); }
-        public static void Quit() { Debug.Log("[Application] Quit"); }
     }
 
     public static class Screen
@@ -76,14 +68,10 @@ namespace UnityEngine
         static string Get(string key) { return Read().TryGetValue(key, out string v) ? v : null; }
 
         public static bool HasKey(string key) { return Read().ContainsKey(key); }
-        public static void DeleteKey(string key) { Dictionary<string, string> p = Read(); p.Remove(key); Write(p); }
         public static void DeleteAll() { if (File.Exists(FilePath)) File.Delete(FilePath); }
-        public static void Save() { }
         public static void SetInt(string key, int value) { Set(key, value.ToString(CultureInfo.InvariantCulture)); }
         public static void SetFloat(string key, float value) { Set(key, value.ToString("R", CultureInfo.InvariantCulture)); }
-        public static void SetString(string key, string value) { Set(key, value); }
         public static int GetInt(string key, int defaultValue = 0) { string v = Get(key); return int.TryParse(v, NumberStyles.Integer, CultureInfo.InvariantCulture, out int i) ? i : defaultValue; }
         public static float GetFloat(string key, float defaultValue = 0f) { string v = Get(key); return float.TryParse(v, NumberStyles.Float, CultureInfo.InvariantCulture, out float f) ? f : defaultValue; }
-        public static string GetString(string key, string defaultValue = "") { return Get(key) ?? defaultValue; }
     }
 }

@@ -7,8 +7,6 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
     [AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
     public sealed class HeaderAttribute : PropertyAttribute { public readonly string header; public HeaderAttribute(string header) { this.header = header; } }
-    public sealed class RangeAttribute : PropertyAttribute { public RangeAttribute(float min, float max) { } }
-    public sealed class TooltipAttribute : PropertyAttribute { public TooltipAttribute(string tooltip) { } }
     [AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteInEditMode : Attribute { }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
@@ -31,7 +29,6 @@ namespace UnityEngine
 
         public static void SetLayerName(int layer, string name) { layerNames[layer] = name; }
         public static int NameToLayer(string layerName) { return Array.IndexOf(layerNames, layerName); }
-        public static string LayerToName(int layer) { return layerNames[layer] ?? ""; }
         public static int GetMask(params string[] layerNames)
         {
             int mask = 0;

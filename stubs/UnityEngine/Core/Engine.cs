@@ -128,7 +128,6 @@ namespace UnityEngine
             invokes.Add(new InvokeEntry { target = mb, method = method, time = Time.time + time, repeat = repeat });
         }
         internal static void CancelInvoke(MonoBehaviour mb, string method) { invokes.RemoveAll(i => i.target == (object)mb && (method == null || i.method == method)); }
-        internal static bool IsInvoking(MonoBehaviour mb, string method) { return invokes.Any(i => i.target == (object)mb && i.method == method); }
 
         internal static void ScheduleDestroy(Object obj, float delay)
         {
@@ -174,7 +173,6 @@ namespace UnityEngine
         {
             Time.unscaledDeltaTime = dt;
             Time.realtimeSinceStartup += dt;
-            Time.unscaledTime += dt;
             Time.deltaTime = dt * Time.timeScale;
             Time.time += Time.deltaTime;
             Time.frameCount++;

@@ -8,9 +8,7 @@ namespace UnityEngine
 
     public struct Touch
     {
-        public int fingerId;
         public Vector2 position;
-        public Vector2 deltaPosition;
         public TouchPhase phase;
     }
 
@@ -24,7 +22,6 @@ namespace UnityEngine
         public static Vector3 mousePosition { get; set; }
         public static int touchCount => 0;
         public static bool touchSupported => false;
-        public static bool multiTouchEnabled { get; set; }
         public static Touch GetTouch(int index) { throw new System.ArgumentException("Index out of bounds."); }
 
         // Host: presses or releases a mouse button, a key or a virtual button ("Back", "Screenshot"...).
@@ -48,7 +45,6 @@ namespace UnityEngine
         public static bool GetButton(string name) { return held.Contains("button" + name); }
         public static bool GetButtonDown(string name) { return down.Contains("button" + name); }
         public static bool GetButtonUp(string name) { return up.Contains("button" + name); }
-        public static float GetAxis(string name) { return GetAxisRaw(name); }
         public static float GetAxisRaw(string name) { return axes.TryGetValue(name, out float v) ? v : 0f; }
 
         internal static void EndFrame() { down.Clear(); up.Clear(); }

@@ -24,8 +24,6 @@ namespace UnityEngine.SceneManagement
         internal Scene(int index) { this.index = index; }
         public int buildIndex => index;
         public string name => SceneManager.NameOf(index);
-        public bool isLoaded => index == SceneManager.activeIndex;
-        public bool IsValid() { return index >= 0; }
     }
 
     public static class SceneManager
@@ -33,17 +31,13 @@ namespace UnityEngine.SceneManagement
         static readonly SortedDictionary<int, (string name, Action build)> buildList = new SortedDictionary<int, (string, Action)>();
         internal static int activeIndex = -1;
         internal static int loadingIndex = -1;
-        internal static float loadedAt;
         static AsyncOperation pending;
-
-        public static event Action<Scene, LoadSceneMode> sceneLoaded;
 
         // Host: registers a scene of the build list, with the code that builds its objects.
         public static void Register(int index, string name, Action build) { buildList[index] = (name, build); }
 
         internal static string NameOf(int index) { return buildList.TryGetValue(index, out var s) ? s.name : ""; }
         public static int sceneCountInBuildSettings => buildList.Count;
-        public static int sceneCount => 1;
         public static Scene GetActiveScene() { return new Scene(activeIndex); }
 
         static int IndexOf(string name)
@@ -79,17 +73,15 @@ namespace UnityEngine.SceneManagement
             Engine.UnloadScene();
             activeIndex = index;
             loadingIndex = index;
-            loadedAt = Time.time;
             Debug.Log("[scene] loaded " + index + " " + NameOf(index));
             Engine.BeginBatch();
             try { buildList[index].build(); }
             finally { Engine.EndBatch(); }
-            sceneLoaded?.Invoke(new Scene(index), LoadSceneMode.Single);
         }
 
         internal static void Reset()
         {
-            activeIndex = -1; loadingIndex = -1; pending = null; loadedAt = 0f; sceneLoaded = null;
+            activeIndex = -1; loadingIndex = -1; pending = null;
         }
     }
 }
