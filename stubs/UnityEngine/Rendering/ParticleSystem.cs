@@ -33,6 +33,7 @@ namespace UnityEngine
         static readonly List<ParticleSystem> live = new List<ParticleSystem>();
 
         // playOnAwake systems start on the first frame their object is active.
+#pragma warning disable CA2255
         [ModuleInitializer]
         internal static void Hook()
         {
@@ -47,6 +48,7 @@ namespace UnityEngine
                     }
             };
         }
+#pragma warning restore CA2255
 
         public ParticleSystem() { live.Add(this); }
 
