@@ -1,17 +1,12 @@
 // Stand-in for the SIS billing and ads plug-in (Simple IAP System): answers unpaid, buys and restores nothing, shows no ad.
-using System.Collections.Generic;
 using UnityEngine;
 
 namespace SIS
 {
     public static class DBManager
     {
-        static readonly HashSet<string> purchased = new HashSet<string>();
-
-        public static bool isPurchased(string id) { return purchased.Contains(id); }
-
-        // For tests only: nothing in the game, the host, settings or files calls this.
-        public static void SetPurchased(string id, bool value) { if (value) purchased.Add(id); else purchased.Remove(id); }
+        // Nothing is ever bought here.
+        public static bool isPurchased(string id) { return false; }
     }
 
     public class IAPManager
