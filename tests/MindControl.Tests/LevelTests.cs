@@ -128,8 +128,10 @@ namespace MindControl.Tests
             game.Run("call HUD.HUDMan.NextLevelPressed", "frames 300");
             Assert.Equal(Scenes.Tutorial + 1, SceneManager.GetActiveScene().buildIndex);
 
+            Social.ReportedScores.Clear();
             game.Run("move Player 40 1", "frames 300");
             Assert.True(HUDMan.HM.levelCompleteScreen.activeSelf);
+            Assert.Equal(System.Convert.ToInt64(Files.Load<float>(Files.levelDetails, "Level 1" + Files.bestTimeTag) * 1000f), Assert.Single(Social.ReportedScores).Value);
             Assert.Equal(new[] { true, true, true }, GameMan.GM.EarntStars);
             Assert.Equal(Utilities.FormatTime(Files.Load<float>(Files.levelDetails, "Level 1" + Files.bestTimeTag)), HUDMan.HM.levelTimeText.text);
             Assert.Equal("New Best Time", HUDMan.HM.levelTimeHeadingText.text);
