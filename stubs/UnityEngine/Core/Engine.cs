@@ -28,7 +28,6 @@ namespace UnityEngine
 
         class InvokeEntry { public MonoBehaviour target; public string method; public float time, repeat; }
 
-        internal static IEnumerable<GameObject> AllGameObjects() { return objects.Where(g => !g.destroyed).ToArray(); }
         public static IReadOnlyList<GameObject> Objects => objects.Where(g => !g.destroyed).ToList();
 
         internal static void Register(GameObject go) { objects.Add(go); }

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
@@ -11,7 +10,6 @@ namespace UnityEngine
     {
         internal readonly List<Component> components = new List<Component>();
         internal bool dontDestroyOnLoad;
-        internal int sceneIndex;
         bool activeSelfFlag = true;
 
         public string tag = "Untagged";
@@ -21,7 +19,6 @@ namespace UnityEngine
         public GameObject(string name, params Type[] components)
         {
             this.name = name;
-            sceneIndex = SceneManager.loadingIndex;
             AddComponentInternal(typeof(Transform));
             Engine.Register(this);
             foreach (Type t in components) AddComponent(t);
@@ -32,7 +29,6 @@ namespace UnityEngine
         public bool activeSelf => activeSelfFlag;
         public bool activeInHierarchy => activeSelfFlag && !destroyed && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
         public bool isStatic { get; set; }
-        public Scene scene => new Scene(sceneIndex);
 
         public void SetActive(bool value)
         {
@@ -77,7 +73,6 @@ namespace UnityEngine
         public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
         public Component GetComponent(Type type) { return components.FirstOrDefault(c => !c.destroyed && type.IsInstanceOfType(c)); }
         public T[] GetComponents<T>() { return components.Where(c => !c.destroyed && c is T).Cast<T>().ToArray(); }
-        public Component[] GetComponents(Type type) { return components.Where(c => !c.destroyed && type.IsInstanceOfType(c)).ToArray(); }
 
         internal IEnumerable<GameObject> SelfAndDescendants(bool includeInactive)
         {
@@ -89,7 +84,6 @@ namespace UnityEngine
 
         public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
         public T GetComponentInChildren<T>(bool includeInactive) { return GetComponentsInChildren<T>(includeInactive).FirstOrDefault(); }
-        public Component GetComponentInChildren(Type type) { return SelfAndDescendants(false).Select(g => g.GetComponent(type)).FirstOrDefault(c => c != null); }
         public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
         public T[] GetComponentsInChildren<T>(bool includeInactive)
         {
@@ -132,15 +126,15 @@ namespace UnityEngine
 
         public static GameObject Find(string name)
         {
-            return Engine.AllGameObjects().FirstOrDefault(g => g.activeInHierarchy && g.name == name);
+            return Engine.Objects.FirstOrDefault(g => g.activeInHierarchy && g.name == name);
         }
         public static GameObject FindGameObjectWithTag(string tag)
         {
-            return Engine.AllGameObjects().FirstOrDefault(g => g.activeInHierarchy && g.tag == tag);
+            return Engine.Objects.FirstOrDefault(g => g.activeInHierarchy && g.tag == tag);
         }
         public static GameObject[] FindGameObjectsWithTag(string tag)
         {
-            return Engine.AllGameObjects().Where(g => g.activeInHierarchy && g.tag == tag).ToArray();
+            return Engine.Objects.Where(g => g.activeInHierarchy && g.tag == tag).ToArray();
         }
     }
 }

@@ -30,7 +30,6 @@ namespace UnityEngine.SceneManagement
     {
         static readonly SortedDictionary<int, (string name, Action build)> buildList = new SortedDictionary<int, (string, Action)>();
         internal static int activeIndex = -1;
-        internal static int loadingIndex = -1;
         static AsyncOperation pending;
 
         // Host: registers a scene of the build list, with the code that builds its objects.
@@ -72,7 +71,6 @@ namespace UnityEngine.SceneManagement
         {
             Engine.UnloadScene();
             activeIndex = index;
-            loadingIndex = index;
             Debug.Log("[scene] loaded " + index + " " + NameOf(index));
             Engine.BeginBatch();
             try { buildList[index].build(); }
@@ -81,7 +79,7 @@ namespace UnityEngine.SceneManagement
 
         internal static void Reset()
         {
-            activeIndex = -1; loadingIndex = -1; pending = null;
+            activeIndex = -1; pending = null;
         }
     }
 }

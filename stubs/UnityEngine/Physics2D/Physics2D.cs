@@ -28,7 +28,7 @@ namespace UnityEngine
         static List<Collider2D> Colliders()
         {
             List<Collider2D> list = new List<Collider2D>();
-            foreach (GameObject go in Engine.AllGameObjects())
+            foreach (GameObject go in Engine.Objects)
                 if (go.activeInHierarchy)
                     foreach (Component c in go.components) if (c is Collider2D col && col.enabled && !col.destroyed) list.Add(col);
             return list;
@@ -82,7 +82,7 @@ namespace UnityEngine
         {
             List<Rigidbody2D> bodies = new List<Rigidbody2D>();
             List<HingeJoint2D> hinges = new List<HingeJoint2D>();
-            foreach (GameObject go in Engine.AllGameObjects())
+            foreach (GameObject go in Engine.Objects)
                 if (go.activeInHierarchy)
                     foreach (Component c in go.components)
                     {

@@ -19,7 +19,7 @@ namespace UnityEngine
         {
             get
             {
-                foreach (GameObject go in Engine.AllGameObjects())
+                foreach (GameObject go in Engine.Objects)
                     if (go.activeInHierarchy && go.CompareTag("MainCamera"))
                         foreach (Camera c in go.GetComponents<Camera>()) if (c.enabled) return c;
                 return null;

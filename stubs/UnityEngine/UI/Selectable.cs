@@ -33,7 +33,7 @@ namespace UnityEngine.UI
         public bool allowSwitchOff;
         internal void TurnOthersOff(Toggle keep)
         {
-            foreach (GameObject go in Engine.AllGameObjects())
+            foreach (GameObject go in Engine.Objects)
                 foreach (Component c in go.components) if (c is Toggle t && t != keep && t.group == this) t.isOn = false;
         }
     }
