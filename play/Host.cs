@@ -173,7 +173,7 @@ namespace Play
             return result;
         }
 
-        // Values as typed: numbers, bools, strings, x,y[,z] vectors, enums, objects by name, arrays split by ';'.
+        // Values as typed: numbers, bools, strings, x,y[,z] vectors, r,g,b[,a] colours, enums, objects by name, arrays split by ';'.
         public static object Parse(string s, Type type)
         {
             if (type == typeof(string)) return s;
@@ -187,6 +187,11 @@ namespace Play
                 float[] v = s.Split(',').Select(F).ToArray();
                 Vector3 r = new Vector3(v[0], v[1], v.Length > 2 ? v[2] : 0f);
                 return type == typeof(Vector2) ? (object)(Vector2)r : r;
+            }
+            if (type == typeof(Color))
+            {
+                float[] c = s.Split(',').Select(F).ToArray();
+                return new Color(c[0], c[1], c[2], c.Length > 3 ? c[3] : 1f);
             }
             if (type == typeof(LayerMask)) return (LayerMask)int.Parse(s, Inv);
             if (type.IsArray)

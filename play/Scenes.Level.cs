@@ -19,16 +19,20 @@ namespace Play
             new GameObject("ProjectileParent") { tag = "ProjectileParent" };
             Block("Ground", new Vector2(0f, -1f), new Vector2(200f, 2f));
 
+            // The tutorial has no starting portal: its player begins at the StartMarker, where the levels hold their portal.
+            Vector2 start = index == Tutorial ? StartPosition : MarkerPosition;
             GameObject marker = new GameObject("StartMarker") { tag = "StartMarker" };
-            marker.transform.position = MarkerPosition;
+            marker.transform.position = start;
 
             Manager<OptionsMan>("OptionsManager");
             Manager<AudioMan>("AudioManager");
-            Manager<ParticleMan>("ParticleManager");
+            // Effect prefabs live outside the scene: not among the manager's children, which DestroyChildren clears at each respawn.
+            foreach (Transform prefab in Manager<ParticleMan>("ParticleManager").transform.Cast<Transform>().ToArray()) prefab.SetParent(null);
             Hud();
-            Player();
+            Player(start);
 
             TBEventController tbec = Manager<TBEventController>("TBEventController");
+            tbec.tb = Part<ThoughtBubbleTrigger>(tbec, "tb");
             tbec.respawnMessages = new[] { "Back again." };
             tbec.acidDeathMessages = new[] { "That burns!" };
             tbec.fireDeathMessages = new[] { "Too hot!" };
@@ -42,7 +46,7 @@ namespace Play
             checkpoint.transform.position = CheckpointPosition;
             FillReferences(checkpoint.AddComponent<CheckpointBeh>());
 
-            gm.startingPortal = Portal("StartPortal", StartPosition);
+            if (index != Tutorial) gm.startingPortal = Portal("StartPortal", StartPosition);
             Portal("ExitPortal", ExitPosition);
 
             FillReferences(gm);
@@ -60,6 +64,12 @@ namespace Play
             if (f.GetComponent<Animator>() == null) f.gameObject.AddComponent<Animator>();
             f.playerAnimBeh = player.GetComponent<PlayerAnimationBeh>();
             f.playerAnim = player.GetComponent<Animator>();
+            f.parallaxEffect = Part<Parallaxing>(f, "parallaxEffect");
+            f.reactorSwitch = Part<SwitchBeh>(f, "reactorSwitch");
+            f.alienCP1 = Part<AlienBeh>(f, "alienCP1");
+            f.alienCP2 = Part<AlienBeh>(f, "alienCP2");
+            f.mainAlien1 = Part<AlienBeh>(f, "mainAlien1");
+            f.mainAlien2 = Part<AlienBeh>(f, "mainAlien2");
             f.playerTBs = Bubbles(f, "PlayerTB", 7, "What was that alarm?");
             f.mainAlien1TBs = Bubbles(f, "Alien1TB", 6, "The specimen has escaped!");
             f.mainAlien2TBs = Bubbles(f, "Alien2TB", 5, "Freeze it!");
@@ -110,10 +120,10 @@ namespace Play
             return portal;
         }
 
-        static void Player()
+        static void Player(Vector2 start)
         {
             GameObject p = new GameObject("Player") { tag = "Player", layer = LayerMask.NameToLayer("Player") };
-            p.transform.position = MarkerPosition;
+            p.transform.position = start;
             p.AddComponent<Rigidbody2D>();
             p.AddComponent<CircleCollider2D>().radius = 0.5f;
             p.AddComponent<Animator>();
@@ -159,20 +169,23 @@ namespace Play
             hud.levelCompleteStars = new[] { Add<UnityEngine.UI.Image>(hud.gameObject, "Star1"), Add<UnityEngine.UI.Image>(hud.gameObject, "Star2"), Add<UnityEngine.UI.Image>(hud.gameObject, "Star3") };
             hud.levelReqOverlayStars = new[] { Add<UnityEngine.UI.Image>(hud.gameObject, "ReqStar1"), Add<UnityEngine.UI.Image>(hud.gameObject, "ReqStar2"), Add<UnityEngine.UI.Image>(hud.gameObject, "ReqStar3") };
             hud.pauseAnim.gameObject.AddComponent<PauseMenuHelper>();
-            TutorialController tc = hud.tuteCon;
+            TutorialController tc = hud.tuteCon = Part<TutorialController>(hud, "tuteCon");
             tc.tutePanels = new[] { "TuteFling", "TuteEnergy", "TuteCheckpoint" }.Select(n => Add<CanvasGroup>(tc.gameObject, n).gameObject).ToArray();
             tc.tuteStateNames = tc.tutePanels.Select(t => t.name).ToArray();
             tc.tuteTextArr = new[] { "Drag anywhere to fling.NEWLINEThe longer the drag, the harder the fling.", "Each fling uses energy.NEWLINEIt refills when you land.", "Touch a checkpoint to restart there." };
             tc.tuteTextPanelSizes = new[] { 400f, 400f, 400f };
             tc.fadeIncr = 2f;
-            hud.creditsParent = Add<RectTransform>(hud.creditPanel, "Credits");
+            // The credits lie outside the credit panel, which starts inactive: DisplayCredits collects them before it shows the panel.
+            hud.creditsParent = Add<RectTransform>(hud.gameObject, "Credits");
             foreach (string credit in new[] { "Mind Control", "Design and code", "Thanks for playing" })
             {
                 GameObject c = Child(hud.creditsParent.gameObject, credit);
                 c.AddComponent<RectTransform>();
-                c.AddComponent<CanvasGroup>();
+                c.AddComponent<CanvasGroup>().alpha = 0f;
                 c.AddComponent<CreditTextBeh>().displayTime = 1f;
             }
+            foreach (GameObject box in new[] { hud.IAPNotInitialisedBox, hud.ThanksForBuyingBox, hud.authenticationFailureBox }) box.SetActive(false);
+            OptionRanges(hud.sensitivitySlider, hud.thoughtBubbleSpeedSlider);
             hud.energyBarLeft.material = hud.energyBarMat;
             hud.energyBarRight.material = hud.energyBarMat;
         }

@@ -40,10 +40,7 @@ namespace Play
                 FillReferences(tile);
                 hud.levelPanels[i] = tile;
             }
-            SetRange(hud.masterVolSlider, 0f, 1f);
-            SetRange(hud.musicVolSlider, 0f, 1f);
-            SetRange(hud.sensitivitySlider, 0.5f, 2f);
-            SetRange(hud.thoughtBubbleSpeedSlider, 0.5f, 2f);
+            OptionRanges(hud.sensitivitySlider, hud.thoughtBubbleSpeedSlider);
 
             Manager<OptionsMan>("OptionsManager");
             Manager<AudioMan>("AudioManager");
@@ -71,6 +68,11 @@ namespace Play
             new GameObject("MenuCrusher").AddComponent<MenuCrusherBeh>();
         }
 
-        static void SetRange(Slider s, float min, float max) { s.minValue = min; s.maxValue = max; }
+        // The options' sliders, in the menu and in a level: volumes keep 0–1, sensitivity and thought-bubble speed take 0.5–2.
+        static void OptionRanges(Slider sensitivity, Slider thoughtBubbleSpeed)
+        {
+            sensitivity.minValue = thoughtBubbleSpeed.minValue = 0.5f;
+            sensitivity.maxValue = thoughtBubbleSpeed.maxValue = 2f;
+        }
     }
 }

@@ -29,8 +29,9 @@ namespace Play
             SceneManager.Register(Finale, "Finale", () => BuildLevel(Finale));
         }
 
-        // Each empty inspector reference of the component gets a placeholder child of that type.
-        public static void FillReferences(Component c, int depth = 2)
+        // Each empty inspector reference to an engine part gets a placeholder child of that type; a reference to one of the
+        // game's own behaviours stays empty (null), as in Unity, until the scene or `set` gives it.
+        public static void FillReferences(Component c)
         {
             foreach (FieldInfo f in c.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
             {
@@ -40,15 +41,21 @@ namespace Play
                 if (f.GetCustomAttribute<HideInInspector>() != null || f.GetValue(c) as UnityEngine.Object) continue;
                 if (f.FieldType == typeof(GameObject)) f.SetValue(c, Placeholder(c.gameObject, f.Name));
                 else if (f.FieldType == typeof(Transform)) f.SetValue(c, Placeholder(c.gameObject, f.Name).transform);
-                else if (typeof(Component).IsAssignableFrom(f.FieldType) && !f.FieldType.IsAbstract)
+                else if (typeof(Component).IsAssignableFrom(f.FieldType) && !f.FieldType.IsAbstract && f.FieldType.Assembly != typeof(GameMan).Assembly)
                 {
                     GameObject g = Placeholder(c.gameObject, f.Name);
-                    Component placeholder = g.GetComponent(f.FieldType) ?? g.AddComponent(f.FieldType);
-                    f.SetValue(c, placeholder);
-                    if (depth > 0 && f.FieldType.Assembly == typeof(GameMan).Assembly) FillReferences(placeholder, depth - 1);
+                    f.SetValue(c, g.GetComponent(f.FieldType) ?? g.AddComponent(f.FieldType));
                 }
                 else if (Asset(f.FieldType, f.Name) is UnityEngine.Object asset) f.SetValue(c, asset);
             }
+        }
+
+        // One of the game's own behaviours that a scene holds for another: a placeholder child of the owner, its references filled.
+        public static T Part<T>(Component owner, string name) where T : Component
+        {
+            T c = Placeholder(owner.gameObject, name).AddComponent<T>();
+            FillReferences(c);
+            return c;
         }
 
         // Blank art and silent sound for an asset reference.

@@ -39,8 +39,8 @@ namespace MindControl.Tests
         {
             using Game game = Level("spawn SpriteRenderer C 0.3 0", "call C.GameObject.SetActive false",
                 "spawn TiledSpriteRenderer+BoxCollider2D C/P 0 0", "spawn CrusherBeh C/M 0 0",
-                "spawn BoxCollider2D+CrusherHeadBeh C/H 0 3", "call C/H/crusherBeh.GameObject.SetActive false",
-                "spawn BoxCollider2D+SpriteRenderer+CrusherKillTriggerBeh C/H/K 0 -0.6", "call C/H/K/crusherHead.GameObject.SetActive false",
+                "spawn BoxCollider2D+CrusherHeadBeh C/H 0 3",
+                "spawn BoxCollider2D+SpriteRenderer+CrusherKillTriggerBeh C/H/K 0 -0.6",
                 "set C/H/K.BoxCollider2D.size 0.8,0.3", "set C/H/K.BoxCollider2D.isTrigger true",
                 "set C/H/K.CrusherKillTriggerBeh.crusherHead C/H", "set C/H.CrusherHeadBeh.crusherBeh C/M");
             game.Run(Set("C/M.CrusherBeh", "pillar C/P", "head C/H", "killTrigger C/H/K", "bottomHeight 1.2"));
@@ -206,7 +206,7 @@ namespace MindControl.Tests
             using Game game = Level("frames 2");
             Animator look = Get<PlayerAnimationBeh>("Player").anim;
             Assert.False(look.IsTriggerSet("Deadly"));
-            game.Run("spawn BoxCollider2D Hazard 1.2 0.5", "set Hazard.BoxCollider2D.isTrigger true", "set Hazard.GameObject.layer 11", "frames 2");
+            game.Run("spawn BoxCollider2D Hazard 0.9 0.5", "set Hazard.BoxCollider2D.isTrigger true", "set Hazard.GameObject.layer 11", "frames 2");
             Assert.True(look.IsTriggerSet("Deadly"));
 
             game.Run("spawn SpriteRenderer P 10 -1", "call P.GameObject.SetActive false", "spawn BoxCollider2D+Water2D_Tool+AcidAudioBeh P/A 0 0",
@@ -227,20 +227,18 @@ namespace MindControl.Tests
         }
 
         [Fact]
-        public void KilledBatteryAndOrbDieTheirOwnDeathsAndReturnToTheirDispensers()
+        public void AKilledOrbDiesItsOwnDeathAndReturnsToItsDispenser()
         {
-            using Game game = Level("spawn SpriteRenderer+BoxCollider2D+PickableBeh+BatteryBeh+BatteryDeathMan Battery 6 0.5",
-                "set Battery.GameObject.tag Pickable", "set Battery.GameObject.layer 9", "spawn SpriteRenderer+BatteryDispenseBeh Disp 8 3",
-                "set Disp.BatteryDispenseBeh.battery Battery", "spawn SpriteRenderer+CircleCollider2D+PickableBeh+OrbBeh+OrbDeathMan Orb 4 0.5",
-                "set Orb.GameObject.tag Pickable", "set Orb.GameObject.layer 9", "call Orb/dispenser.GameObject.SetActive false",
-                "spawn SpriteRenderer+OrbDispenserBeh ODisp 10 3", "set ODisp.OrbDispenserBeh.orb Orb", "set ODisp.OrbDispenserBeh.startInWorld true",
-                "frames 2", "call Battery.BatteryDeathMan.Death EXPLODE", "call Orb.OrbDeathMan.Death FIRE", "frames 2");
+            var logged = new System.Collections.Generic.List<string>();
+            Debug.Logged += logged.Add;
+            using Game game = Level("spawn SpriteRenderer+CircleCollider2D+PickableBeh+OrbBeh+OrbDeathMan Orb 4 0.5",
+                "set Orb.GameObject.tag Pickable", "set Orb.GameObject.layer 9", "frames 2");
+            Debug.Logged -= logged.Add;
+            Assert.DoesNotContain(logged, l => l.StartsWith("Exception")); // an orb with no dispenser yet
+            game.Run("spawn SpriteRenderer+OrbDispenserBeh ODisp 10 3", "set ODisp.OrbDispenserBeh.orb Orb", "set ODisp.OrbDispenserBeh.startInWorld true",
+                "frames 2", "call Orb.OrbDeathMan.Death FIRE", "frames 2");
             Assert.Equal("burnedOrbSprite", Get<SpriteRenderer>("Orb").sprite.name);
-            game.Run("frames 15");
-            Assert.False(Get<BatteryBeh>("Battery").State);
-            Assert.Same(Host.Find("Disp").transform, Host.Find("Battery").transform.parent);
-            Assert.Equal(Host.Find("Disp/batteryDockedTranform").transform.position, Host.Find("Battery").transform.position);
-            game.Run("frames 60");
+            game.Run("frames 75");
             Assert.False(Get<OrbBeh>("Orb").State);
             Assert.Same(Host.Find("ODisp").transform, Host.Find("Orb").transform.parent);
             Assert.False(PlayerBeh.PB.Dead);

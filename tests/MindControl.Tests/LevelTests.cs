@@ -10,21 +10,19 @@ namespace MindControl.Tests
         static GameObject Find(string name) { return Host.Find(name); }
 
         [Fact]
-        public void LevelStartsBehindTheLoadingScreenThenThePlayerLeavesThePortalWithHudAndTimer()
+        public void LevelStartsBehindTheLoadingScreenThenTheTutorialPlayerStartsAtItsMarkerWithHudAndNoTimer()
         {
             using var game = new Game();
             game.Tutorial(20);
             Assert.Equal(1f, HUDMan.HM.loadingScreen.alpha);
             Assert.False(InputBeh.IB.InputEnabled);
-            Assert.Equal(0f, GameMan.GM.GetLevelTime());
+            Assert.False(HUDMan.HM.ThanksForBuyingBox.activeSelf || HUDMan.HM.authenticationFailureBox.activeSelf);
             game.Run("frames 300");
             Assert.Equal(0f, HUDMan.HM.loadingScreen.alpha);
             Assert.Equal(1f, HUDMan.HM.gameHudCanvasGroup.alpha);
             Assert.True(InputBeh.IB.InputEnabled);
-            Assert.Equal(Vector3.one, PlayerBeh.PB.transform.localScale);
-            Assert.InRange(PlayerBeh.PB.transform.position.x, 0f, 1f);
-            Assert.True(GameMan.GM.GetLevelTime() > 0f);
-            Assert.NotEqual(Utilities.FormatTime(0f), HUDMan.HM.time.text);
+            Assert.Equal(Find("StartMarker").transform.position.x, PlayerBeh.PB.transform.position.x, 1);
+            Assert.False(HUDMan.HM.time.enabled);
         }
 
         [Fact]
@@ -33,7 +31,7 @@ namespace MindControl.Tests
             using var game = new Game();
             game.Tutorial(5);
             game.Run("set GameManager.GameMan.hasIntroAnimation true", "set GameManager.GameMan.introAnimationName IntroAnimationTutorial",
-                "set GameManager.GameMan.startingPortal null", "frames 100");
+                "frames 100");
             Assert.True(HUDMan.HM.skipButton.activeSelf);
             Assert.False(InputBeh.IB.InputEnabled);
             game.Run("call HUD.HUDMan.SkipIntro", "frames 200");
@@ -41,7 +39,7 @@ namespace MindControl.Tests
             Assert.True(InputBeh.IB.InputEnabled);
             Assert.True(HUDMan.HM.tuteCon.ShowingTutorial);
             Assert.True(GameMan.GM.GetLevelTime() > 0f);
-            Assert.Equal(Scenes.MarkerPosition.x, PlayerBeh.PB.transform.position.x, 1);
+            Assert.Equal(Find("StartMarker").transform.position.x, PlayerBeh.PB.transform.position.x, 1);
         }
 
         [Fact]
@@ -114,6 +112,7 @@ namespace MindControl.Tests
             Assert.False(PlayerBeh.PB.Dead);
             Assert.Equal(2, Files.Load<int>(Files.achievementProgress, Files.timesDiedTag));
             Assert.InRange(PlayerBeh.PB.transform.position.x, 14f, 16f);
+            Assert.True(ParticleMan.PM.hit, "the effect prefabs outlive the respawn");
         }
 
         [Fact]
@@ -127,6 +126,9 @@ namespace MindControl.Tests
             Assert.False(Files.Load<bool>(Files.levelDetails, "Level 1" + Files.lockedTag));
             game.Run("call HUD.HUDMan.NextLevelPressed", "frames 300");
             Assert.Equal(Scenes.Tutorial + 1, SceneManager.GetActiveScene().buildIndex);
+            Assert.Equal(Vector3.one, PlayerBeh.PB.transform.localScale); // out of the starting portal, the timer running
+            Assert.InRange(PlayerBeh.PB.transform.position.x, 0f, 1f);
+            Assert.True(InputBeh.IB.InputEnabled && GameMan.GM.GetLevelTime() > 0f);
 
             Social.ReportedScores.Clear();
             game.Run("move Player 40 1", "frames 300");
@@ -145,7 +147,6 @@ namespace MindControl.Tests
             using var game = new Game();
             game.Tutorial();
             TutorialController tc = HUDMan.HM.tuteCon;
-            game.Run("call HUD.HUDMan.CheckTutorial");
             Assert.True(tc.ShowingTutorial);
             Assert.StartsWith("Drag anywhere to fling.\n", tc.tuteText.text);
             game.Run("call HUD.HUDMan.TutorialTriggerEntered 1", "frames 120");
@@ -162,7 +163,7 @@ namespace MindControl.Tests
         {
             using var game = new Game();
             game.Tutorial();
-            game.Run("spawn ThoughtBubbleTrigger+BoxCollider2D TB 5 1", "set TB.BoxCollider2D.isTrigger true", "set TB.BoxCollider2D.size 2,4",
+            game.Run("call HUD/tuteCon.TutorialController.ClosePromptPressed", "frames 120", "spawn ThoughtBubbleTrigger+BoxCollider2D TB 5 1", "set TB.BoxCollider2D.isTrigger true", "set TB.BoxCollider2D.size 2,4",
                 "set TB.ThoughtBubbleTrigger.messages Where am I?;What is this place?", "set TB.ThoughtBubbleTrigger.displayTimes 1;1",
                 "set TB.ThoughtBubbleTrigger.disableInputForDisplayTime true", "set TB.ThoughtBubbleTrigger.inputDisableTime 1",
                 "spawn ThoughtBubbleCloseTrigger+BoxCollider2D Close 10 1", "set Close.BoxCollider2D.isTrigger true", "move Player 5 1", "frames 5");
@@ -243,9 +244,9 @@ namespace MindControl.Tests
         {
             using var game = new Game();
             game.Tutorial();
-            game.Run("spawn FinaleBeh Finale 5 0.5");
+            game.Run("call HUD/tuteCon.TutorialController.ClosePromptPressed", "frames 120", "spawn FinaleBeh Finale 5 0.5");
             FinaleBeh f = Host.Find("Finale").GetComponent<FinaleBeh>();
-            game.Run("frames 2", "call Finale.FinaleBeh.SetState true", "frames 120");
+            game.Run("frames 2", "call Finale.FinaleBeh.SetState true", "frames 150");
             Assert.False(InputBeh.IB.InputEnabled);
             Assert.Equal(7f, PlayerBeh.PB.transform.position.x, 1);
             Assert.Contains(HUDMan.HM.tbTexts, t => t.text == "What was that alarm? (0)");
@@ -261,9 +262,15 @@ namespace MindControl.Tests
             Assert.Equal("Freeze it! (2)", f.mainAlien2.tbTexts[0].text);
             game.Run("call Finale/Outro.OutroAnimationHelper.OutroTB", "frames 60");
             Assert.Equal(1f, f.outroTBCanvasGroup.alpha);
-            game.Run("call Finale.FinaleBeh.AliensPart4", "frames 2400");
-            Assert.True(HUDMan.HM.creditPanel.activeSelf);
-            game.Run("frames 1200");
+            CanvasGroup[] credits = HUDMan.HM.creditsParent.GetComponentsInChildren<CanvasGroup>();
+            float[] shown = new float[credits.Length];
+            game.Run("call Finale.FinaleBeh.AliensPart4");
+            for (int i = 0; i < 3600 && SceneManager.GetActiveScene().buildIndex != Scenes.MainMenu; i++)
+            {
+                game.Run("frames 1");
+                for (int c = 0; c < credits.Length; c++) shown[c] = Mathf.Max(shown[c], credits[c].alpha);
+            }
+            Assert.Equal(new[] { 1f, 1f, 1f }, shown);
             Assert.Equal(Scenes.MainMenu, SceneManager.GetActiveScene().buildIndex);
         }
 

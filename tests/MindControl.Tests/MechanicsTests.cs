@@ -14,10 +14,15 @@ namespace MindControl.Tests
         {
             using var game = new Game();
             game.Tutorial();
-            game.Run("spawn Animator+BoxCollider2D+ButtonBeh Button -2 0.5", "spawn DoorBeh Door 5 0.5", "set Button.ButtonBeh.targets Door",
-                "frames 60", "drag 0.3 0.5 -3 0.5", "frames 60");
-            Assert.True(Get<ButtonBeh>("Button").State);
+            game.Run("spawn SpriteRenderer Panel 0 0", "call Panel.GameObject.SetActive false", "spawn Animator+BoxCollider2D+ButtonBeh Panel/Button -2 0.5",
+                "spawn SpriteRenderer+PowerLineBeh Panel/Lines 1 3", "set Panel/Lines.PowerLineBeh.onColor 0,1,0", "set Panel/Lines.PowerLineBeh.offColor 1,0,0,0.5",
+                "spawn DoorBeh Door 5 0.5", "set Panel/Button.ButtonBeh.targets Door", "set Panel/Button.ButtonBeh.powerLines Panel/Lines",
+                "call Panel.GameObject.SetActive true", "frames 60");
+            Assert.Equal(new Color(1f, 0f, 0f, 0.5f), Get<SpriteRenderer>("Panel/Lines").color);
+            game.Run("drag 0.3 0.5 -3 0.5", "frames 60");
+            Assert.True(Get<ButtonBeh>("Panel/Button").State);
             Assert.Equal("DoorOpen", Get<Animator>("Door/door").triggerLog.Last());
+            Assert.Equal(Color.green, Get<SpriteRenderer>("Panel/Lines").color);
         }
 
         [Fact]
@@ -53,7 +58,7 @@ namespace MindControl.Tests
             game.Tutorial();
             foreach (string t in new[] { "TeleA 3 0.5", "TeleB 20 3" }) game.Run("spawn CircleCollider2D+TeleporterBeh " + t);
             foreach (string t in new[] { "TeleA", "TeleB" })
-                game.Run($"call {t}/trigger.GameObject.SetActive false", $"call {t}/otherTele.GameObject.SetActive false",
+                game.Run($"call {t}/trigger.GameObject.SetActive false",
                     $"set {t}.TeleporterBeh.trigger {t}", $"set {t}.CircleCollider2D.isTrigger true", $"call {t}.TeleporterBeh.SetState true");
             game.Run("set TeleA.TeleporterBeh.otherTele TeleB", "set TeleB.TeleporterBeh.otherTele TeleA", "frames 60", "drag 0.3 0.5 3 0.5", "frames 20");
             Assert.True(PlayerBeh.PB.transform.position.x > 19f);
@@ -146,6 +151,12 @@ namespace MindControl.Tests
             game.Run("move Player -3 4", "frames 60");
             Assert.True(Get<TractorBeamBeh>("Beam").Reversed);
             game.Run("move Player 3 5", "frames 60");
+            Assert.True(PlayerBeh.PB.Rb.velocity.y < -0.5f);
+
+            game.Run("spawn SpriteRenderer Lone 12 0", "call Lone.GameObject.SetActive false", "spawn Rigidbody2D+TractorBeamBeh Lone/Beam 0 0",
+                "set Lone/Beam.Rigidbody2D.bodyType Kinematic", "set Lone/Beam.TractorBeamBeh.startReversed true", "move Lone/Beam/destTractor 12 8",
+                "call Lone.GameObject.SetActive true", "frames 5", "move Player 12 5", "frames 60");
+            Assert.True(Get<TractorBeamBeh>("Lone/Beam").Reversed); // a beam with no switch is always on, in its starting direction
             Assert.True(PlayerBeh.PB.Rb.velocity.y < -0.5f);
         }
 
@@ -246,7 +257,7 @@ namespace MindControl.Tests
             using var game = new Game();
             game.Tutorial();
             game.Run("spawn UniqueId+BoxCollider2D+WallSlimeBeh Slime 4 2", "set Slime.UniqueId.uniqueId slime1", "call Slime.GameObject.SetActive false",
-                "spawn WallSlimeEyeBeh Slime/Eye 0 0.3", "call Slime/Eye/wsb.GameObject.SetActive false", "set Slime/Eye.WallSlimeEyeBeh.wsb Slime",
+                "spawn WallSlimeEyeBeh Slime/Eye 0 0.3", "set Slime/Eye.WallSlimeEyeBeh.wsb Slime",
                 "set Slime.WallSlimeBeh.eyes Slime/Eye", "set Slime.WallSlimeBeh.LOSmaskTargeting 65536", "call Slime.GameObject.SetActive true", "frames 90");
             Transform pupil = Host.Find("Slime/Eye/pupil").transform;
             Assert.True(pupil.position.x < 3.95f);

@@ -122,6 +122,8 @@ namespace MindControl.Tests
             Assert.Equal(0.3f, OptionsMan.OM.masterVol);
             Assert.Equal(1.75f, MenuHUDMan.MHM.sensitivitySlider.value);
             Assert.Equal(1.75f, PlayerPrefs.GetFloat("Sensitivity"));
+            game.Run("call Tile0.LevelPanelBeh.ButtonPressed", "frames 60");
+            Assert.Equal(1.75f, HUDMan.HM.sensitivitySlider.value);
         }
 
         [Fact]

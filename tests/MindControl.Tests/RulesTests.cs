@@ -67,6 +67,7 @@ namespace MindControl.Tests
             Debug.Logged += logged.Add;
             try
             {
+                Assert.False(HUDMan.HM.IAPNotInitialisedBox.activeSelf);
                 game.Run("call HUD.HUDMan.UnlockFullGamePressed");
                 Assert.True(HUDMan.HM.IAPNotInitialisedBox.activeSelf);
                 game.Run("call HUD.HUDMan.SetDisplayIAPNotInitialisedBox false");
