@@ -187,7 +187,25 @@ namespace MindControl.Tests
             game.Run("move Player 40 1", "frames 200", "call HUD.HUDMan.NextLevelPressed", "frames 300", "call Player.PlayerDeathMan.Death FIRE", "frames 5");
             Assert.Contains(HUDMan.HM.tbTexts, t => t.text == "Too hot!");
         }
-            [Fact]
+        [Fact]
+        public void ADeathUnderABubbleThatHoldsInputLeavesInputOffUntilTheRespawnGivesItBack()
+        {
+            using var game = new Game();
+            game.Tutorial();
+            game.Run("call HUD/tuteCon.TutorialController.ClosePromptPressed", "frames 120", "move Player 15 1", "frames 30",
+                "spawn ThoughtBubbleTrigger+BoxCollider2D TB 18 1", "set TB.BoxCollider2D.isTrigger true", "set TB.ThoughtBubbleTrigger.messages One;Two",
+                "set TB.ThoughtBubbleTrigger.displayTimes 3;3", "set TB.ThoughtBubbleTrigger.disableInputForDisplayTime true", "move Player 18 1", "frames 5",
+                "spawn CircleCollider2D+MineBeh Mine 18.6 0.6", "set Mine.CircleCollider2D.isTrigger true", "set Mine.MineBeh.floatAmp 0", "frames 10");
+            Assert.True(PlayerBeh.PB.Dead);
+            Assert.False(InputBeh.IB.InputEnabled);
+            game.Run("drag 18 1 18 4");
+            Assert.Equal(100f, PlayerBeh.PB.CurEnergy);
+            game.Run("frames 60");
+            Assert.False(PlayerBeh.PB.Dead);
+            Assert.True(InputBeh.IB.InputEnabled);
+        }
+
+        [Fact]
         public void HoldingTheMouseOnAPickableCarriesItAndReleasingDropsIt()
         {
             using var game = new Game();

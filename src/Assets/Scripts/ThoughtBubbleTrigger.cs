@@ -40,7 +40,7 @@ public class ThoughtBubbleTrigger : MonoBehaviour {
     private bool triggered;
     private bool saved;
     private bool savedTriggered;
-    private bool disabledInput;
+    private bool releaseInput;
     private IEnumerator hideCo;
 
     //Hand this thought bubble to the HUD, which shows its messages
@@ -87,22 +87,27 @@ public class ThoughtBubbleTrigger : MonoBehaviour {
         }
     }
 
-    //Disable the player's input while the message shows (no time: leave input alone)
+    //Disable the player's input while the message shows (no time: leave input alone).
+    //The hold runs on InputBeh, so whatever else takes or gives input (a death, the tube, a respawn, another hold) ends it.
     public void CheckDisableInput(float time) {
         if (time > 0f) {
-            InputBeh.IB.DisableInputForTime (time);
-            disabledInput = true;
+            InputBeh.IB.SetInputEnabled (false);
+            releaseInput = false;
+            InputBeh.IB.StartCoroutine (HoldInput (time));
         }
     }
 
-    //Give input back when the message this trigger disabled input for is hidden
-    public void CheckCancelInputDisabled() {
-        if (disabledInput) {
-            disabledInput = false;
-            if (!InputBeh.IB.InputEnabled) {
-                InputBeh.IB.SetInputEnabled (true);
-            }
+    IEnumerator HoldInput(float time) {
+        float endTime = Time.time + time;
+        while (Time.time < endTime && !releaseInput) {
+            yield return null;
         }
+        InputBeh.IB.SetInputEnabled (true);
+    }
+
+    //Give input back when the message is hidden, if this trigger's hold still stands
+    public void CheckCancelInputDisabled() {
+        releaseInput = true;
     }
 
     //Called by GameMan on reaching a checkpoint and on restarting from it
