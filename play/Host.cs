@@ -45,6 +45,7 @@ namespace Play
                 case "click": Drag(F(w[1]), F(w[2]), F(w[1]), F(w[2])); break;
                 case "button": Press(p => Input.SetButton(w[1], p)); break;
                 case "key": Press(p => Input.SetKey((KeyCode)Enum.Parse(typeof(KeyCode), w[1]), p)); break;
+                case "axis": Input.SetAxis(w[1], F(w[2])); break;
                 case "scene": Console.WriteLine("scene " + SceneManager.GetActiveScene().buildIndex + " " + SceneManager.GetActiveScene().name); break;
                 case "objects": foreach (GameObject g in Engine.Objects.Where(o => o.transform.parent == null)) Console.WriteLine(Tree(g, "")); break;
                 default: throw new ArgumentException("unknown command " + w[0]);

@@ -134,7 +134,7 @@ namespace Play
             hit.AddComponent<CircleCollider2D>().isTrigger = true;
             hit.GetComponent<CircleCollider2D>().radius = 0.45f;
             Child(p, "Particles");
-            foreach (System.Type t in new[] { typeof(InputBeh), typeof(PlayerBeh), typeof(PlayerDeathMan), typeof(PlayerAnimationBeh), typeof(DeadlyTriggerBeh) })
+            foreach (System.Type t in new[] { typeof(InputBeh), typeof(PlayerBeh), typeof(PlayerDeathMan), typeof(PlayerAnimationBeh), typeof(DeadlyTriggerBeh), typeof(InputBehCheck) })
                 FillReferences(p.GetComponent(t) ?? p.AddComponent(t));
             PlayerDeathMan pdm = p.GetComponent<PlayerDeathMan>();
             Object.DestroyImmediate(pdm.targetCol.gameObject);
@@ -147,6 +147,11 @@ namespace Play
             InputBeh input = p.GetComponent<InputBeh>();
             input.maxPullDis = 5f;
             input.minPullDis = 0.5f;
+            // The developer's alternative input script, switched on in place of InputBeh.
+            InputBehCheck check = p.GetComponent<InputBehCheck>();
+            check.maxPullDis = input.maxPullDis;
+            check.minPullDis = input.minPullDis;
+            check.enabled = false;
             PlayerBeh player = p.GetComponent<PlayerBeh>();
             player.flingSpeed = 3f;
             player.isLandedLayerMask = LayerMask.GetMask("Default", "Pickable", "Indestructible");

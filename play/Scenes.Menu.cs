@@ -51,7 +51,9 @@ namespace Play
             // Scenery: a barrel to poke, the brain character, an orb, a crusher.
             GameObject barrel = new GameObject("Barrel");
             barrel.transform.position = new Vector3(4f, 2f, 0f);
-            barrel.AddComponent<Rigidbody2D>();
+            Rigidbody2D barrelBody = barrel.AddComponent<Rigidbody2D>();
+            barrelBody.gravityScale = 0f; // it floats where the player sees it; a click nudges it and drag slows it again
+            barrelBody.drag = 1f;
             barrel.AddComponent<CircleCollider2D>();
             barrel.AddComponent<MainMenuBarrelForceBeh>();
             GameObject character = new GameObject("MenuCharacter");

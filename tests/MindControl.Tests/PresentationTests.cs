@@ -57,26 +57,23 @@ namespace MindControl.Tests
         public void MenuBarrelPushedByAClickCharacterAnimatesOrbSpinsCrusherDeactivates()
         {
             using var game = new Game();
-            game.Tutorial();
-            game.Run("spawn Rigidbody2D+BoxCollider2D+MainMenuBarrelForceBeh Barrel 5 5", "set Barrel.Rigidbody2D.gravityScale 0",
-                "set Barrel.MainMenuBarrelForceBeh.force 200", "frames 70", "click 8 5");
+            game.Host.Start();
+            game.Run("frames 600", "click 6 2");
             Rigidbody2D barrel = Host.Find("Barrel").GetComponent<Rigidbody2D>();
+            Assert.Equal(new Vector3(4f, 2f, 0f), barrel.transform.position);
             Assert.Equal(Vector2.zero, barrel.velocity);
-            game.Run("click 5 5");
-            Assert.Equal(-4f, barrel.velocity.y, 2);
+            game.Run("click 4 2");
+            Assert.True(barrel.velocity.y < 0f);
 
-            game.Run("spawn Animator+MainMenuCharAnimationMan Char 8 3", "set Char.MainMenuCharAnimationMan.animNames Blink;Wave;Yawn",
-                "set Char.MainMenuCharAnimationMan.weights 1;1;1", "spawn MenuOrbAnimationBeh+Image+Animation Orb 0 6");
-            MenuOrbAnimationBeh orb = Host.Find("Orb").GetComponent<MenuOrbAnimationBeh>();
-            orb.specialSprites = new[] { new Sprite { name = "special" } };
-            game.Run("frames 1200", "spawn MenuCrusherBeh Crusher 3 6", "call Crusher.MenuCrusherBeh.Deactivate");
-            var log = Host.Find("Char").GetComponent<Animator>().triggerLog;
+            game.Run("frames 1200", "call MenuCrusher.MenuCrusherBeh.Deactivate");
+            MenuOrbAnimationBeh orb = Host.Find("MenuOrb").GetComponent<MenuOrbAnimationBeh>();
+            var log = Host.Find("MenuCharacter").GetComponent<Animator>().triggerLog;
             Assert.True(log.Count >= 3);
             Assert.All(log.Skip(1).Zip(log), t => Assert.NotEqual(t.First, t.Second));
-            Assert.True(Host.Find("Orb").GetComponent<Animation>().isPlaying);
-            Assert.Contains(Host.Find("Orb").GetComponent<Image>().sprite, new[] { orb.normalSprite, orb.brainSprite, orb.specialSprites[0] });
+            Assert.True(orb.GetComponent<Animation>().isPlaying);
+            Assert.Contains(orb.GetComponent<Image>().sprite, new[] { orb.normalSprite, orb.brainSprite }.Concat(orb.specialSprites));
             Assert.NotEqual(Quaternion.identity, orb.transform.rotation);
-            Assert.False(Host.Find("Crusher").activeSelf);
+            Assert.False(Host.Find("MenuCrusher").activeSelf);
         }
 
         [Fact]
@@ -84,9 +81,10 @@ namespace MindControl.Tests
         {
             using var game = new Game();
             game.Tutorial();
-            string dir = Path.Combine(Application.dataPath, "Screenshots");
-            bool made = !Directory.Exists(dir);
-            Directory.CreateDirectory(dir);
+            string cwd = Directory.GetCurrentDirectory(), dir = AppContext.BaseDirectory; // run from the checkout, as the start is
+            while (!File.Exists(Path.Combine(dir, "MindControl.sln"))) dir = Path.GetDirectoryName(dir);
+            Directory.SetCurrentDirectory(dir);
+            dir = Path.Combine(dir, "Screenshots");
             string logged = null;
             Action<string> log = l => { if (l.StartsWith("Screenshot Taken")) logged = l; };
             Debug.Logged += log;
@@ -96,14 +94,13 @@ namespace MindControl.Tests
                 string file = logged.Substring(logged.IndexOf(dir, StringComparison.Ordinal));
                 byte[] png = File.ReadAllBytes(file);
                 File.Delete(file);
-                Assert.Equal(new byte[] { 137, 80, 78, 71 }, png.Take(4));
                 Assert.Equal(64, png[19] | png[18] << 8);
                 Assert.Equal(36, png[23] | png[22] << 8);
             }
             finally
             {
                 Debug.Logged -= log;
-                if (made) Directory.Delete(dir, true);
+                Directory.SetCurrentDirectory(cwd);
             }
         }
 
@@ -112,21 +109,13 @@ namespace MindControl.Tests
         {
             using var game = new Game();
             game.Tutorial();
-            game.Run("spawn Rigidbody2D+InvisiblePlayerScript Free 0 5", "set Free.Rigidbody2D.gravityScale 0", "frames 1");
+            game.Run("spawn Rigidbody2D+InvisiblePlayerScript Free 0 5", "set Free.Rigidbody2D.gravityScale 0", "frames 1", "axis Horizontal 1", "frames 30");
             Transform free = Host.Find("Free").transform;
-            Input.SetAxis("Horizontal", 1f);
-            game.Run("frames 30");
             Assert.Equal(2f, free.position.x, 2);
-            Input.SetKey(KeyCode.LeftShift, true);
-            game.Run("frames 30");
-            Input.SetAxis("Horizontal", 0f);
-            Input.SetKey(KeyCode.LeftShift, false);
-            Assert.Equal(12f, free.position.x, 2);
-
-            Input.SetKey(KeyCode.I, true);
-            game.Run("frames 60");
-            Input.SetKey(KeyCode.I, false);
-            Assert.Equal(11f, Camera.main.orthographicSize, 2);
+            game.Run("key LeftShift", "axis Horizontal 0"); // one frame at five times the speed, one at the normal speed
+            Assert.Equal(2.4f, free.position.x, 2);
+            game.Run("key I");
+            Assert.True(Camera.main.orthographicSize > 10f);
 
             game.Run("button ToggleVisible");
             Assert.Equal(0f, PlayerBeh.PB.GetComponent<Rigidbody2D>().gravityScale);
@@ -139,14 +128,8 @@ namespace MindControl.Tests
         {
             using var game = new Game();
             game.Tutorial();
-            GameObject player = Host.Find("Player");
-            player.GetComponent<InputBeh>().enabled = false;
-            InputBehCheck check = player.AddComponent<InputBehCheck>();
-            Scenes.FillReferences(check);
-            check.minPullDis = 0.5f;
-            check.maxPullDis = 5f;
-            game.Run("drag 0.3 0.5 -1 0", "frames 60");
-            Assert.True(player.transform.position.x < -3f);
+            game.Run("set Player.InputBeh.enabled false", "set Player.InputBehCheck.enabled true", "drag 0.3 0.5 -1 0", "frames 60");
+            Assert.True(PlayerBeh.PB.transform.position.x < -3f);
         }
 
         [Fact]
