@@ -15,12 +15,8 @@ public class ES2Settings
     public string tag;
     public bool encrypt;
     public string encryptionPassword;
-    internal string file;
 
-    public ES2Settings(string identifier)
-    {
-        ES2.Split(identifier, out file, out tag);
-    }
+    public ES2Settings(string identifier) { }
 }
 
 public static class ES2
@@ -30,8 +26,8 @@ public static class ES2
 
     public static void Save<T>(T value, string identifier, ES2Settings settings = null)
     {
-        string path = PathOf(identifier, settings, out string tag);
-        if (tag == null) throw new ArgumentException("ES2: no tag given for " + identifier);
+        string path = PathOf(identifier);
+        string tag = settings?.tag ?? throw new ArgumentException("ES2: no tag given for " + identifier);
         List<KeyValuePair<string, string[]>> entries = Read(path, settings);
         string[] entry = { tag, typeof(T).Name, Format(value) };
         int i = entries.FindIndex(e => e.Key == tag);
@@ -42,7 +38,7 @@ public static class ES2
 
     public static T Load<T>(string identifier, ES2Settings settings = null)
     {
-        string path = PathOf(identifier, settings, out string tag);
+        string path = PathOf(identifier), tag = settings?.tag;
         if (!File.Exists(path)) throw new FileNotFoundException("ES2: no file " + path);
         string[] entry = Read(path, settings).FirstOrDefault(e => e.Key == tag).Value;
         if (entry == null) throw new KeyNotFoundException("ES2: no tag '" + tag + "' in " + path);
@@ -51,35 +47,20 @@ public static class ES2
 
     public static bool Exists(string identifier, ES2Settings settings = null)
     {
-        string path = PathOf(identifier, settings, out string tag);
+        string path = PathOf(identifier);
         if (!File.Exists(path)) return false;
-        return tag == null || Read(path, settings).Any(e => e.Key == tag);
+        return settings?.tag == null || Read(path, settings).Any(e => e.Key == settings.tag);
     }
 
-    public static void Delete(string identifier, ES2Settings settings = null)
+    // Deletes the whole file.
+    public static void Delete(string identifier)
     {
-        string path = PathOf(identifier, settings, out string tag);
-        if (!File.Exists(path)) return;
-        if (tag == null) { File.Delete(path); return; }
-        List<KeyValuePair<string, string[]>> entries = Read(path, settings);
-        entries.RemoveAll(e => e.Key == tag);
-        Write(path, entries, settings);
+        string path = PathOf(identifier);
+        if (File.Exists(path)) File.Delete(path);
     }
 
-    internal static void Split(string identifier, out string file, out string tag)
+    static string PathOf(string file)
     {
-        int q = identifier.IndexOf('?');
-        file = q < 0 ? identifier : identifier.Substring(0, q);
-        tag = null;
-        if (q >= 0)
-            foreach (string part in identifier.Substring(q + 1).Split('&'))
-                if (part.StartsWith("tag=")) tag = part.Substring(4);
-    }
-
-    static string PathOf(string identifier, ES2Settings settings, out string tag)
-    {
-        Split(identifier, out string file, out tag);
-        if (tag == null && settings != null) tag = settings.tag;
         return Path.IsPathRooted(file) ? file : Path.Combine(Application.persistentDataPath, file);
     }
 

@@ -30,20 +30,16 @@ namespace SplineTool
         public MoveObject moveObject;
 
         Vector3[] path;
-        int next, step;
-        float wait;
-        bool moving, loop;
+        int next;
+        bool moving;
 
-        // startPoint: the first point headed for; direction < 0 runs the points backwards; delay in seconds; loop restarts at the end.
+        // startPoint: the first point headed for. The game moves forward, with no delay and no loop, so those are not kept.
         public void StartMoving(int startPoint, int direction, float delay, bool loop)
         {
             if (spline == null) { Debug.LogWarning("[SplineTool] FollowSpline on " + name + " has no spline"); return; }
             path = spline.WorldPoints();
             if (path.Length == 0) return;
-            step = direction < 0 ? -1 : 1;
             next = Mathf.Clamp(startPoint, 0, path.Length - 1);
-            wait = delay;
-            this.loop = loop;
             moving = true;
         }
 
@@ -52,7 +48,6 @@ namespace SplineTool
         void Update()
         {
             if (!moving) return;
-            if (wait > 0f) { wait -= Time.deltaTime; return; }
             MoveObject mover = moveObject != null ? moveObject : GetComponent<MoveObject>();
             float left = (mover != null ? mover.speed : 0f) * Time.deltaTime;
             while (moving && left > 0f)
@@ -62,12 +57,7 @@ namespace SplineTool
                 transform.position = Vector3.MoveTowards(transform.position, target, left);
                 left -= dist;
                 if (left < 0f) break;
-                next += step;
-                if (next < 0 || next >= path.Length)
-                {
-                    if (loop) next = step > 0 ? 0 : path.Length - 1;
-                    else moving = false;
-                }
+                if (++next >= path.Length) moving = false;
             }
         }
     }

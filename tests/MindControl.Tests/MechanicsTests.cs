@@ -22,7 +22,7 @@ namespace MindControl.Tests
             game.Run("drag 0.3 0.5 -3 0.5", "frames 60");
             Assert.True(Get<ButtonBeh>("Panel/Button").State);
             Assert.Equal("DoorOpen", Get<Animator>("Door/door").triggerLog.Last());
-            Assert.Equal(Color.green, Get<SpriteRenderer>("Panel/Lines").color);
+            Assert.Equal(new Color(0f, 1f, 0f), Get<SpriteRenderer>("Panel/Lines").color);
         }
 
         [Fact]

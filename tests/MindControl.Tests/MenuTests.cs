@@ -41,7 +41,7 @@ namespace MindControl.Tests
                 float display = Object.FindObjectOfType<LoadNextLevelAfterTime>().displayTime;
                 natural = FramesToMenu(game) + 1;
                 Assert.True(natural > display * 60, "menu after " + natural + " frames");
-                Assert.NotNull(MenuMan.MM);
+                Assert.Equal(1, Scene);
             }
             using (Game game = new Game())
             {
@@ -77,8 +77,13 @@ namespace MindControl.Tests
 
             AudioSource ui = AudioMan.AM.GetComponents<AudioSource>()[0];
             AudioMan.AM.buttonUIMain = null; // only the inactive sound can play now
-            game.Run("call MainMenuHudManager.MenuHUDMan.LevelSelectPressed", "call Tile2.LevelPanelBeh.ButtonPressed", "frames 60");
+            List<string> log = new List<string>();
+            Debug.Logged += log.Add;
+            try { game.Run("call MainMenuHudManager.MenuHUDMan.LevelSelectPressed", "call Tile2.LevelPanelBeh.ButtonPressed"); }
+            finally { Debug.Logged -= log.Add; }
+            Assert.Contains("[Analytics] MainMenuButtonPressed {Function=LevelSelect}", log);
             Assert.True(ui.isPlaying);
+            game.Run("frames 60");
             Assert.Equal(1, Scene);
             Assert.Equal(1f, MenuHUDMan.MHM.levelSelect.alpha);
 
@@ -100,7 +105,6 @@ namespace MindControl.Tests
             Assert.True(MenuHUDMan.MHM.IAPPanel.activeSelf);
             Assert.Equal(1, Scene);
             Assert.Equal(0f, MenuHUDMan.MHM.loadingScreen.alpha);
-            Assert.False(SIS.DBManager.isPurchased("mindcontrol_unlockfullgame"));
             Assert.False(MenuMan.MM.CheckFullGameUnlocked());
         }
 
@@ -187,17 +191,6 @@ namespace MindControl.Tests
                 Assert.False(MenuHUDMan.MHM.rateGamePrompt.activeSelf);
             }
             finally { Debug.Logged -= log.Add; }
-        }
-
-        [Fact]
-        public void MenuButtonPrintsItsAnalyticsEvent()
-        {
-            List<string> log = new List<string>();
-            using Game game = ToMenu();
-            Debug.Logged += log.Add;
-            try { game.Run("call MainMenuHudManager.MenuHUDMan.LevelSelectPressed"); }
-            finally { Debug.Logged -= log.Add; }
-            Assert.Contains("[Analytics] MainMenuButtonPressed {Function=LevelSelect}", log);
         }
     }
 }

@@ -78,7 +78,6 @@ namespace MindControl.Tests
             Assert.False(HUDMan.HM.IAPNotInitialisedBox.activeSelf);
             Assert.Contains(logged, l => l.StartsWith("[SIS] purchase of mindcontrol_unlockfullgame"));
             Assert.Contains(logged, l => l.StartsWith("[SIS] restore"));
-            Assert.False(SIS.DBManager.isPurchased("mindcontrol_unlockfullgame"));
             Assert.False(GameMan.GM.CheckFullGameUnlocked());
         }
     }

@@ -15,7 +15,7 @@ namespace UnityEngine
         float vol = 1f;
         public float volume { get { return vol; } set { vol = Mathf.Clamp01(value); } }
         public float pitch = 1f;
-        public bool loop, mute, ignoreListenerPause;
+        public bool loop, ignoreListenerPause;
         public bool playOnAwake = true;
         public float spatialBlend;
         public AudioRolloffMode rolloffMode = AudioRolloffMode.Logarithmic;
@@ -43,7 +43,6 @@ namespace UnityEngine
         }
         public void Stop() { playing = paused = false; position = 0f; oneShots.Clear(); }
         public void Pause() { if (playing) paused = true; }
-        public void UnPause() { paused = false; }
 
         void Advance(float dt)
         {

@@ -42,7 +42,6 @@ namespace UnityEngine
         public static bool GetKey(KeyCode key) { return held.Contains("key" + key); }
         public static bool GetKeyDown(KeyCode key) { return down.Contains("key" + key); }
         public static bool GetKeyUp(KeyCode key) { return up.Contains("key" + key); }
-        public static bool GetButton(string name) { return held.Contains("button" + name); }
         public static bool GetButtonDown(string name) { return down.Contains("button" + name); }
         public static bool GetButtonUp(string name) { return up.Contains("button" + name); }
         public static float GetAxisRaw(string name) { return axes.TryGetValue(name, out float v) ? v : 0f; }

@@ -5,8 +5,6 @@ namespace UnityEngine
     {
         private static System.Random rng = new System.Random();
 
-        public static void InitState(int seed) => rng = new System.Random(seed);
-
         // 0 and 1 both included, as in Unity.
         public static float value => (float)(rng.Next() / (double)(int.MaxValue - 1));
 

@@ -64,28 +64,24 @@ namespace UnityEngine
 
     public class Collision2D
     {
-        internal Collider2D self, other;
-        internal Vector2 relative;
+        internal Collider2D other;
         internal ContactPoint2D[] points;
 
         public Collider2D collider => other;
-        public Collider2D otherCollider => self;
         public Rigidbody2D rigidbody => other.attachedRigidbody;
         // As Unity: the other body's object when the other collider has a body (which may be its parent).
         public GameObject gameObject => rigidbody != null ? rigidbody.gameObject : other.gameObject;
         public Transform transform => gameObject.transform;
-        public Vector2 relativeVelocity => relative;
         public ContactPoint2D[] contacts => points;
     }
 
     public struct ContactPoint2D
     {
         internal Vector2 p, n;
-        internal Collider2D self, other;
+        internal Collider2D other;
         public Vector2 point => p;
         public Vector2 normal => n;
         public Collider2D collider => other;
-        public Collider2D otherCollider => self;
     }
 
     public struct RaycastHit2D

@@ -15,7 +15,7 @@ namespace UnityEngine
         public static Vector2 gravity = new Vector2(0f, -9.81f);
 
         const float Skin = 0.01f;
-        class Contact { public Collider2D a, b; public bool trigger; public Vector2 normal, point, relative; }
+        class Contact { public Collider2D a, b; public bool trigger; public Vector2 normal, point; }
         static Dictionary<(int, int, bool), Contact> contacts = new Dictionary<(int, int, bool), Contact>();
 
 #pragma warning disable CA2255
@@ -122,7 +122,7 @@ namespace UnityEngine
                     if (ra != null && rb != null && joined.Contains((ra, rb))) continue;
                     if (!Shape2D.Touch(shapes[i], shapes[j], Skin, out Vector2 n, out float depth, out Vector2 point)) continue;
                     if (trigger && depth < 0f) continue;
-                    Contact k = new Contact { a = cols[i], b = cols[j], trigger = trigger, normal = n, point = point, relative = Velocity(ra) - Velocity(rb) };
+                    Contact k = new Contact { a = cols[i], b = cols[j], trigger = trigger, normal = n, point = point };
                     if (!trigger && depth > 0f)
                     {
                         Resolve(ra, rb, n, depth, cols[i].Material(), cols[j].Material());
@@ -178,14 +178,14 @@ namespace UnityEngine
                 Deliver(k.b, "OnTrigger" + phase + "2D", k.a);
                 return;
             }
-            Deliver(k.a, "OnCollision" + phase + "2D", Collision(k.a, k.b, -k.normal, k.point, k.relative));
-            Deliver(k.b, "OnCollision" + phase + "2D", Collision(k.b, k.a, k.normal, k.point, -k.relative));
+            Deliver(k.a, "OnCollision" + phase + "2D", Collision(k.b, -k.normal, k.point));
+            Deliver(k.b, "OnCollision" + phase + "2D", Collision(k.a, k.normal, k.point));
         }
 
-        static Collision2D Collision(Collider2D self, Collider2D other, Vector2 normal, Vector2 point, Vector2 relative)
+        static Collision2D Collision(Collider2D other, Vector2 normal, Vector2 point)
         {
-            ContactPoint2D cp = new ContactPoint2D { p = point, n = normal, self = self, other = other };
-            return new Collision2D { self = self, other = other, relative = relative, points = new[] { cp } };
+            ContactPoint2D cp = new ContactPoint2D { p = point, n = normal, other = other };
+            return new Collision2D { other = other, points = new[] { cp } };
         }
 
         static void Deliver(Collider2D c, string message, object arg)

@@ -67,9 +67,6 @@ namespace UnityEngine
             Play(name, layer, normalizedTime);
         }
 
-        // The state the layer is in: the one last played, else the entry state (the host and tests read it).
-        public string CurrentState(int layer) { return Layer(layer).name; }
-
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {
             LayerState s = Layer(layerIndex);

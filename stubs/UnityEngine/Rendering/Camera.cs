@@ -29,7 +29,6 @@ namespace UnityEngine
         public int pixelWidth => targetTexture != null ? targetTexture.width : Screen.width;
         public int pixelHeight => targetTexture != null ? targetTexture.height : Screen.height;
         public float aspect { get { return aspectOverride ?? (float)pixelWidth / pixelHeight; } set { aspectOverride = value; } }
-        public void ResetAspect() { aspectOverride = null; }
 
         float HalfHeight => orthographicSize;
         float HalfWidth => orthographicSize * aspect;

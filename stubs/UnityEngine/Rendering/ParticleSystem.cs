@@ -69,7 +69,6 @@ namespace UnityEngine
 
         float EmitEnd => Math.Min(stopAt, loop ? float.PositiveInfinity : playAt + duration);
         public bool isPlaying => played && Time.time < EmitEnd;
-        public bool isStopped => !IsAlive(false);
 
         void PlaySelf()
         {

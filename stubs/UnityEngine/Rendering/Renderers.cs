@@ -28,7 +28,6 @@ namespace UnityEngine
     {
         public Sprite sprite { get; set; }
         public Color color { get; set; } = Color.white;
-        public bool flipX { get; set; }
         public bool flipY { get; set; }
         public SpriteDrawMode drawMode { get; set; }
         public Vector2 size { get; set; } = Vector2.one;
@@ -42,12 +41,10 @@ namespace UnityEngine
     public sealed class MeshRenderer : Renderer { }
     public sealed class MeshFilter : Component { }
 
-    // A blank placeholder sprite: the host makes one with `new Sprite { name = "..." }` (1 unit square, 100 pixels per unit).
+    // A blank placeholder sprite: the host makes one with `new Sprite { name = "..." }` (1 unit square).
     public sealed class Sprite : Object
     {
         public Bounds bounds { get; set; } = new Bounds(Vector3.zero, new Vector3(1f, 1f, 0f));
-        public Rect rect { get; set; } = new Rect(0f, 0f, 100f, 100f);
-        public float pixelsPerUnit { get; set; } = 100f;
         public Texture2D texture { get; set; }
     }
 
@@ -62,18 +59,11 @@ namespace UnityEngine
     public sealed class LineRenderer : Renderer
     {
         List<Vector3> points = new List<Vector3> { Vector3.zero, Vector3.zero };
-        public bool useWorldSpace { get; set; } = true;
         public float startWidth { get; set; } = 1f;
         public float endWidth { get; set; } = 1f;
         public Color startColor { get; set; } = Color.white;
         public Color endColor { get; set; } = Color.white;
-        public int positionCount
-        {
-            get { return points.Count; }
-            set { while (points.Count < value) points.Add(Vector3.zero); if (points.Count > value) points.RemoveRange(value, points.Count - value); }
-        }
         public void SetPosition(int index, Vector3 position) { points[index] = position; }
-        public Vector3 GetPosition(int index) { return points[index]; }
         public void SetWidth(float start, float end) { startWidth = start; endWidth = end; }
         public void SetColors(Color start, Color end) { startColor = start; endColor = end; }
     }

@@ -36,7 +36,6 @@ namespace UnityEngine
             this.format = format;
         }
         public bool Create() { return true; }
-        public void Release() { }
     }
 
     public sealed class Texture2D : Texture

@@ -1,12 +1,9 @@
 // Stand-in for UnityEngine.Canvas and CanvasGroup (Unity engine UI): keep their values, draw nothing.
 namespace UnityEngine
 {
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
-
     [RequireComponent(typeof(RectTransform))]
     public sealed class Canvas : Behaviour
     {
-        public RenderMode renderMode;
         public int sortingOrder;
     }
 

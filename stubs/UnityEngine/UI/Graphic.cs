@@ -5,7 +5,6 @@ namespace UnityEngine.UI
     public abstract class Graphic : MonoBehaviour
     {
         public Color color = Color.white;
-        public bool raycastTarget = true;
         public Material material { get; set; }
     }
 
@@ -13,12 +12,7 @@ namespace UnityEngine.UI
 
     public class Image : MaskableGraphic
     {
-        public enum Type { Simple, Sliced, Tiled, Filled }
-        public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
-
         public Sprite sprite;
-        public Type type;
-        public FillMethod fillMethod = FillMethod.Radial360;
         float fill = 1f;
         public float fillAmount { get { return fill; } set { fill = Mathf.Clamp01(value); } }
     }
@@ -26,6 +20,5 @@ namespace UnityEngine.UI
     public class Text : MaskableGraphic
     {
         public string text = "";
-        public int fontSize = 14;
     }
 }

@@ -30,7 +30,6 @@ namespace UnityEngine.UI
 
     public class ToggleGroup : MonoBehaviour
     {
-        public bool allowSwitchOff;
         internal void TurnOthersOff(Toggle keep)
         {
             foreach (GameObject go in Engine.Objects)

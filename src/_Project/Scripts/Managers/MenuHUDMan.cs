@@ -102,12 +102,12 @@ public class MenuHUDMan : MonoBehaviour {
         panel.SetTime(bestTime);
 
         //Levels past the free ones need the full game
-        bool IAPLevel = !fullGamePurchased && !tutorial && levelIdx > MenuMan.MM.FreeLevelThresholdNumber;
+        bool isIAPLevel = !fullGamePurchased && !tutorial && levelIdx > MenuMan.MM.FreeLevelThresholdNumber;
 
-        panel.SetCollectables(!tutorial && !locked && !IAPLevel);
+        panel.SetCollectables(!tutorial && !locked && !isIAPLevel);
         panel.SetLocked(locked);
 
-        if (IAPLevel)
+        if (isIAPLevel)
         {
             panel.SetIAPTrigger();
         }
