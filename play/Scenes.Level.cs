@@ -191,6 +191,7 @@ namespace Play
             }
             foreach (GameObject box in new[] { hud.IAPNotInitialisedBox, hud.ThanksForBuyingBox, hud.authenticationFailureBox }) box.SetActive(false);
             OptionRanges(hud.sensitivitySlider, hud.thoughtBubbleSpeedSlider);
+            hud.energyBarLeftToggle.group = hud.energyBarRightToggle.group = hud.energyBarToggleGroup;
             hud.energyBarLeft.material = hud.energyBarMat;
             hud.energyBarRight.material = hud.energyBarMat;
         }

@@ -38,6 +38,7 @@ namespace Play
                 tile.lockedColor = new Color(0.5f, 0.5f, 0.5f, 1f);
                 tile.unlockedColor = Color.white;
                 FillReferences(tile);
+                tile.reqStarsElement.SetActive(false); // shown only by SetRequiredStars
                 hud.levelPanels[i] = tile;
             }
             OptionRanges(hud.sensitivitySlider, hud.thoughtBubbleSpeedSlider);

@@ -73,6 +73,7 @@ namespace MindControl.Tests
             Assert.Equal("Best: 00:30.50", t1.timeText.text);
             Assert.True(Tile(2).LevelLocked);
             Assert.Equal("Locked", Tile(2).subtitleText.text);
+            Assert.False(Tile(2).reqStarsElement.activeSelf); // it needs no stars, only the level before it
             Assert.StartsWith("2/", MenuHUDMan.MHM.earntStarsText.text);
 
             AudioSource ui = AudioMan.AM.GetComponents<AudioSource>()[0];
@@ -128,6 +129,9 @@ namespace MindControl.Tests
             Assert.Equal(1.75f, PlayerPrefs.GetFloat("Sensitivity"));
             game.Run("call Tile0.LevelPanelBeh.ButtonPressed", "frames 60");
             Assert.Equal(1.75f, HUDMan.HM.sensitivitySlider.value);
+            game.Run("set HUD.HUDMan.energyBarRightToggle.isOn true", "call HUD.HUDMan.EnergyBarRightChange",
+                "set HUD.HUDMan.energyBarLeftToggle.isOn true", "call HUD.HUDMan.EnergyBarLeftChange");
+            Assert.False(HUDMan.HM.energyBarRightToggle.isOn); // the bar's side toggles share a group
         }
 
         [Fact]
