@@ -64,6 +64,8 @@ namespace Play
             if (f.GetComponent<Animator>() == null) f.gameObject.AddComponent<Animator>();
             f.playerAnimBeh = player.GetComponent<PlayerAnimationBeh>();
             f.playerAnim = player.GetComponent<Animator>();
+            f.playerVisuals = player.GetComponent<PlayerBeh>().playerVisuals; // frozen: the player's own sprites go, its dead sprite shows
+            f.deadSpriteRen = player.GetComponent<PlayerDeathMan>().dsr;
             f.parallaxEffect = Part<Parallaxing>(f, "parallaxEffect");
             f.reactorSwitch = Part<SwitchBeh>(f, "reactorSwitch");
             f.alienCP1 = Part<AlienBeh>(f, "alienCP1");

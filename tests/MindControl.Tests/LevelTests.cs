@@ -282,13 +282,18 @@ namespace MindControl.Tests
             Assert.Equal(1f, f.outroTBCanvasGroup.alpha);
             CanvasGroup[] credits = HUDMan.HM.creditsParent.GetComponentsInChildren<CanvasGroup>();
             float[] shown = new float[credits.Length];
+            GameObject visuals = PlayerBeh.PB.playerVisuals;
+            SpriteRenderer dead = PlayerBeh.PB.GetComponent<PlayerDeathMan>().dsr;
+            bool frozen = false;
             game.Run("call Finale.FinaleBeh.AliensPart4");
             for (int i = 0; i < 3600 && SceneManager.GetActiveScene().buildIndex != Scenes.MainMenu; i++)
             {
                 game.Run("frames 1");
+                frozen |= !visuals.activeSelf && dead.sprite == f.frozenSprite;
                 for (int c = 0; c < credits.Length; c++) shown[c] = Mathf.Max(shown[c], credits[c].alpha);
             }
             Assert.Equal(new[] { 1f, 1f, 1f }, shown);
+            Assert.True(frozen);
             Assert.Equal(Scenes.MainMenu, SceneManager.GetActiveScene().buildIndex);
         }
 
