@@ -158,10 +158,20 @@ namespace Play
         {
             object target = Target(path, out string last);
             FieldInfo f = target.GetType().GetField(last, Members);
-            if (f != null) { f.SetValue(target, Parse(value, f.FieldType)); return; }
+            if (f != null)
+            {
+                GameObject held = Held(f.GetValue(target));
+                f.SetValue(target, Parse(value, f.FieldType));
+                // The placeholder the scene gave this reference goes with it (a solid collider left there would block the level).
+                if (held && target is Component owner && held.name == last && held.transform.parent == owner.transform && held != Held(f.GetValue(target)))
+                    UnityEngine.Object.DestroyImmediate(held);
+                return;
+            }
             PropertyInfo p = target.GetType().GetProperty(last, Members) ?? throw new ArgumentException("no member " + last);
             p.SetValue(target, Parse(value, p.PropertyType));
         }
+
+        static GameObject Held(object o) { return o as GameObject ?? (o as Component)?.gameObject; }
 
         object Call(string path, string[] args)
         {

@@ -101,7 +101,7 @@ namespace MindControl.Tests
             using Game game = Level();
             game.Run("move Player -20 0.5", "spawn SpriteRenderer FT 4.5 1.5", "call FT.GameObject.SetActive false",
                 "spawn Animator+FlameThrowerBeh FT/T 0 0", "spawn SpriteRenderer FT/T/P 0 0", "spawn SpriteRenderer FT/T/P/F 0.6 0",
-                "spawn BoxCollider2D+FlameJetBeh FT/T/P/F/J 0 0", "call FT/T/P/F/J/triggerBox.GameObject.SetActive false",
+                "spawn BoxCollider2D+FlameJetBeh FT/T/P/F/J 0 0",
                 "set FT/T/P/F/J.Transform.eulerAngles 0,0,-90", "set FT/T/P/F/J.GameObject.layer 11");
             game.Run(Set("FT/T/P/F/J.BoxCollider2D", "isTrigger true", "size 0.5,5"));
             game.Run(Set("FT/T.FlameThrowerBeh", "flameJet FT/T/P/F/J", "gunPivot FT/T/P", "firePos FT/T/P/F", "LOSmask 65537"));
@@ -155,7 +155,7 @@ namespace MindControl.Tests
         {
             using Game game = Level(MissilePrefab);
             game.Run("spawn CircleCollider2D+MissileBreaksPipeTrigger Pipe 8 3", "set Pipe.CircleCollider2D.isTrigger true",
-                "set Pipe.MissileBreaksPipeTrigger.col Pipe", "call Pipe/col.GameObject.SetActive false",
+                "set Pipe.MissileBreaksPipeTrigger.col Pipe",
                 "set Pipe.MissileBreaksPipeTrigger.missile Pre/M", "move Pipe/missileLoc 5 3",
                 "call Pipe.MissileBreaksPipeTrigger.SetState false", "frames 30");
             MissileBreaksPipeTrigger pipe = Get<MissileBreaksPipeTrigger>("Pipe");

@@ -42,9 +42,9 @@ namespace MindControl.Tests
             using var game = new Game();
             game.Tutorial();
             game.Run("spawn SpriteRenderer+Rigidbody2D+CircleCollider2D+PickableBeh+OrbBeh Ball 20 3", "set Ball.GameObject.tag Pickable",
-                "spawn SpriteRenderer+OrbDispenserBeh Disp 3 4", "set Disp.OrbDispenserBeh.orb Ball", "set Disp.OrbDispenserBeh.dispenseOnStart true", "frames 30");
+                "spawn Animator+SpriteRenderer+OrbDispenserBeh Disp 3 4", "set Disp.OrbDispenserBeh.orb Ball", "set Disp.OrbDispenserBeh.dispenseOnStart true", "frames 30");
             Assert.False(Get<CircleCollider2D>("Ball").enabled);
-            Assert.True(Get<Animator>("Disp/orb").GetBool("Dispense"));
+            Assert.True(Get<Animator>("Disp").GetBool("Dispense"));
             game.Run("set Disp.OrbDispenserBeh.readyToSpawn true", "frames 2");
             Assert.True(Get<CircleCollider2D>("Ball").enabled);
             Assert.True(Get<Rigidbody2D>("Ball").velocity.y < -10f);
@@ -58,8 +58,7 @@ namespace MindControl.Tests
             game.Tutorial();
             foreach (string t in new[] { "TeleA 3 0.5", "TeleB 20 3" }) game.Run("spawn CircleCollider2D+TeleporterBeh " + t);
             foreach (string t in new[] { "TeleA", "TeleB" })
-                game.Run($"call {t}/trigger.GameObject.SetActive false",
-                    $"set {t}.TeleporterBeh.trigger {t}", $"set {t}.CircleCollider2D.isTrigger true", $"call {t}.TeleporterBeh.SetState true");
+                game.Run($"set {t}.TeleporterBeh.trigger {t}", $"set {t}.CircleCollider2D.isTrigger true", $"call {t}.TeleporterBeh.SetState true");
             game.Run("set TeleA.TeleporterBeh.otherTele TeleB", "set TeleB.TeleporterBeh.otherTele TeleA", "frames 60", "drag 0.3 0.5 3 0.5", "frames 20");
             Assert.True(PlayerBeh.PB.transform.position.x > 19f);
         }
@@ -108,7 +107,7 @@ namespace MindControl.Tests
         {
             Game game = new Game();
             game.Tutorial();
-            game.Run("spawn BoxCollider2D+SuckUpPlayerTrigger Tube 3 0.5", "set Tube.BoxCollider2D.isTrigger true", "call Tube/trigger.GameObject.SetActive false",
+            game.Run("spawn BoxCollider2D+SuckUpPlayerTrigger Tube 3 0.5", "set Tube.BoxCollider2D.isTrigger true",
                 "set Tube.SuckUpPlayerTrigger.trigger Tube", "set Tube.SuckUpPlayerTrigger.splineMover Tube/followSplineBeh",
                 "set Tube/followSplineBeh.FollowSpline.spline Tube/suckUpSpline", "set Tube/followSplineBeh.FollowSpline.moveObject Tube/moveObjBeh",
                 "set Tube/moveObjBeh.MoveObject.speed 5", "set Tube/suckUpSpline.Spline.points 3,0.5;3,6;10,6", "set Tube.SuckUpPlayerTrigger.releaseTime 3",
