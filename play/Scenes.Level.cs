@@ -141,10 +141,17 @@ namespace Play
             PlayerDeathMan pdm = p.GetComponent<PlayerDeathMan>();
             Object.DestroyImmediate(pdm.targetCol.gameObject);
             pdm.targetCol = hit.GetComponent<CircleCollider2D>();
+            Object.DestroyImmediate(pdm.playerVisuals);
+            pdm.playerVisuals = p.GetComponent<PlayerBeh>().playerVisuals; // one set of visuals, hidden by a death and by a portal
+            pdm.opaque = Color.white;
+            pdm.transparent = new Color(1f, 1f, 1f, 0f);
+            // The cut halves' prefabs wait in an inactive holder, as outside the scene: their clones come out active.
+            GameObject prefabs = Child(p, "Prefabs");
+            prefabs.SetActive(false);
             foreach (GameObject prefab in new[] { pdm.cutPlayerOnePrefab, pdm.cutPlayerTwoPrefab })
             {
                 prefab.AddComponent<Rigidbody2D>();
-                prefab.SetActive(false);
+                prefab.transform.SetParent(prefabs.transform, false);
             }
             InputBeh input = p.GetComponent<InputBeh>();
             input.maxPullDis = 5f;

@@ -75,6 +75,8 @@ namespace MindControl.Tests
             Assert.False(PlayerBeh.PB.Dead);
             game.Run("move Player -2 3", "frames 3");
             Died(Achievement.DEATH_LASER);
+            game.Run("frames 20");
+            Assert.True(Host.Find("cutPlayerTwoPrefab(Clone)").transform.position.x - Host.Find("cutPlayerOnePrefab(Clone)").transform.position.x > 2f); // the halves part
             game.Run("call HubA.LaserHubBeh.SetState false");
             Assert.False(line.gameObject.activeSelf);
         }
@@ -223,7 +225,10 @@ namespace MindControl.Tests
             game.Run("call Player.PlayerDeathMan.Death ACID", "frames 2");
             Died(Achievement.DEATH_ACID);
             Assert.Equal("deadPlayerGenericSprite", PlayerDeathMan.PDM.dsr.sprite.name);
-            Assert.NotNull(Host.Find("Player").transform.Find("corrodedPlayer(Clone)"));
+            SpriteRenderer corroded = Host.Find("Player").transform.Find("corrodedPlayer(Clone)").GetComponent<SpriteRenderer>();
+            game.Run("frames 10");
+            Assert.Equal(1f, corroded.color.a); // the corroded copy shows while the player fades
+            Assert.False(PlayerBeh.PB.PlayerVisuals.GetComponent<SpriteRenderer>().enabled); // and the player's own visuals are hidden
         }
 
         [Fact]
