@@ -261,9 +261,14 @@ public class SocialMan : MonoBehaviour {
 	{
 		//get achievement id
 		string id = String.Empty;
-		if (achievementIdsAndroid != null && achievementIdsAndroid[index] != null)
+#if UNITY_IOS
+		string[] achievementIds = achievementIdsIOS;
+#else
+		string[] achievementIds = achievementIdsAndroid;
+#endif
+		if (achievementIds != null && achievementIds[index] != null)
 		{
-			id = achievementIdsAndroid[index];
+			id = achievementIds[index];
 		}
 		
 		//create and set up the reference to the achievement
@@ -296,11 +301,16 @@ public class SocialMan : MonoBehaviour {
 		//convert score to a long for posting to leaderboard
 		long convertedScore = Convert.ToInt64(score);
 		
+#if UNITY_IOS
+		string[] leaderboardIds = leaderboardIdsIOS;
+#else
+		string[] leaderboardIds = leaderboardIdsAndroid;
+#endif
 		//if we have a list of leaderboard ids and the wanted leaderboard has an id selected
-		if (leaderboardIdsAndroid != null && leaderboardIdsAndroid[levelNum-1] != null)
+		if (leaderboardIds != null && leaderboardIds[levelNum-1] != null)
 		{
 			//get the chosen leaderboard ID
-			leaderboardID = leaderboardIdsAndroid[levelNum-1];
+			leaderboardID = leaderboardIds[levelNum-1];
 		}
 		
 		//add the score to the leaderboard
