@@ -155,6 +155,7 @@ public class Screenshot : MonoBehaviour
 
         //Encode the Texture2d to png and save it
         var screenshotPath = Application.dataPath + "/Screenshots/" + "Screenshot_" + System.DateTime.Now.ToFileTime() + ".png";
+        System.IO.Directory.CreateDirectory(Application.dataPath + "/Screenshots/");
         System.IO.File.WriteAllBytes(screenshotPath, screenShotTexture.EncodeToPNG());
         Debug.Log("Screenshot Taken, Saved to " + screenshotPath);
 

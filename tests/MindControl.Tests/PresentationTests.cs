@@ -82,6 +82,7 @@ namespace MindControl.Tests
             using var game = new Game();
             game.Tutorial();
             string cwd = Directory.GetCurrentDirectory(), dir = AppContext.BaseDirectory; // run from the checkout, as the start is
+            string bare = Directory.CreateTempSubdirectory().FullName;
             while (!File.Exists(Path.Combine(dir, "MindControl.sln"))) dir = Path.GetDirectoryName(dir);
             Directory.SetCurrentDirectory(dir);
             dir = Path.Combine(dir, "Screenshots");
@@ -96,11 +97,16 @@ namespace MindControl.Tests
                 File.Delete(file);
                 Assert.Equal(64, png[19] | png[18] << 8);
                 Assert.Equal(36, png[23] | png[22] << 8);
+
+                Directory.SetCurrentDirectory(bare); // a data path with no Screenshots folder yet
+                game.Run("button Screenshot");
+                Assert.Single(Directory.GetFiles(Path.Combine(bare, "Screenshots"), "*.png"));
             }
             finally
             {
                 Debug.Logged -= log;
                 Directory.SetCurrentDirectory(cwd);
+                Directory.Delete(bare, true);
             }
         }
 
