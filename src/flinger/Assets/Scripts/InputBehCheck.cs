@@ -277,7 +277,7 @@ public class InputBehCheck : MonoBehaviour
     {
         if (PlayerBeh.PB.GetGravityScale() == 1f)
         {
-            float da = Vector2.Dot(Vector2.up, flingVec);
+            float da = Vector2.Dot(Vector2.up, flingVec.normalized);
             da = Mathf.Clamp(da + 0.5f, 0f, 1f);
             return minFlingEnergy * da;
         }

@@ -44,14 +44,18 @@ public class InvisiblePlayerScript : MonoBehaviour
 
             if (visible)
             {
-                PlayerBeh.PB.SetGravityScale(1f);
-                PlayerBeh.PB.SetCollisionEnabled(true);
+                if (alsoToggleGravity)
+                    PlayerBeh.PB.SetGravityScale(1f);
+                if (alsoToggleCollision)
+                    PlayerBeh.PB.SetCollisionEnabled(true);
             }
             else
             {
-                PlayerBeh.PB.SetGravityScale(0f);
+                if (alsoToggleGravity)
+                    PlayerBeh.PB.SetGravityScale(0f);
                 rb.velocity = Vector2.zero;
-                PlayerBeh.PB.SetCollisionEnabled(false);
+                if (alsoToggleCollision)
+                    PlayerBeh.PB.SetCollisionEnabled(false);
             }
         }
 
@@ -96,7 +100,7 @@ public class InvisiblePlayerScript : MonoBehaviour
             Camera.main.orthographicSize += camZoomSpeed * Time.unscaledDeltaTime;
         }
 
-        if (Input.GetKey(KeyCode.O))
+        if (Input.GetKey(KeyCode.O) && Camera.main.orthographicSize > camZoomSpeed * Time.unscaledDeltaTime)
         {
             Camera.main.orthographicSize -= camZoomSpeed * Time.unscaledDeltaTime;
         }
