@@ -118,11 +118,15 @@ namespace Play
             Engine.BeginBatch();
             int slash = name.LastIndexOf('/');
             GameObject g = new GameObject(name.Substring(slash + 1));
-            if (slash > 0) g.transform.SetParent(Find(name.Substring(0, slash)).transform, false);
-            g.transform.localPosition = new Vector3(x, y, 0f);
-            foreach (Type type in types) Scenes.FillReferences(g.GetComponent(type) ?? g.AddComponent(type));
-            if (g.GetComponent<FinaleBeh>() is FinaleBeh finale) Scenes.FinaleParts(finale);
-            Engine.EndBatch();
+            try
+            {
+                if (slash > 0) g.transform.SetParent(Find(name.Substring(0, slash)).transform, false);
+                g.transform.localPosition = new Vector3(x, y, 0f);
+                foreach (Type type in types) Scenes.FillReferences(g.GetComponent(type) ?? g.AddComponent(type));
+                if (g.GetComponent<FinaleBeh>() is FinaleBeh finale) Scenes.FinaleParts(finale);
+            }
+            catch { UnityEngine.Object.DestroyImmediate(g); throw; }
+            finally { Engine.EndBatch(); }
             return g;
         }
 
@@ -154,21 +158,25 @@ namespace Play
             throw new ArgumentException(t.Name + " has no member " + name);
         }
 
-        void Set(string path, string value)
+        // value: the typed text, or the changed copy of a struct member that goes back to its holder.
+        void Set(string path, object value)
         {
             object target = Target(path, out string last);
             FieldInfo f = target.GetType().GetField(last, Members);
             if (f != null)
             {
                 GameObject held = Held(f.GetValue(target));
-                f.SetValue(target, Parse(value, f.FieldType));
+                f.SetValue(target, value is string s ? Parse(s, f.FieldType) : value);
                 // The placeholder the scene gave this reference goes with it (a solid collider left there would block the level).
                 if (held && target is Component owner && held.name == last && held.transform.parent == owner.transform && held != Held(f.GetValue(target)))
                     UnityEngine.Object.DestroyImmediate(held);
-                return;
             }
-            PropertyInfo p = target.GetType().GetProperty(last, Members) ?? throw new ArgumentException("no member " + last);
-            p.SetValue(target, Parse(value, p.PropertyType));
+            else
+            {
+                PropertyInfo p = target.GetType().GetProperty(last, Members) ?? throw new ArgumentException("no member " + last);
+                p.SetValue(target, value is string t ? Parse(t, p.PropertyType) : value);
+            }
+            if (target.GetType().IsValueType) Set(path.Substring(0, path.LastIndexOf('.')), target);
         }
 
         static GameObject Held(object o) { return o as GameObject ?? (o as Component)?.gameObject; }
