@@ -310,5 +310,19 @@ namespace MindControl.Tests
             Assert.Equal(new[] { "RotateThrustLeft", "MoveEyeLeft" }, a1.triggerLog);
             Assert.Equal(new[] { "RotateThrustLeft" }, a2.triggerLog);
         }
+
+        [Fact]
+        public void AnAlienBubbleFadesOutEachMessageBeforeTheNextFadesInAndThenHides()
+        {
+            using var game = new Game();
+            game.Tutorial();
+            game.Run("spawn AlienBeh Al 6 3", "frames 2");
+            AlienBeh al = Find("Al").GetComponent<AlienBeh>();
+            al.InitThoughtBubble(new[] { "Hello", "Goodbye" }, new[] { 1f, 1f });
+            game.Run("frames 110");
+            Assert.Equal(1f, al.tbLeftCanvasGroup.alpha);
+            game.Run("frames 90");
+            Assert.Equal(0f, al.tbLeftCanvasGroup.alpha);
+        }
     }
 }

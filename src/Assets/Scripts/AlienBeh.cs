@@ -118,8 +118,8 @@ public class AlienBeh : MonoBehaviour
             StartCoroutine( tbVisibleChangeCo );
             //show for the right time 
             yield return new WaitForSeconds( disTimes[i] );
-            //hide 
-            HideThoughtBubble( false );
+            //hide, and let the fade out finish before the next message fades in 
+            yield return StartCoroutine( HideThoughtBubbleCo() );
         }
     }
 
@@ -160,6 +160,7 @@ public class AlienBeh : MonoBehaviour
     }
 
     IEnumerator SetThoughBubbleVisible( bool left ) {
+        displayingMessage = true;
         float frac = 0;
         float startTime = Time.time;
         if ( left ) {
@@ -205,6 +206,7 @@ public class AlienBeh : MonoBehaviour
         }
     }
     IEnumerator HideThoughtBubbleCo() {
+        displayingMessage = false;
         float frac = 0;
         float startTime = Time.time;
         while ( tbLeftCanvasGroup.alpha != 0 ) {
