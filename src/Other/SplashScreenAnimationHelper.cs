@@ -30,7 +30,7 @@ public class SplashScreenAnimationHelper : MonoBehaviour
 
     public void PlaySplashScreenBrainMoveEffect()
     {
-        AS.clip = slimeHit;
+        AS.clip = slimeMove;
         AS.PlayOneShot(slimeMove, slimeMoveVol);
     }
 }

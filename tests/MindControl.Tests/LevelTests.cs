@@ -256,6 +256,7 @@ namespace MindControl.Tests
             game.Run("move Player 40 1", "frames 200");
             Assert.Equal("levelCompleteTrack", music.clip.name);
             Assert.True(music.isPlaying);
+            Assert.Equal(OptionsMan.OM.musicVol, music.volume);
         }
         [Fact]
         public void FinaleRunsThroughItsStepsToTheCreditsAndBackToTheMenu()

@@ -15,6 +15,8 @@ public class AudioMan : MonoBehaviour
     private AudioSource UISource;
     private AudioSource ambienceSource;
     private AudioSource oneShotAS;
+    //VOLUME OF THE CURRENT MUSIC TRACK, BEFORE THE MUSIC VOLUME OPTION
+    private float musicTrackVol = 1f;
 
     //USED TO FADE VOLUME
     public float volumeFadeTickTime = 0.1f;
@@ -353,7 +355,7 @@ public class AudioMan : MonoBehaviour
     //Get correct ambience track
     private void GetAmbienceTrack()
     {
-        if(SceneManager.GetActiveScene().buildIndex == 0)
+        if(SceneManager.GetActiveScene().buildIndex == 1)
         {
             ambienceSource.clip = mainMenuAmbience;
             ambienceSource.volume = mainMenuAmbienceVol;
@@ -371,13 +373,13 @@ public class AudioMan : MonoBehaviour
         if (SceneManager.GetActiveScene().buildIndex == 1) { 
             //MAIN MENU
             mainThemeSource.clip = mainMenuMusicTrack;
-            mainThemeSource.volume = mainMenuMusicVol * OptionsMan.OM.musicVol;
+            musicTrackVol = mainMenuMusicVol;
         }
         else if (useMainTrack)
         {
             //USE MAIN THEME TRACK
             mainThemeSource.clip = mainThemeTrack;
-            mainThemeSource.volume = mainThemeVol * OptionsMan.OM.musicVol;
+            musicTrackVol = mainThemeVol;
         }
         else if (randomiseBackingTrack)
         {
@@ -388,7 +390,7 @@ public class AudioMan : MonoBehaviour
                 if(backingTracks[trackNum] != null)
                 {
                     mainThemeSource.clip = backingTracks[trackNum];
-                    mainThemeSource.volume = backingTracksVol[trackNum] * OptionsMan.OM.musicVol;
+                    musicTrackVol = backingTracksVol[trackNum];
                 }
                 else
                 {
@@ -398,7 +400,7 @@ public class AudioMan : MonoBehaviour
             else
             {
                 mainThemeSource.clip = mainThemeTrack;
-                mainThemeSource.volume = mainThemeVol * OptionsMan.OM.musicVol;
+                musicTrackVol = mainThemeVol;
             }
         }
         else
@@ -410,7 +412,7 @@ public class AudioMan : MonoBehaviour
                 if (backingTracks[trackNum] != null)
                 {
                     mainThemeSource.clip = backingTracks[trackNum];
-                    mainThemeSource.volume = backingTracksVol[trackNum] * OptionsMan.OM.musicVol;
+                    musicTrackVol = backingTracksVol[trackNum];
                 }
                 else
                 {
@@ -420,7 +422,7 @@ public class AudioMan : MonoBehaviour
             else
             {
                 mainThemeSource.clip = mainThemeTrack;
-                mainThemeSource.volume = mainThemeVol * OptionsMan.OM.musicVol;
+                musicTrackVol = mainThemeVol;
             }
         }
     }
@@ -429,7 +431,7 @@ public class AudioMan : MonoBehaviour
     {
         mainThemeSource.Stop();
         mainThemeSource.clip = levelCompleteTrack;
-        FadeVolume(mainThemeSource, levelCompleteVol, 0.5f, true, true);
+        FadeVolume(mainThemeSource, levelCompleteVol * OptionsMan.OM.musicVol, 0.5f, true, true);
     }
 
     public void FadeOutMainTheme(float fadeTime)
@@ -534,7 +536,7 @@ public class AudioMan : MonoBehaviour
 
     public void VolumeChanged()
     {
-        mainThemeSource.volume = mainThemeVol * OptionsMan.OM.musicVol;
+        mainThemeSource.volume = musicTrackVol * OptionsMan.OM.musicVol;
     }
 
     public void RestartThemeTrack(float delay = 0f)

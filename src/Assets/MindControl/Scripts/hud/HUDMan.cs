@@ -566,7 +566,7 @@ public class HUDMan : MonoBehaviour
   {
     if (optionsActive)
     {
-      AudioMan.AM.PlayUISound(AudioMan.AM.pauseMenuClose, AudioMan.AM.pauseMenuOpenVol);
+      AudioMan.AM.PlayUISound(AudioMan.AM.pauseMenuClose, AudioMan.AM.pauseMenuCloseVol);
     }
     else
     {
