@@ -74,6 +74,10 @@ namespace MindControl.Tests
             Assert.Contains(orb.GetComponent<Image>().sprite, new[] { orb.normalSprite, orb.brainSprite }.Concat(orb.specialSprites));
             Assert.NotEqual(Quaternion.identity, orb.transform.rotation);
             Assert.False(Host.Find("MenuCrusher").activeSelf);
+
+            game.Run("set MenuCharacter.MainMenuCharAnimationMan.animNames Blink", "set MenuCharacter.MainMenuCharAnimationMan.weights 1", "frames 1200");
+            Assert.Equal("Blink", log[^1]);
+            Assert.DoesNotContain("", log);
         }
 
         [Fact]

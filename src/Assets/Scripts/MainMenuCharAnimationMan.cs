@@ -29,7 +29,7 @@ public class MainMenuCharAnimationMan : MonoBehaviour {
             string animName = string.Empty;
             do {
                 animName = GetRandomEvent ();
-            } while (animName == lastAnimName);
+            } while (animName == lastAnimName && animName != string.Empty && animNames.Length > 1);
             lastAnimName = animName;
 
             anim.SetTrigger (animName);

@@ -46,7 +46,7 @@ public class MenuOrbAnimationBeh : MonoBehaviour {
 
         // Shuffle special sprites around
         for (int i = 0; i<specialSprites.Length; i++) {
-            int ranIndex = Random.Range (0, i);
+            int ranIndex = Random.Range (0, i + 1);
             Sprite temp = specialSprites [i];
             specialSprites [i] = specialSprites [ranIndex];
             specialSprites [ranIndex] = temp;
@@ -59,7 +59,7 @@ public class MenuOrbAnimationBeh : MonoBehaviour {
         float ranPoint = Random.value;
         float rangeMax = brainChance + brainChanceIncr * brainRanCount; // Increment chance for brain with every normal sprite
         if (ranPoint < rangeMax) {
-            if (Random.value < specialChance && Time.time - lastSpecial > specialDelay) {
+            if (specialSprites.Length > 0 && Random.value < specialChance && Time.time - lastSpecial > specialDelay) {
                 img.sprite = specialSprites [counter % specialSprites.Length];
                 counter++;
                 specialDelay = specialMinTimeBase + Random.Range (-specialMinTimeVar, specialMinTimeVar);
