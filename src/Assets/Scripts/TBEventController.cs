@@ -114,6 +114,7 @@ public class TBEventController : MonoBehaviour {
     // Display appropriate messages
     public void PlayerDied(DeathTypes fate) {
         if (ShouldDisplay (diedMessageChance)) {
+            tb.animNames[0] = diedAnimName;
             if (fate == DeathTypes.ACID) {
                 DisplayRanMessage (acidDeathMessageList);
             } else if (fate == DeathTypes.FIRE) {
@@ -121,37 +122,36 @@ public class TBEventController : MonoBehaviour {
             } else if (fate == DeathTypes.ELEC) {
                 DisplayRanMessage (elecDeathMessageList);
             }
-            tb.animNames[0] = diedAnimName;
         }
     }
 
     public void PlayerRespawn() {
         if (ShouldDisplay (respawnMessageChance)) {
-            DisplayRanMessage (respawnMessageList);
             tb.animNames[0] = respawnAnimName;
+            DisplayRanMessage (respawnMessageList);
 		}
 	}
 
 	public void CloseCall() {
         if (Time.time - lastCloseCallMessage > minTimeBetweenCloseCallMessages && ShouldDisplay (closeCallMessageChance)) {
-            DisplayRanMessage (closeCallMessageList);
             tb.animNames[0] = closeCallAnimName;
+            DisplayRanMessage (closeCallMessageList);
             lastCloseCallMessage = Time.time;
         }
 	}
 
 	public void CameraDestroyed() {
         if (Time.time - lastCameraMessage > minTimeBetweenCameras && ShouldDisplay (camDestMessageChance)) {
-            DisplayRanMessage (camDestMessageList);
             tb.animNames[0] = camDestAnimName;
+            DisplayRanMessage (camDestMessageList);
             lastCameraMessage = Time.time;
         }
 	}
 
 	public void SlimeSquashed() {
         if (Time.time - lastSlimeMessage > minTimeBetweenSlimes && ShouldDisplay (slimeDestMessageChance)) {
-            DisplayRanMessage (slimeDestMessageList);
             tb.animNames[0] = slimeDestAnimName;
+            DisplayRanMessage (slimeDestMessageList);
             lastSlimeMessage = Time.time;
         }
 	}
@@ -159,8 +159,8 @@ public class TBEventController : MonoBehaviour {
     public void EnergyPickup() {
         if (Time.time - lastEnergyPickupMessage > minTimeBetweenEnergyPickup) {
             if (!playerAnim.GetCurrentAnimatorStateInfo (1).IsName ("Player_Danger") && ShouldDisplay (energyPickupMessageChance)) {
-                DisplayRanMessage (energyPickupMessageList);
                 tb.animNames[0] = energyPickupAnimName;
+                DisplayRanMessage (energyPickupMessageList);
                 lastEnergyPickupMessage = Time.time;
             }
         }
