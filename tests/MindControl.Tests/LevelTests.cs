@@ -227,12 +227,13 @@ namespace MindControl.Tests
             using var game = new Game();
             game.Tutorial();
             game.Run("spawn PickableBeh+BoxCollider2D+SpriteRenderer+PickableSpriteSwitchBeh+ObjectPersistence Box 3 0.5", "set Box.GameObject.tag Pickable",
-                "frames 30", "move Player 15 1", "frames 10", "move Box 8 0.5", "move Player 10 1", "frames 30");
+                "set Box.Rigidbody2D.gravityScale 0", "frames 30", "move Player 15 1", "frames 10", "move Box 8 0.5", "move Player 10 1", "frames 30");
             Transform box = Find("Box").transform;
             Assert.Equal(8f, box.position.x, 1);
             game.Run("call Player.PlayerDeathMan.Death ELEC", "frames 200");
             Assert.False(PlayerBeh.PB.Dead);
             Assert.Equal(3f, box.position.x, 1);
+            Assert.Equal(0f, box.GetComponent<Rigidbody2D>().gravityScale);
             Assert.Equal(15f, PlayerBeh.PB.transform.position.x, 1);
         }
             static AudioSource Source(string name) { return (AudioSource)typeof(AudioMan).GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(AudioMan.AM); }

@@ -347,7 +347,7 @@ public class PickableBeh : MonoBehaviour
         savedRot = rb.rotation;
         savedVelocity = rb.velocity;
         savedAngVelocity = rb.angularVelocity;
-        savedGravScale = rb.gravityScale;
+        savedGravScale = beingMoved && !inTractorBeam ? 1 : rb.gravityScale;
         savedKinematic = rb.isKinematic;
         saved = true;
     }
@@ -373,7 +373,6 @@ public class PickableBeh : MonoBehaviour
         }
         if (saved && batteryState)
         {
-            rb.gravityScale = savedGravScale;
             rb.position = savedPos;
             rb.rotation = savedRot;
             rb.velocity = savedVelocity;
@@ -387,6 +386,7 @@ public class PickableBeh : MonoBehaviour
                 rb.bodyType = RigidbodyType2D.Dynamic;
             }
             Drop();
+            rb.gravityScale = savedGravScale;
         }
 
         if (Physics2D.IsTouchingLayers(gameObject.GetComponent<Collider2D>(), checkpointLayerMask))
