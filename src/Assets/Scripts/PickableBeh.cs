@@ -136,6 +136,7 @@ public class PickableBeh : MonoBehaviour
             myCol = gameObject.GetComponent<Collider2D>();
             playerCol = player.GetComponent<Collider2D>();
             sr = gameObject.GetComponent<SpriteRenderer>();
+            startingOrderInLayer = sr.sortingOrder;
 
             pickupLine = gameObject.GetComponent<LineRenderer>();
             pickupLine.SetWidth(lineWidth, lineWidth);
@@ -159,9 +160,9 @@ public class PickableBeh : MonoBehaviour
         {
             rb.velocity = rb.velocity.normalized * maxVel;
         }
-        if (rb.angularVelocity > maxAngVel)
+        if (Mathf.Abs(rb.angularVelocity) > maxAngVel)
         {
-            rb.angularVelocity = maxAngVel;
+            rb.angularVelocity = Mathf.Sign(rb.angularVelocity) * maxAngVel;
         }
 
         lastVel = rb.velocity;
