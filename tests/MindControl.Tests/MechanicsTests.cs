@@ -23,6 +23,9 @@ namespace MindControl.Tests
             Assert.True(Get<ButtonBeh>("Panel/Button").State);
             Assert.Equal("DoorOpen", Get<Animator>("Door/door").triggerLog.Last());
             Assert.Equal(new Color(0f, 1f, 0f), Get<SpriteRenderer>("Panel/Lines").color);
+            game.Run("spawn Animator+SwitchBeh Switch -3 3", "set Switch.SwitchBeh.startState false", "set Switch.SwitchBeh.targets Door", "frames 2");
+            Assert.Equal("Down", Get<Animator>("Switch").triggerLog.Last());
+            Assert.Equal("DoorClose", Get<Animator>("Door/door").triggerLog.Last());
         }
 
         [Fact]

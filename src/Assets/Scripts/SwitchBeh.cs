@@ -45,7 +45,7 @@ public class SwitchBeh : MonoBehaviour {
             AS.maxDistance = soundRadius * soundOuterRadiusMulti;
 
             anim = gameObject.GetComponent <Animator>();
-            anim.SetTrigger ("Up");
+            SetSwitchDirection (startState);
 
             initialised = true;
         }
