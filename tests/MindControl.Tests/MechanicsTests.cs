@@ -64,6 +64,8 @@ namespace MindControl.Tests
                 game.Run($"set {t}.TeleporterBeh.trigger {t}", $"set {t}.CircleCollider2D.isTrigger true", $"call {t}.TeleporterBeh.SetState true");
             game.Run("set TeleA.TeleporterBeh.otherTele TeleB", "set TeleB.TeleporterBeh.otherTele TeleA", "frames 60", "drag 0.3 0.5 3 0.5", "frames 20");
             Assert.True(PlayerBeh.PB.transform.position.x > 19f);
+            game.Run("call TeleA.TeleporterBeh.SetState true", "frames 90");
+            Assert.True(Get<CircleCollider2D>("TeleB").enabled);
         }
 
         [Fact]

@@ -350,7 +350,7 @@ public class TeleporterBeh : MonoBehaviour {
             Vector3 dir = (teleLoc.position - target.transform.position).normalized;
 
             //missile rotation update
-            Quaternion lookRot = Quaternion.LookRotation(dir);
+            Quaternion lookRot = Quaternion.AngleAxis(Mathf.Atan2(dir.y, dir.x) * Mathf.Rad2Deg, Vector3.forward);
 
             target.transform.rotation = Quaternion.Slerp(target.transform.rotation, lookRot, Time.deltaTime * missileRotateSpeed);
 
@@ -401,6 +401,7 @@ public class TeleporterBeh : MonoBehaviour {
         Initialise();
 
         StopAllCoroutines();
+        otherTele.trigger.enabled = otherTele.state;
 
         state = newState;
 
