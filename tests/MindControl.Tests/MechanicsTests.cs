@@ -140,6 +140,7 @@ namespace MindControl.Tests
             using var game = SuckedUp();
             game.Run("call Tube.SuckUpPlayerTrigger.Load", "frames 300");
             Assert.False(Get<BoxCollider2D>("Tube/releaseColBlocker").enabled);
+            Assert.True(Get<BoxCollider2D>("Tube").enabled);
         }
 
         [Fact]

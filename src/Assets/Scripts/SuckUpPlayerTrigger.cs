@@ -38,6 +38,7 @@ public class SuckUpPlayerTrigger : MonoBehaviour {
     void Start () {
         player = GameObject.FindGameObjectWithTag ("Player");
         playerStartRot = player.transform.rotation;
+        state = trigger.enabled;
 
         releaseColBlocker.enabled = false;
 
@@ -128,6 +129,7 @@ public class SuckUpPlayerTrigger : MonoBehaviour {
         player.transform.rotation = playerStartRot;
         PlayerBeh.PB.LockRot = true;
         releaseColBlocker.enabled = false;
+        trigger.enabled = state;
         followSplineBeh.Stop ();
 
         splineMover.position = splineMoverStartPos;
