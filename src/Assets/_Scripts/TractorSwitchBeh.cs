@@ -88,7 +88,10 @@ public class TractorSwitchBeh : MonoBehaviour {
                 SetSwitchDirection(true);
             }
 
-            UpdateIndicators();
+            if (tractorBeam != null)
+            {
+                UpdateIndicators();
+            }
 
             initialised = true;
         }
