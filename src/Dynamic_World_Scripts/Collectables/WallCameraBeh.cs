@@ -389,6 +389,10 @@ public class WallCameraBeh : MonoBehaviour
                 sparks.gameObject.SetActive(false);
                 ResetSprites();
                 RemoveHinge();
+                if (blinkCo != null)
+                {
+                    StopCoroutine(blinkCo);
+                }
                 blinkCo = blinkCoroutine();
                 StartCoroutine(blinkCo);
                 break;
@@ -406,6 +410,10 @@ public class WallCameraBeh : MonoBehaviour
                     camEyeSr.sprite = damagedEyes[brokenCamIndex];
                 }
                 RemoveHinge();
+                if (blinkCo != null)
+                {
+                    StopCoroutine(blinkCo);
+                }
                 blinkCo = blinkCoroutine();
                 StartCoroutine(blinkCo);
                 break;

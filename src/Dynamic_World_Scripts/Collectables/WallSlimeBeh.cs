@@ -204,6 +204,7 @@ public class WallSlimeBeh : MonoBehaviour
             if (thisGo.transform.IsChildOf(transform))
             {
                 Squashed(false);
+                break;
             }
         }
     }
