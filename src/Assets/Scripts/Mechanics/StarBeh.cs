@@ -81,7 +81,7 @@ public class StarBeh : MonoBehaviour {
 	}
 	
 	private IEnumerator SpawnParticle() {
-		while (Vector2.Distance(transform.position, player.transform.position) > particleDis) {
+		while (state && Vector2.Distance(transform.position, player.transform.position) > particleDis) {
 			yield return 0;
 		}
 		

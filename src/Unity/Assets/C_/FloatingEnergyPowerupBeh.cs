@@ -75,7 +75,7 @@ public class FloatingEnergyPowerupBeh : MonoBehaviour {
 	}
 
 	IEnumerator SpawnParticle () {
-		while (Vector2.Distance (this.transform.position, player.transform.position) > particleDis) {
+		while (state && Vector2.Distance (this.transform.position, player.transform.position) > particleDis) {
 			yield return 0;
 		}
 		GameObject pickupEffect = (GameObject)Instantiate(ParticleMan.PM.energyPickup, player.transform.position, ParticleMan.PM.energyPickup.transform.rotation);
@@ -136,6 +136,7 @@ public class FloatingEnergyPowerupBeh : MonoBehaviour {
 			StopAllCoroutines ();
 			SetState (savedState);
 			if (!state && shouldRespawn) {
+				lastCollected = Time.time - savedRespawnTime;
 				StartCoroutine (RespawnTimer (respawnTime - savedRespawnTime));
 			}
 		}
