@@ -229,7 +229,9 @@ public class OrbDeathMan : MonoBehaviour {
 
 		vapour.transform.SetParent(gameObject.transform);
 
-		transform.SetParent(orbBeh.Dispenser.transform);
+		if(orbBeh.Dispenser != null) {
+			transform.SetParent(orbBeh.Dispenser.transform);
+		}
 
 		float colorBlendTime = 0;
 		

@@ -248,5 +248,14 @@ namespace MindControl.Tests
             Assert.Same(Host.Find("ODisp").transform, Host.Find("Orb").transform.parent);
             Assert.False(PlayerBeh.PB.Dead);
         }
+
+        [Fact]
+        public void AnOrbWithNoDispenserCorrodesInAcidAndGoesInactive()
+        {
+            using Game game = Level("spawn SpriteRenderer+CircleCollider2D+PickableBeh+OrbBeh+OrbDeathMan Orb 4 0.5",
+                "set Orb.GameObject.tag Pickable", "frames 2", "call Orb.OrbDeathMan.Death ACID", "frames 150");
+            Assert.False(Get<OrbBeh>("Orb").State);
+            Assert.Equal(RigidbodyType2D.Static, Get<Rigidbody2D>("Orb").bodyType);
+        }
     }
 }
