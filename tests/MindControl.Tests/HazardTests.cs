@@ -34,21 +34,35 @@ namespace MindControl.Tests
         static T Get<T>(string name) { return Host.Find(name).GetComponent<T>(); }
 
 
+        static readonly string[] Crusher = { "spawn SpriteRenderer C 0.3 0", "call C.GameObject.SetActive false",
+            "spawn TiledSpriteRenderer+BoxCollider2D C/P 0 0", "spawn CrusherBeh C/M 0 0",
+            "spawn BoxCollider2D+CrusherHeadBeh C/H 0 3",
+            "spawn BoxCollider2D+SpriteRenderer+CrusherKillTriggerBeh C/H/K 0 -0.6",
+            "set C/H/K.BoxCollider2D.size 0.8,0.3", "set C/H/K.BoxCollider2D.isTrigger true",
+            "set C/H/K.CrusherKillTriggerBeh.crusherHead C/H", "set C/H.CrusherHeadBeh.crusherBeh C/M",
+            "set C/M.CrusherBeh.pillar C/P", "set C/M.CrusherBeh.head C/H", "set C/M.CrusherBeh.killTrigger C/H/K", "set C/M.CrusherBeh.bottomHeight 1.2" };
+
         [Fact]
         public void CrusherHeadComesDownAndCrushesThePlayerCaughtUnderIt()
         {
-            using Game game = Level("spawn SpriteRenderer C 0.3 0", "call C.GameObject.SetActive false",
-                "spawn TiledSpriteRenderer+BoxCollider2D C/P 0 0", "spawn CrusherBeh C/M 0 0",
-                "spawn BoxCollider2D+CrusherHeadBeh C/H 0 3",
-                "spawn BoxCollider2D+SpriteRenderer+CrusherKillTriggerBeh C/H/K 0 -0.6",
-                "set C/H/K.BoxCollider2D.size 0.8,0.3", "set C/H/K.BoxCollider2D.isTrigger true",
-                "set C/H/K.CrusherKillTriggerBeh.crusherHead C/H", "set C/H.CrusherHeadBeh.crusherBeh C/M");
-            game.Run(Set("C/M.CrusherBeh", "pillar C/P", "head C/H", "killTrigger C/H/K", "bottomHeight 1.2"));
+            using Game game = Level(Crusher);
             game.Run("call C.GameObject.SetActive true", "frames 10");
             Assert.False(PlayerBeh.PB.Dead);
             Assert.True(Host.Find("C/H").transform.position.y < 3f);
             game.Run("frames 40");
             Died(Achievement.DEATH_CRUNCH);
+        }
+
+        [Fact]
+        public void CrusherCrushesBothBatteriesItsHeadLandsOnAtOnce()
+        {
+            using Game game = Level(Crusher);
+            game.Run("move Player -10 0.5", "set C/H.BoxCollider2D.size 3,1", "set C/H/K.BoxCollider2D.size 3,0.3",
+                "spawn SpriteRenderer+BoxCollider2D+PickableBeh+BatteryBeh+BatteryDeathMan B1 -0.5 0.5", "set B1.GameObject.tag Pickable",
+                "spawn SpriteRenderer+BoxCollider2D+PickableBeh+BatteryBeh+BatteryDeathMan B2 1 0.5", "set B2.GameObject.tag Pickable",
+                "call C.GameObject.SetActive true", "frames 60");
+            Assert.True(Get<PickableBeh>("B1").Dead);
+            Assert.True(Get<PickableBeh>("B2").Dead);
         }
 
         [Fact]

@@ -23,7 +23,7 @@ public class CrusherKillTriggerBeh : MonoBehaviour {
                 if (crusherHead.colObjs.Contains(col.gameObject)) {
                     crusherHead.colObjs.Remove(col.gameObject);
                     col.gameObject.SendMessage("Death", DeathTypes.CRUSH, SendMessageOptions.DontRequireReceiver);
-                    crusherHead.Colliding = false;
+                    crusherHead.Colliding = crusherHead.colObjs.Count > 0;
                 }
             }
         }
