@@ -159,6 +159,10 @@ namespace MindControl.Tests
             Transform pool = Host.Find("ProjectileParent").transform;
             Assert.Equal(5, pool.childCount);
             game.Run("call ML/L.MissileLauncherBeh.OpeningComplete");
+            for (int i = 0; i < 150 && !Get<MissileLauncherBeh>("ML/L").attacking; i++) game.Run("frames 1");
+            game.Run("call ML/L.MissileLauncherBeh.SetState false", "frames 120", "call ML/L.MissileLauncherBeh.ClosingComplete", "frames 2",
+                "call ML/L.MissileLauncherBeh.SetState true", "frames 2", "call ML/L.MissileLauncherBeh.OpeningComplete", "frames 25");
+            Assert.False(Get<Animator>("ML/L").IsTriggerSet("Fire")); // switched off mid-attack, it warms up again before firing
             for (int i = 0; i < 150 && !PlayerBeh.PB.Dead; i++) game.Run("frames 1");
             Died(Achievement.DEATH_EXPLODE);
             Assert.True(Get<Animator>("ML/L").IsTriggerSet("Fire"));

@@ -311,6 +311,7 @@ public class MissileLauncherBeh : MonoBehaviour {
         //check if need to transition first
         if (needsToTransition)
         {
+            attacking = false;
             curBeh = States.TRACKING;
             return;
         }
