@@ -143,7 +143,7 @@ namespace MindControl.Tests
         static readonly string[] MissilePrefab = { "spawn SpriteRenderer Pre 0 -50", "call Pre.GameObject.SetActive false",
             "spawn CircleCollider2D+Rigidbody2D+MissileBeh Pre/M 0 0", "set Pre/M.Rigidbody2D.isKinematic true",
             "set Pre/M.GameObject.tag Missile", "set Pre/M.GameObject.layer 2", "set Pre/M.CircleCollider2D.isTrigger true",
-            "set Pre/M.CircleCollider2D.radius 0.2", "set Pre/M.MissileBeh.waveAmp 0" };
+            "set Pre/M.CircleCollider2D.radius 0.2" };
 
         [Fact]
         public void MissileLauncherSeesThePlayerAndFiresAPooledMissileThatExplodes()

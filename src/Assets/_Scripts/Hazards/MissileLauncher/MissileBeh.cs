@@ -49,7 +49,7 @@ public class MissileBeh : MonoBehaviour {
             if (!GameMan.GM.GamePaused)
             {
                 //alter y
-                float newY = transform.localPosition.y + waveAmp * Mathf.Sin(waveSpeed * (Time.time - startTime));
+                float newY = transform.localPosition.y + waveAmp * Mathf.Sin(waveSpeed * (Time.time - startTime)) * Time.deltaTime;
                 transform.localPosition = new Vector3(transform.localPosition.x, newY, transform.localPosition.z);
                 //alter rot
 
