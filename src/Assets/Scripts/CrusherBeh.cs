@@ -303,6 +303,7 @@ public class CrusherBeh : MonoBehaviour {
             } else {
                 waiting = false;
                 speed = savedSpeed;
+                AS.volume = AudioMan.AM.crusherMovingVol;
             }
 
         }
