@@ -173,7 +173,6 @@ public class LaserHubBeh : MonoBehaviour {
 		}
 	}
 	public void ToggleState() {
-		state = !state;
-		SetState(state);
+		SetState(!state);
 	}
 }
