@@ -139,7 +139,9 @@ public class FlameJetBeh : MonoBehaviour {
 			startDelayFinished = false;
 		} else {
 			if (intermittent) {
-				StartCoroutine (StartDelay ());
+				StopCoroutine (startDelayCo);
+				startDelayCo = StartDelay ();
+				StartCoroutine (startDelayCo);
 			} else {
 				SetActivated (true);
 			}
