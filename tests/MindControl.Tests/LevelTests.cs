@@ -113,6 +113,10 @@ namespace MindControl.Tests
             Assert.Equal(2, Files.Load<int>(Files.achievementProgress, Files.timesDiedTag));
             Assert.InRange(PlayerBeh.PB.transform.position.x, 14f, 16f);
             Assert.True(ParticleMan.PM.hit, "the effect prefabs outlive the respawn");
+
+            game.Run("spawn SpriteRenderer Raised 20 0", "call Raised.GameObject.SetActive false", "spawn CheckpointBeh Raised/CP 0 0",
+                "set Raised/CP/bottomBase.Transform.localPosition 0,1", "set Raised/CP/topBase.Transform.localPosition 0,4", "call Raised.GameObject.SetActive true");
+            Assert.Equal(new Vector2(1f, 3f), Find("Raised/CP").GetComponent<BoxCollider2D>().size);
         }
 
         [Fact]

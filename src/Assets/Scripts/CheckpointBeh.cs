@@ -58,7 +58,7 @@ public class CheckpointBeh : MonoBehaviour {
             initialised = true;
 
             float yPos = (bottomBase.transform.localPosition.y + topBase.transform.localPosition.y) / 2;
-            float distance = Mathf.Abs(bottomBase.transform.localPosition.y + topBase.transform.localPosition.y);
+            float distance = Mathf.Abs(topBase.transform.localPosition.y - bottomBase.transform.localPosition.y);
 
             prb = GameObject.FindGameObjectWithTag("Player").GetComponent<Rigidbody2D>();
 
