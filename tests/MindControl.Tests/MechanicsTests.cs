@@ -208,6 +208,8 @@ namespace MindControl.Tests
             Assert.Equal(0f, PlayerBeh.PB.Rb.gravityScale);
             game.Run("move Player -6 4", "frames 60");
             Assert.Equal(1f, PlayerBeh.PB.Rb.gravityScale);
+            game.Run("spawn Rigidbody2D+BoxCollider2D Crate 4.5 5", "frames 10", "move Crate -6 4", "frames 10");
+            Assert.Equal(1f, Get<Rigidbody2D>("Crate").gravityScale);
             game.Run("move Player -10 1", "frames 30");
             Assert.True(PlayerBeh.PB.transform.position.y > 2f);
         }

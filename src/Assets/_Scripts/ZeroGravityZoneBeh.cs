@@ -49,11 +49,7 @@ public class ZeroGravityZoneBeh : MonoBehaviour {
                 //add it to the list of things that have been calculated for this frame
                 if (!objs.Contains(col.gameObject))
                 {
-                    if ((col.tag == "Pickable" || col.tag == "Player"))
-                    {
-                        objs.Add(col.gameObject);
-                    }
-                    
+                    objs.Add(col.gameObject);
                 }
             }
 
@@ -63,7 +59,7 @@ public class ZeroGravityZoneBeh : MonoBehaviour {
 
     void OnTriggerExit2D(Collider2D col)
     {
-        if (col.gameObject.tag == "Pickable" || col.gameObject.tag == "Player")
+        if (col.gameObject.tag == "Pickable" || col.gameObject.tag == "Player" || objs.Contains(col.gameObject))
         {
             ZoneExited(col.gameObject);
 
