@@ -110,7 +110,7 @@ public class GeneratorBeh : MonoBehaviour {
 		batteryBeh = newBattery.GetComponent<BatteryBeh>();
 		battery.GetComponent<PickableBeh>().CheckIfDroppedImmediately();
 		lastSwitch = Time.time;
-		batteryBeh.PlaceBattery(placedPos, batteryPosMarker.rotation);
+		batteryBeh.PlaceBattery(placedPos, batteryPosMarker != null ? batteryPosMarker.rotation : transform.rotation);
 	}
 	void RemoveBattery() {
 		batteryRemoved = true;

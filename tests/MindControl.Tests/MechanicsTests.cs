@@ -33,7 +33,7 @@ namespace MindControl.Tests
         {
             using var game = new Game();
             game.Tutorial();
-            game.Run("spawn DoorBeh Door 8 0.5", "spawn SpriteRenderer+GeneratorBeh Gen 4 0.5", "set Gen.GeneratorBeh.targets Door",
+            game.Run("spawn DoorBeh Door 8 0.5", "spawn SpriteRenderer+GeneratorBeh Gen 4 0.5", "set Gen.GeneratorBeh.targets Door", "set Gen.GeneratorBeh.batteryPosMarker null",
                 "spawn SpriteRenderer+Rigidbody2D+BoxCollider2D+PickableBeh+BatteryBeh Battery 4 3", "set Battery.GameObject.tag Pickable", "frames 120");
             Assert.Equal(new Vector3(4f, 0.5f, 0f), Host.Find("Battery").transform.position);
             Assert.Equal("DoorOpen", Get<Animator>("Door/door").triggerLog.Last());
