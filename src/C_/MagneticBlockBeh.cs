@@ -24,7 +24,7 @@ public class MagneticBlockBeh : MonoBehaviour {
 	}
 	void Initialise() {
 		if (!initialised) {
-			if (col.GetType() == typeof(BoxCollider2D)) {
+			if (gameObject.GetComponent<SpriteRenderer>() == null) {
 				float totYPositions = 0;
 				foreach (Transform child in transform) {
 					if (child.gameObject != gameObject) {

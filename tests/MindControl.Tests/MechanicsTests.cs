@@ -228,6 +228,9 @@ namespace MindControl.Tests
             game.Run("call Mag.MagneticBlockBeh.SetState false", "frames 60");
             Assert.Null(PlayerBeh.PB.transform.parent);
             Assert.True(PlayerBeh.PB.transform.position.y < 1f);
+            game.Run("spawn SpriteRenderer+Rigidbody2D+BoxCollider2D+BasicBounceBeh+ParentOnContactBeh+MagneticBlockBeh Single -8 6", "set Single.Rigidbody2D.bodyType Kinematic",
+                "frames 2", "call Single.MagneticBlockBeh.SetState false");
+            Assert.False(Host.Find("Single/particles").activeSelf);
         }
 
         [Fact]
