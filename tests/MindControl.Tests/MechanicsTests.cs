@@ -92,6 +92,9 @@ namespace MindControl.Tests
             Assert.Same(plat, PlayerBeh.PB.transform.parent);
             Assert.Equal(plat.position.x, PlayerBeh.PB.transform.position.x, 2);
             Assert.InRange(Host.Find("Rot").transform.eulerAngles.z, 250f, 290f);
+            game.Run("spawn SpriteRenderer Holder 0 8", "call Holder.GameObject.SetActive false", "spawn BoxCollider2D+MovingObjectBeh Holder/Still 0 0",
+                "set Holder/Still.MovingObjectBeh.waypointsParent null", "call Holder.GameObject.SetActive true", "call Holder/Still.MovingObjectBeh.SetState false");
+            Assert.Equal(0f, Get<AudioSource>("Holder/Still").volume);
         }
 
         [Fact]

@@ -137,7 +137,7 @@ public class MovingObjectBeh : ParentOnContactBeh
             {
                 FindWayPoints();
             }
-            if (waypoints.Length > 0 && waypoints[0] != null)
+            if (waypoints != null && waypoints.Length > 0 && waypoints[0] != null)
             {
                 curWaypoint = waypoints[0];
                 curWaypointIndex = 0;
@@ -156,7 +156,7 @@ public class MovingObjectBeh : ParentOnContactBeh
         if (col.collider.tag == "Player" && applyCollisionExitForce)
         {
             Rigidbody2D rb = col.collider.gameObject.GetComponent<Rigidbody2D>();
-            if (state)
+            if (state && curWaypoint != null)
             {
                 Vector2 dir = (Vector2)(curWaypoint.position - transform.position).normalized;
                 rb.isKinematic = false;
@@ -510,7 +510,10 @@ public class MovingObjectBeh : ParentOnContactBeh
             curSpeed = savedSpeed;
             transform.position = savedPos;
             curWaypointIndex = savedCurWaypointIndex;
-            curWaypoint = waypoints[curWaypointIndex];
+            if (waypoints != null && waypoints.Length > 0)
+            {
+                curWaypoint = waypoints[curWaypointIndex];
+            }
             waiting = savedWaiting;
             firstWaitDone = firstWaitDoneSaved;
             if (waiting)
