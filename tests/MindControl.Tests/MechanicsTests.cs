@@ -98,6 +98,18 @@ namespace MindControl.Tests
         }
 
         [Fact]
+        public void APingPongPlatformSavedAtTheCheckpointGoesOnTheWayItWasGoingAfterTheRespawn()
+        {
+            using var game = new Game();
+            game.Tutorial();
+            game.Run("spawn SpriteRenderer+WaypointBeh WA 20 6", "spawn SpriteRenderer+WaypointBeh WB 22 6", "spawn SpriteRenderer+WaypointBeh WC 24 6",
+                "spawn BoxCollider2D+MovingObjectBeh Ping 20 6", "set Ping.MovingObjectBeh.waypoints WA;WB;WC", "set Ping.MovingObjectBeh.curWaypoint WA",
+                "set Ping.MovingObjectBeh.moveSpeed 2", "frames 40", "move Player 15 1", "frames 10", "move Player 10 1", "frames 120",
+                "call Player.PlayerDeathMan.Death LASER", "frames 260");
+            Assert.True(Host.Find("Ping").transform.position.x > 22f);
+        }
+
+        [Fact]
         public void AnEnergyPowerupAndAStarReachedByThePlayerAreCollected()
         {
             using var game = new Game();

@@ -478,6 +478,7 @@ public class MovingObjectBeh : ParentOnContactBeh
     private float savedSpeed;
     private float savedTimeWaiting;
     private bool firstWaitDoneSaved;
+    private bool savedIncrementing;
 
     public void Save()
     {
@@ -491,6 +492,7 @@ public class MovingObjectBeh : ParentOnContactBeh
         savedSpeed = curSpeed;
         savedWaiting = waiting;
         firstWaitDoneSaved = firstWaitDone;
+        savedIncrementing = incrementing;
         if (waiting)
         {
             savedTimeWaiting = Time.time - startedWaiting;
@@ -516,6 +518,11 @@ public class MovingObjectBeh : ParentOnContactBeh
             }
             waiting = savedWaiting;
             firstWaitDone = firstWaitDoneSaved;
+            if (incrementing != savedIncrementing && hasRotateObj)
+            {
+                rotateObj.ChangeRotDir();
+            }
+            incrementing = savedIncrementing;
             if (waiting)
             {
                 startedWaiting = Time.time - savedTimeWaiting;
