@@ -185,7 +185,10 @@ public class MovingObjectBeh : ParentOnContactBeh
 
     public bool IsWaiting()
     {
-        WaitingLogic();
+        if (curWaypoint != null && !GameMan.GM.GamePaused && state)
+        {
+            WaitingLogic();
+        }
         return waiting;
     }
 
@@ -334,7 +337,7 @@ public class MovingObjectBeh : ParentOnContactBeh
     {
         if (state)
         {
-            if (useWaypointSpeed)
+            if (useWaypointSpeed && curWaypoint.gameObject.GetComponent<WaypointBeh>() != null)
             {
                 moveSpeed = curWaypoint.gameObject.GetComponent<WaypointBeh>().speed;
             }
