@@ -85,7 +85,7 @@ public class RotatingObjectBeh : MonoBehaviour {
 		Quaternion targetRotQ = Quaternion.Euler(new Vector3(curRot.eulerAngles.x, curRot.eulerAngles.y, targetRot));
 		transform.rotation = Quaternion.RotateTowards(curRot, targetRotQ, curRotSpeed * Time.deltaTime);
 		
-		float difBetweenCurRotAndTargetRot = Mathf.Abs(transform.rotation.eulerAngles.z - targetRot);
+		float difBetweenCurRotAndTargetRot = Quaternion.Angle(transform.rotation, targetRotQ);
 		
 		if (difBetweenCurRotAndTargetRot <= newRotVar) {
 			if (ShouldRotate()) {
