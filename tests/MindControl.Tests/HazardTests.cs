@@ -34,13 +34,13 @@ namespace MindControl.Tests
         static T Get<T>(string name) { return Host.Find(name).GetComponent<T>(); }
 
 
-        static readonly string[] Crusher = { "spawn SpriteRenderer C 0.3 0", "call C.GameObject.SetActive false",
+        static readonly string[] Crusher = new[] { "spawn SpriteRenderer C 0.3 0", "call C.GameObject.SetActive false",
             "spawn TiledSpriteRenderer+BoxCollider2D C/P 0 0", "spawn CrusherBeh C/M 0 0",
             "spawn BoxCollider2D+CrusherHeadBeh C/H 0 3",
             "spawn BoxCollider2D+SpriteRenderer+CrusherKillTriggerBeh C/H/K 0 -0.6",
             "set C/H/K.BoxCollider2D.size 0.8,0.3", "set C/H/K.BoxCollider2D.isTrigger true",
-            "set C/H/K.CrusherKillTriggerBeh.crusherHead C/H", "set C/H.CrusherHeadBeh.crusherBeh C/M",
-            "set C/M.CrusherBeh.pillar C/P", "set C/M.CrusherBeh.head C/H", "set C/M.CrusherBeh.killTrigger C/H/K", "set C/M.CrusherBeh.bottomHeight 1.2" };
+            "set C/H/K.CrusherKillTriggerBeh.crusherHead C/H", "set C/H.CrusherHeadBeh.crusherBeh C/M" }
+            .Concat(Set("C/M.CrusherBeh", "pillar C/P", "head C/H", "killTrigger C/H/K", "bottomHeight 1.2")).ToArray();
 
         [Fact]
         public void CrusherHeadComesDownAndCrushesThePlayerCaughtUnderIt()
