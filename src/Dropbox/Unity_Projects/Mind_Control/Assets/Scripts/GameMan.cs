@@ -553,18 +553,18 @@ public class GameMan : MonoBehaviour {
         }
         else
         {
-            string end = string.Empty;
+            string tag = string.Empty;
 
             completedLevelName = "Level " + (SceneManager.GetActiveScene().buildIndex - 1);
 
             if (SceneManager.GetActiveScene().buildIndex == FINALE_INDEX - 1)
             {
-                end = Files.level25CompleteTag;
-                Files.Save(true, Files.gameInfo, end);
+                tag = Files.level25CompleteTag;
+                Files.Save(true, Files.gameInfo, tag);
             }
 
-            end = completedLevelName + Files.lockedTag;
-            Files.Save(false, Files.levelDetails, end);
+            tag = completedLevelName + Files.lockedTag;
+            Files.Save(false, Files.levelDetails, tag);
 
             EvaluatePerformance();
 
@@ -575,8 +575,8 @@ public class GameMan : MonoBehaviour {
             // Check if Tutorial has been completed
             if (SceneManager.GetActiveScene().buildIndex == TUTORIAL_INDEX)
             {
-                end = Files.tutorialCompleteTag;
-                Files.Save(true, Files.gameInfo, end);
+                tag = Files.tutorialCompleteTag;
+                Files.Save(true, Files.gameInfo, tag);
                 completedLevelName = "Tutorial";
                 HUDMan.HM.SetTutorialCompleteActive(true);
                 HUDMan.HM.SetTutorialCompleteAttributes();
