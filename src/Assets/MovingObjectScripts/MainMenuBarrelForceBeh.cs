@@ -39,8 +39,8 @@ public class MainMenuBarrelForceBeh : MonoBehaviour
 
 	private void CheckIfTouchedOn(Vector2 touchSP)
 	{
-		Vector3 temp3 = Camera.main.ScreenToWorldPoint(touchSP);
-		Vector2 checkVector = new Vector2(temp3.x, temp3.y);
+		Vector3 touchWP = Camera.main.ScreenToWorldPoint(touchSP);
+		Vector2 checkVector = new Vector2(touchWP.x, touchWP.y);
 
 		Collider2D[] hitColliders = Physics2D.OverlapPointAll(checkVector);
 
