@@ -337,7 +337,7 @@ public class WallCameraBeh : MonoBehaviour
     {
         if (alive)
         {
-            SocialMan.ProgressAchievement(26, 100.0f);
+            SocialMan.ProgressAchievement(SocialMan.WASNT_ME_INDEX, 100.0f);
             CameraDestroyed(false);
         }
     }
@@ -355,7 +355,7 @@ public class WallCameraBeh : MonoBehaviour
         }
         AS.PlayOneShot(AudioMan.AM.cameraDestroyed, AudioMan.AM.cameraDestroyedVol);
         sparks.Play();
-        SocialMan.ProgressAchievement(14, 100.0f);
+        SocialMan.ProgressAchievement(SocialMan.I_SPY_INDEX, 100.0f);
         if (wasPlayer)
         {
             TBEventController.TBEC.CameraDestroyed();

@@ -354,7 +354,7 @@ public class WallSlimeBeh : MonoBehaviour
         ScaleUpSplatter();
         if (!menuSlime)
         {
-            SocialMan.ProgressAchievement(12, 100.0f);
+            SocialMan.ProgressAchievement(SocialMan.HORRIBLE_PERSON_INDEX, 100.0f);
             if (wasPlayer)
             {
                 TBEventController.TBEC.SlimeSquashed();
@@ -392,7 +392,7 @@ public class WallSlimeBeh : MonoBehaviour
     {
         if (alive)
         {
-            SocialMan.ProgressAchievement(26, 100.0f);
+            SocialMan.ProgressAchievement(SocialMan.WASNT_ME_INDEX, 100.0f);
             Squashed(false);
         }
     }
