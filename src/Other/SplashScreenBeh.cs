@@ -4,9 +4,7 @@ public class SplashScreenBeh : MonoBehaviour
 {
 	private void Start()
     {
-        string tag = Files.gameStartedTag;
-
-        Files.Save(true, Files.gameInfo, tag);
+        Files.Save(true, Files.gameInfo, Files.gameStartedTag);
     }
     
     private void Update()
