@@ -105,28 +105,23 @@ public class OptionsMan : MonoBehaviour {
         }
         if (PlayerPrefs.HasKey("ConfRestartLevel"))
         {
-            int tempInt = PlayerPrefs.GetInt("ConfRestartLevel");
-            confRestartLevel = (tempInt == 1) ? true : false;
+            confRestartLevel = (PlayerPrefs.GetInt("ConfRestartLevel") == 1) ? true : false;
         }
         if (PlayerPrefs.HasKey("ConfMainMenu"))
         {
-            int tempInt = PlayerPrefs.GetInt("ConfMainMenu");
-            confMainMenu = (tempInt == 1) ? true : false;
+            confMainMenu = (PlayerPrefs.GetInt("ConfMainMenu") == 1) ? true : false;
         }
         if (PlayerPrefs.HasKey("EnergyBarLeft"))
         {
-            int tempInt = PlayerPrefs.GetInt("EnergyBarLeft");
-            energyBarLeft = tempInt;
+            energyBarLeft = PlayerPrefs.GetInt("EnergyBarLeft");
         }
         if (PlayerPrefs.HasKey("EnergyBarRight"))
         {
-            int tempInt = PlayerPrefs.GetInt("EnergyBarRight");
-            energyBarRight = tempInt;
+            energyBarRight = PlayerPrefs.GetInt("EnergyBarRight");
         }
         if (PlayerPrefs.HasKey("EnergyBarRadial"))
         {
-            int tempInt = PlayerPrefs.GetInt("EnergyBarRadial");
-            energyBarRadial = (tempInt == 1) ? true : false;
+            energyBarRadial = (PlayerPrefs.GetInt("EnergyBarRadial") == 1) ? true : false;
         }
        
 
