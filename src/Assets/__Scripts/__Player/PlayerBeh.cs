@@ -444,7 +444,7 @@ public class PlayerBeh : MonoBehaviour
 
     void PlayHitParticle(Vector2 pos)
     {
-        GameObject newObj = Instantiate(ParticleMan.PM.hit, pos, ParticleMan.PM.hit.transform.rotation) as GameObject;
+        GameObject newObj = Instantiate(ParticleMan.PM.hit, pos, ParticleMan.PM.hit.transform.rotation);
 
         ParticleSystem newPS = newObj.GetComponent<ParticleSystem>();
         newPS.Stop();

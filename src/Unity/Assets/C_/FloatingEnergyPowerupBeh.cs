@@ -78,7 +78,7 @@ public class FloatingEnergyPowerupBeh : MonoBehaviour {
 		while (state && Vector2.Distance (this.transform.position, player.transform.position) > particleDis) {
 			yield return 0;
 		}
-		GameObject pickupEffect = (GameObject)Instantiate(ParticleMan.PM.energyPickup, player.transform.position, ParticleMan.PM.energyPickup.transform.rotation);
+		GameObject pickupEffect = Instantiate(ParticleMan.PM.energyPickup, player.transform.position, ParticleMan.PM.energyPickup.transform.rotation);
 		pickupEffect.transform.SetParent (player.transform.Find ("Particles"));
 	}
 
