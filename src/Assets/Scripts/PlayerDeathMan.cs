@@ -102,7 +102,7 @@ public class PlayerDeathMan : MonoBehaviour
             }
             t++;
             Files.Save<int>( t, Files.achievementProgress, tag );
-            double progress = ( ( double ) t / 20.0 ) * 100;
+            double progress = ( t / 20.0 ) * 100;
             SocialMan.ProgressAchievement( Achievement.TIMES_DIED, progress );
             StartCoroutine( DisableMenuButtonAfterTime() );
             switch ( fate ) {
