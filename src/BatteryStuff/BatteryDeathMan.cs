@@ -94,7 +94,7 @@ public class BatteryDeathMan : MonoBehaviour {
 	}
 	
 	IEnumerator Fire() {
-		GameObject burntEffect = Instantiate(ParticleMan.PM.burntEffect, transform.position, Quaternion.identity) as GameObject;
+		GameObject burntEffect = Instantiate(ParticleMan.PM.burntEffect, transform.position, Quaternion.identity);
 		burntEffect.transform.SetParent(gameObject.transform);
 		
 		sr.sprite = burnedBatterySprite;
@@ -119,7 +119,7 @@ public class BatteryDeathMan : MonoBehaviour {
 		
 		AS.PlayOneShot(AudioMan.AM.mineExplosion, AudioMan.AM.mineExplosionVol);
 
-		GameObject explodeEffect = Instantiate(ParticleMan.PM.playerExplosion, transform.position, Quaternion.identity) as GameObject;
+		GameObject explodeEffect = Instantiate(ParticleMan.PM.playerExplosion, transform.position, Quaternion.identity);
 		explodeEffect.transform.SetParent(ParticleMan.PM.gameObject.transform);
 		
 		SetInactive();
@@ -128,9 +128,9 @@ public class BatteryDeathMan : MonoBehaviour {
 	IEnumerator Acid() {
 		AS.PlayOneShot(AudioMan.AM.acidDeath, AudioMan.AM.acidDeathVol);
 		
-		GameObject vapour = Instantiate(ParticleMan.PM.acidVapour, transform.position, Quaternion.identity) as GameObject;
+		GameObject vapour = Instantiate(ParticleMan.PM.acidVapour, transform.position, Quaternion.identity);
 		
-		GameObject corrodedCopy = Instantiate(corrodedBattery, transform.position, transform.rotation) as GameObject;
+		GameObject corrodedCopy = Instantiate(corrodedBattery, transform.position, transform.rotation);
 		
 		corrodedCopy.transform.SetParent(gameObject.transform);
 		
