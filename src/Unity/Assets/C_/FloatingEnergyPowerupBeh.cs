@@ -56,8 +56,8 @@ public class FloatingEnergyPowerupBeh : MonoBehaviour {
 
 	void Update () {
 		if (moving) {
-			float shouldMove = moveTowardDelta + ((Time.time - startedMovingTime) * moveTowardDelta);
-			transform.position = Vector2.MoveTowards (transform.position, player.transform.position, shouldMove * Time.deltaTime);
+			float curMoveTowardDelta = moveTowardDelta + ((Time.time - startedMovingTime) * moveTowardDelta);
+			transform.position = Vector2.MoveTowards (transform.position, player.transform.position, curMoveTowardDelta * Time.deltaTime);
 			if (Vector2.Distance (transform.position, player.transform.position) <= collectDis) {
 				Collect (player);
 			}
