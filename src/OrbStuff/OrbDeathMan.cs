@@ -105,7 +105,7 @@ public class OrbDeathMan : MonoBehaviour {
 
 		AS.PlayOneShot(AudioMan.AM.laserOrbDeath, AudioMan.AM.laserOrbDeathVol);
 
-		GameObject cutOrbOne = Instantiate(orbCutOnePrefab, transform.position, Quaternion.identity) as GameObject;
+		GameObject cutOrbOne = Instantiate(orbCutOnePrefab, transform.position, Quaternion.identity);
 		
 		Rigidbody2D rb1 = cutOrbOne.GetComponent<Rigidbody2D>();
 
@@ -116,7 +116,7 @@ public class OrbDeathMan : MonoBehaviour {
 
 		rb1.AddTorque(laserDeathTorque);
 
-		GameObject cutOrbTwo = Instantiate(OrbCutTwoPrefab, transform.position, Quaternion.identity) as GameObject;
+		GameObject cutOrbTwo = Instantiate(OrbCutTwoPrefab, transform.position, Quaternion.identity);
 
 		Rigidbody2D rb2 = cutOrbTwo.GetComponent<Rigidbody2D>();
 
@@ -146,7 +146,7 @@ public class OrbDeathMan : MonoBehaviour {
 
 		SetInactive();
 
-		GameObject cutOrbOne = Instantiate(orbCutOnePrefab, transform.position, Quaternion.identity) as GameObject;
+		GameObject cutOrbOne = Instantiate(orbCutOnePrefab, transform.position, Quaternion.identity);
 		
 		Rigidbody2D rb1 = cutOrbOne.GetComponent<Rigidbody2D>();
 		
@@ -157,7 +157,7 @@ public class OrbDeathMan : MonoBehaviour {
 		
 		rb1.AddTorque(laserDeathTorque);
 		
-		GameObject cutOrbTwo = Instantiate(OrbCutTwoPrefab, transform.position, Quaternion.identity) as GameObject;
+		GameObject cutOrbTwo = Instantiate(OrbCutTwoPrefab, transform.position, Quaternion.identity);
 		
 		Rigidbody2D rb2 = cutOrbTwo.GetComponent<Rigidbody2D>();
 		
@@ -183,7 +183,7 @@ public class OrbDeathMan : MonoBehaviour {
 	IEnumerator Fire() {
 		AS.PlayOneShot(AudioMan.AM.flameDeath, AudioMan.AM.flameDeathVol);
 
-		GameObject burntEffect = Instantiate(ParticleMan.PM.burntEffect, transform.position, Quaternion.identity) as GameObject;
+		GameObject burntEffect = Instantiate(ParticleMan.PM.burntEffect, transform.position, Quaternion.identity);
 		burntEffect.transform.SetParent(gameObject.transform);
 
 		sr.sprite = burnedOrbSprite;
@@ -208,7 +208,7 @@ public class OrbDeathMan : MonoBehaviour {
 
 		yield return new WaitForSeconds(explodeTime);
 
-		GameObject explodeEffect = Instantiate(ParticleMan.PM.playerExplosion, transform.position, Quaternion.identity) as GameObject;
+		GameObject explodeEffect = Instantiate(ParticleMan.PM.playerExplosion, transform.position, Quaternion.identity);
 		explodeEffect.transform.SetParent(ParticleMan.PM.gameObject.transform);
 		
 		SetInactive();
@@ -217,9 +217,9 @@ public class OrbDeathMan : MonoBehaviour {
 	IEnumerator Acid() {
 		AS.PlayOneShot(AudioMan.AM.acidDeath, AudioMan.AM.acidDeathVol);
 
-		GameObject vapour = Instantiate(ParticleMan.PM.acidVapour, transform.position, Quaternion.identity) as GameObject;
+		GameObject vapour = Instantiate(ParticleMan.PM.acidVapour, transform.position, Quaternion.identity);
 
-		GameObject corrodedCopy = Instantiate(corrodedOrb, transform.position, transform.rotation) as GameObject;
+		GameObject corrodedCopy = Instantiate(corrodedOrb, transform.position, transform.rotation);
 
 		corrodedCopy.transform.SetParent(gameObject.transform);
 
