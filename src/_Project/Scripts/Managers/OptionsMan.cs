@@ -143,9 +143,7 @@ public class OptionsMan : MonoBehaviour {
 			phoneScreenDiagonalInInches = Mathf.Clamp(phoneScreenDiagonalInInches, minScreenAdjSize, maxScreenAdjSize);
 
 			//Interpret a value between minDefSens and maxDefSens and apply it to our default sensitivity
-			float gradiant = (phoneScreenDiagonalInInches - minScreenAdjSize) / (maxScreenAdjSize - minScreenAdjSize) * (maxDefSens - minDefSens) + minDefSens;
-
-			sensitivity = gradiant;
+			sensitivity = (phoneScreenDiagonalInInches - minScreenAdjSize) / (maxScreenAdjSize - minScreenAdjSize) * (maxDefSens - minDefSens) + minDefSens;
         }
     }
 
