@@ -591,7 +591,7 @@ public class GameMan : MonoBehaviour {
         // for specific dev time achievement stuff, dev has to have timed their own level so this works...
         if (CheckDevTime(GetLevelTime()))
         {
-            SocialMan.ProgressAchievement(9, 100);
+            SocialMan.ProgressAchievement(SocialMan.QUICK_WITTED_INDEX, 100);
         }
 
         int level = SceneManager.GetActiveScene().buildIndex - 2;
@@ -676,7 +676,7 @@ public class GameMan : MonoBehaviour {
         {
             tag = Files.tutorialCompleteTag;
 
-            SocialMan.ProgressAchievement(0, 100);
+            SocialMan.ProgressAchievement(SocialMan.ONE_SMALL_STEP_INDEX, 100);
 
             // gain first star if it hasn't been gained already
             if (Files.Exists(Files.levelDetails, tag))
@@ -701,9 +701,9 @@ public class GameMan : MonoBehaviour {
 
             SaveNumStars();
             perc = (double)numStars / 76.0 * 100;
-            SocialMan.ProgressAchievement(8, perc);
+            SocialMan.ProgressAchievement(SocialMan.OVERACHIEVER_INDEX, perc);
             perc = (double)numStars / 50.0 * 100;
-            SocialMan.ProgressAchievement(7, perc);
+            SocialMan.ProgressAchievement(SocialMan.TEACHERS_PET_INDEX, perc);
 
             ProcessCollectables();
         }
@@ -761,11 +761,11 @@ public class GameMan : MonoBehaviour {
 
                 perc = (double)hardHeadNumEarnt / 10.0 * 100.0;
                 Debug.Log("hard head Progress " + perc);
-                SocialMan.ProgressAchievement(5, perc);
+                SocialMan.ProgressAchievement(SocialMan.HARD_HEAD_INDEX, perc);
 
                 perc = (double)hardHeadNumEarnt / 25.0 * 100.0;
                 Debug.Log("Impenetrable Progress " + perc);
-                SocialMan.ProgressAchievement(6, perc);
+                SocialMan.ProgressAchievement(SocialMan.IMPENETRABLE_INDEX, perc);
 
                 earntStars[1] = true;
             }
@@ -781,7 +781,7 @@ public class GameMan : MonoBehaviour {
             // gain third star if player had beaten default star time
             if (GetLevelTime() <= starTimeSec)
             {
-                SocialMan.ProgressAchievement(2, 100);
+                SocialMan.ProgressAchievement(SocialMan.FASHIONABLY_EARLY_INDEX, 100);
 
                 tag = levelTag + Files.timeStarTag;
                 if (Files.Exists(Files.levelDetails, tag))
@@ -803,11 +803,11 @@ public class GameMan : MonoBehaviour {
 
                 perc = (double)speedStarsNumEarnt / 10.0 * 100.0;
                 Debug.Log("Speed Geek Progress " + perc);
-                SocialMan.ProgressAchievement(3, perc);
+                SocialMan.ProgressAchievement(SocialMan.SPEED_GEEK_INDEX, perc);
 
                 perc = (double)speedStarsNumEarnt / 25.0 * 100.0;
                 Debug.Log("Speed Hack Progress " + perc);
-                SocialMan.ProgressAchievement(4, perc);
+                SocialMan.ProgressAchievement(SocialMan.SPEED_HACKS_INDEX, perc);
 
                 earntStars[2] = true;
             }
@@ -839,21 +839,21 @@ public class GameMan : MonoBehaviour {
                 Files.Save(devTimesBeatenNum, Files.achievementProgress, Files.devTimesBeatenTag);
                 perc = (double)devTimesBeatenNum / 10.0 * 100.0;
                 Debug.Log("Cerebral Stud Progress " + perc);
-                SocialMan.ProgressAchievement(10, perc);
+                SocialMan.ProgressAchievement(SocialMan.CEREBRAL_STUD_INDEX, perc);
 
                 perc = (double)devTimesBeatenNum / 25.0 * 100.0;
                 Debug.Log("Mastermind Progress " + perc);
-                SocialMan.ProgressAchievement(11, perc);
+                SocialMan.ProgressAchievement(SocialMan.MASTERMIND_INDEX, perc);
             }
 
             // increment this for all achievements that depend on stars
             perc = (double)numStars / 50 * 100.0;
             Debug.Log("Teachers Pet Progress " + perc);
-            SocialMan.ProgressAchievement(7, perc);
+            SocialMan.ProgressAchievement(SocialMan.TEACHERS_PET_INDEX, perc);
 
             perc = (double)numStars / 76 * 100.0;
             Debug.Log("Overachiever Progress " + perc);
-            SocialMan.ProgressAchievement(8, perc);
+            SocialMan.ProgressAchievement(SocialMan.OVERACHIEVER_INDEX, perc);
 
             SaveNumStars();
 
@@ -878,7 +878,7 @@ public class GameMan : MonoBehaviour {
 
         double perc = ((double)numSlimes / 105.0) * 100.0;
         Debug.Log("Xenocide Progress " + perc);
-        SocialMan.ProgressAchievement(13, perc);
+        SocialMan.ProgressAchievement(SocialMan.XENOCIDE_INDEX, perc);
 
         int numCameras = 0;
         tag = Files.camerasDestTag;
@@ -895,7 +895,7 @@ public class GameMan : MonoBehaviour {
 
         perc = ((double)numCameras / 80.0) * 100.0;
         Debug.Log("Off the grid Progress " + perc);
-        SocialMan.ProgressAchievement(15, perc);
+        SocialMan.ProgressAchievement(SocialMan.OFF_THE_GRID_INDEX, perc);
     }
 
     void SaveNumStars()
