@@ -700,9 +700,9 @@ public class GameMan : MonoBehaviour {
             // Only give stars once, then dont change it
 
             SaveNumStars();
-            perc = (double)numStars / 76.0 * 100;
+            perc = numStars / 76.0 * 100;
             SocialMan.ProgressAchievement(SocialMan.OVERACHIEVER_INDEX, perc);
-            perc = (double)numStars / 50.0 * 100;
+            perc = numStars / 50.0 * 100;
             SocialMan.ProgressAchievement(SocialMan.TEACHERS_PET_INDEX, perc);
 
             ProcessCollectables();
@@ -759,11 +759,11 @@ public class GameMan : MonoBehaviour {
                 Files.Save(true, Files.levelDetails, tag);
                 Files.Save(hardHeadNumEarnt, Files.achievementProgress, Files.deathStarsEarntTag);
 
-                perc = (double)hardHeadNumEarnt / 10.0 * 100.0;
+                perc = hardHeadNumEarnt / 10.0 * 100.0;
                 Debug.Log("hard head Progress " + perc);
                 SocialMan.ProgressAchievement(SocialMan.HARD_HEAD_INDEX, perc);
 
-                perc = (double)hardHeadNumEarnt / 25.0 * 100.0;
+                perc = hardHeadNumEarnt / 25.0 * 100.0;
                 Debug.Log("Impenetrable Progress " + perc);
                 SocialMan.ProgressAchievement(SocialMan.IMPENETRABLE_INDEX, perc);
 
@@ -801,11 +801,11 @@ public class GameMan : MonoBehaviour {
                 Files.Save(true, Files.levelDetails, tag);
                 Files.Save(speedStarsNumEarnt, Files.achievementProgress, Files.timeStarsEarntTag);
 
-                perc = (double)speedStarsNumEarnt / 10.0 * 100.0;
+                perc = speedStarsNumEarnt / 10.0 * 100.0;
                 Debug.Log("Speed Geek Progress " + perc);
                 SocialMan.ProgressAchievement(SocialMan.SPEED_GEEK_INDEX, perc);
 
-                perc = (double)speedStarsNumEarnt / 25.0 * 100.0;
+                perc = speedStarsNumEarnt / 25.0 * 100.0;
                 Debug.Log("Speed Hack Progress " + perc);
                 SocialMan.ProgressAchievement(SocialMan.SPEED_HACKS_INDEX, perc);
 
@@ -837,11 +837,11 @@ public class GameMan : MonoBehaviour {
                 }
                 Files.Save(true, Files.levelDetails, tag);
                 Files.Save(devTimesBeatenNum, Files.achievementProgress, Files.devTimesBeatenTag);
-                perc = (double)devTimesBeatenNum / 10.0 * 100.0;
+                perc = devTimesBeatenNum / 10.0 * 100.0;
                 Debug.Log("Cerebral Stud Progress " + perc);
                 SocialMan.ProgressAchievement(SocialMan.CEREBRAL_STUD_INDEX, perc);
 
-                perc = (double)devTimesBeatenNum / 25.0 * 100.0;
+                perc = devTimesBeatenNum / 25.0 * 100.0;
                 Debug.Log("Mastermind Progress " + perc);
                 SocialMan.ProgressAchievement(SocialMan.MASTERMIND_INDEX, perc);
             }
@@ -876,7 +876,7 @@ public class GameMan : MonoBehaviour {
         numSlimesCollectedInThisLevel += numSlimesCollected;
         Files.Save(numSlimesCollectedInThisLevel, Files.achievementProgress, tag);
 
-        double perc = ((double)numSlimes / 105.0) * 100.0;
+        double perc = (numSlimes / 105.0) * 100.0;
         Debug.Log("Xenocide Progress " + perc);
         SocialMan.ProgressAchievement(SocialMan.XENOCIDE_INDEX, perc);
 
@@ -893,7 +893,7 @@ public class GameMan : MonoBehaviour {
         numCamerasCollectedInThisLevel += numCamerasCollected;
         Files.Save(numCamerasCollectedInThisLevel, Files.achievementProgress, tag);
 
-        perc = ((double)numCameras / 80.0) * 100.0;
+        perc = (numCameras / 80.0) * 100.0;
         Debug.Log("Off the grid Progress " + perc);
         SocialMan.ProgressAchievement(SocialMan.OFF_THE_GRID_INDEX, perc);
     }
