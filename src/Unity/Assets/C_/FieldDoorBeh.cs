@@ -60,7 +60,7 @@ public class FieldDoorBeh : MonoBehaviour {
 		lineWidth = fieldWidth;
 		lineObj = new GameObject ("Line");
 		lineObj.transform.SetParent (this.transform);
-		line = (LineRenderer)lineObj.AddComponent<LineRenderer> ();
+		line = lineObj.AddComponent<LineRenderer> ();
 		line.SetWidth (lineWidth, lineWidth);
 		line.SetPosition(0, transform.position);
 		line.SetPosition(1, otherSource.transform.position);
@@ -73,7 +73,7 @@ public class FieldDoorBeh : MonoBehaviour {
 		colObj.isStatic = true;
 		colObj.layer = LayerMask.NameToLayer ("Indestructible");
 		colObj.transform.SetParent (lineObj.transform);
-		col = (BoxCollider2D)colObj.AddComponent<BoxCollider2D> ();
+		col = colObj.AddComponent<BoxCollider2D> ();
 		BasicBounceBeh bounceBeh = colObj.AddComponent<BasicBounceBeh> ();
 		bounceBeh.bounciness = fieldBounciness;
 		//set collider pos
