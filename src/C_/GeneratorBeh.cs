@@ -74,7 +74,7 @@ public class GeneratorBeh : MonoBehaviour {
 	}
 	void Update() {
 		if (battery != null && !batteryRemoved) { // Check if battery within distance
-			if (Vector3.Distance((Vector3)(battery.GetComponent<Rigidbody2D>().position), placedPos) > turnOffDistance) {
+			if (Vector3.Distance(battery.GetComponent<Rigidbody2D>().position, placedPos) > turnOffDistance) {
 				RemoveBattery();
 			} else if (battery.GetComponent<PickableBeh>().Dead) {
 				RemoveBattery();
