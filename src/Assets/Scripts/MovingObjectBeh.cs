@@ -158,7 +158,7 @@ public class MovingObjectBeh : ParentOnContactBeh
             Rigidbody2D rb = col.collider.gameObject.GetComponent<Rigidbody2D>();
             if (state && curWaypoint != null)
             {
-                Vector2 dir = (Vector2)(curWaypoint.position - transform.position).normalized;
+                Vector2 dir = (curWaypoint.position - transform.position).normalized;
                 rb.isKinematic = false;
                 rb.AddForce(dir * curSpeed * collisionExitForceMulti);
             }
