@@ -251,7 +251,7 @@ public class PickableBeh : MonoBehaviour
         if (beingMoved)
         {
             PlayerAnimationBeh.PAM.InteruptYawn();
-            PlayerAnimationBeh.PAM.MovingPickable((Vector2)(gameObject.transform.position - player.transform.position).normalized);
+            PlayerAnimationBeh.PAM.MovingPickable((gameObject.transform.position - player.transform.position).normalized);
             if (pos != transform.position)
             {
                 float distance = Vector3.Distance(pos, transform.position);
@@ -262,7 +262,7 @@ public class PickableBeh : MonoBehaviour
                 }
                 else if (distance > stopThreshold)
                 {
-                    rb.velocity = (Vector2)(((distance / disThreshold) * dir) * moveForce);
+                    rb.velocity = ((distance / disThreshold) * dir) * moveForce;
                 }
                 else
                 {
