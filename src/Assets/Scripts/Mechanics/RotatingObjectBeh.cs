@@ -29,7 +29,7 @@ public class RotatingObjectBeh : MonoBehaviour {
 	private bool state = true;
 
 	private bool saved;
-	private float savedXRot;
+	private float savedZRot;
 	private Quaternion savedRot;
 	private int savedTargetRot;
 	
@@ -146,7 +146,7 @@ public class RotatingObjectBeh : MonoBehaviour {
 
 	public void Save() {
 		if (!initialised) {Initialise();}
-		savedXRot = transform.rotation.eulerAngles.z;
+		savedZRot = transform.rotation.eulerAngles.z;
 		savedRot = transform.rotation;
 		savedTargetRot = targetRot;
 		saved = true;
@@ -155,7 +155,7 @@ public class RotatingObjectBeh : MonoBehaviour {
 	public void Load() {
 		if (!initialised) {Initialise();}
 		if (saved) {
-			rb.rotation = savedXRot;
+			rb.rotation = savedZRot;
 			transform.rotation = savedRot;
 			targetRot = savedTargetRot;
 			StartCoroutine(LoadAfterUpdate());
@@ -164,6 +164,6 @@ public class RotatingObjectBeh : MonoBehaviour {
 	
 	private IEnumerator LoadAfterUpdate() {
 		yield return new WaitForFixedUpdate();
-		rb.rotation = savedXRot;
+		rb.rotation = savedZRot;
 	}
 }
