@@ -40,18 +40,18 @@ public class PlatformBeh : MonoBehaviour {
 				colChild.transform.parent = transform;
 				
 				//Add colliders
-				BoxCollider2D c2d1 = colChild.AddComponent<BoxCollider2D>();
-				c2d1.size = new Vector2(sideColWidth, transform.localScale.y);
-				BoxCollider2D c2d2 = colChild.AddComponent<BoxCollider2D>();
-				c2d2.size = new Vector2(sideColWidth, transform.localScale.y);
+				BoxCollider2D leftCol = colChild.AddComponent<BoxCollider2D>();
+				leftCol.size = new Vector2(sideColWidth, transform.localScale.y);
+				BoxCollider2D rightCol = colChild.AddComponent<BoxCollider2D>();
+				rightCol.size = new Vector2(sideColWidth, transform.localScale.y);
 				
 				//Set positions
 				if (tsr != null) {
-					c2d1.offset = new Vector2(-tsr.size.x/2 - sideColWidth/2, 0);				
-					c2d2.offset = new Vector2(tsr.size.x/2 + sideColWidth/2, 0);				
+					leftCol.offset = new Vector2(-tsr.size.x/2 - sideColWidth/2, 0);				
+					rightCol.offset = new Vector2(tsr.size.x/2 + sideColWidth/2, 0);				
 				} else {
-					c2d1.offset = new Vector2(-transform.localScale.x/2 - sideColWidth/2, 0);				
-					c2d2.offset = new Vector2(transform.localScale.x/2 + sideColWidth/2, 0);				
+					leftCol.offset = new Vector2(-transform.localScale.x/2 - sideColWidth/2, 0);				
+					rightCol.offset = new Vector2(transform.localScale.x/2 + sideColWidth/2, 0);				
 				}
 			}
 		}
