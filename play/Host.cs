@@ -21,7 +21,7 @@ namespace Play
             Engine.Reset();
             Scenes.RegisterLayers();
             Scenes.RegisterBuildList();
-            SceneManager.Load(0);
+            SceneManager.Load(Scenes.Splash);
         }
 
         public void Frames(int n) { for (int i = 0; i < n; i++) Engine.Step(FrameTime); }
