@@ -25,7 +25,7 @@ namespace Play
             SceneManager.Register(Splash, "Splash", BuildSplash);
             SceneManager.Register(MainMenu, "MainMenu", BuildMainMenu);
             SceneManager.Register(Tutorial, "Tutorial", () => BuildLevel(Tutorial));
-            for (int i = 3; i < Finale; i++) { int index = i; SceneManager.Register(index, "Level" + (index - 2), () => BuildLevel(index)); }
+            for (int i = Tutorial + 1; i < Finale; i++) { int index = i; SceneManager.Register(index, "Level" + (index - Tutorial), () => BuildLevel(index)); }
             SceneManager.Register(Finale, "Finale", () => BuildLevel(Finale));
         }
 
