@@ -142,8 +142,7 @@ namespace UnityEngine
                 return AngleAxis(180f, axis);
             }
             Vector3 c = Vector3.Cross(a, b);
-            Quaternion q = new Quaternion(c.x, c.y, c.z, 1f + dot);
-            return Normalize(q);
+            return Normalize(new Quaternion(c.x, c.y, c.z, 1f + dot));
         }
 
         private static Quaternion Normalize(Quaternion q)
