@@ -114,8 +114,7 @@ namespace Play
         {
             GameObject g = new GameObject(name) { tag = "Portal" };
             g.transform.position = position;
-            CircleCollider2D col = g.AddComponent<CircleCollider2D>();
-            col.isTrigger = true;
+            g.AddComponent<CircleCollider2D>().isTrigger = true;
             g.AddComponent<Animator>();
             PortalBeh portal = g.AddComponent<PortalBeh>();
             FillReferences(portal);
