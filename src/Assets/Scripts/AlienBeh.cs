@@ -55,9 +55,9 @@ public class AlienBeh : MonoBehaviour
     }
 
     void RandomColor() {
-        float num = UnityEngine.Random.Range( minCol, maxCol );
-        num /= 255;
-        Color newColor = new Color( num, num, num, 1 );
+        float shade = UnityEngine.Random.Range( minCol, maxCol );
+        shade /= 255;
+        Color newColor = new Color( shade, shade, shade, 1 );
         foreach ( SpriteRenderer sr in colorChangeRens ) {
             sr.color = newColor;
         }
