@@ -531,7 +531,7 @@ public class FinaleBeh : MonoBehaviour {
 
         //cool thing over
         AudioMan.AM.FadeInCreditsTheme(fadeTime);
-        SocialMan.ProgressAchievement(27, 100);
+        SocialMan.ProgressAchievement(SocialMan.THANKS_FOR_COMING_INDEX, 100);
         yield return new WaitForSeconds(fadeTime);
 
         HUDMan.HM.DisplayCredits();
