@@ -277,9 +277,9 @@ public class InputBehCheck : MonoBehaviour
     {
         if (PlayerBeh.PB.GetGravityScale() == 1f)
         {
-            float da = Vector2.Dot(Vector2.up, flingVec.normalized);
-            da = Mathf.Clamp(da + 0.5f, 0f, 1f);
-            return minFlingEnergy * da;
+            float dot = Vector2.Dot(Vector2.up, flingVec.normalized);
+            dot = Mathf.Clamp(dot + 0.5f, 0f, 1f);
+            return minFlingEnergy * dot;
         }
         else
         {
