@@ -289,10 +289,10 @@ public class InputBehCheck : MonoBehaviour
 
     Vector2 CalculateFireVec()
     {
-        Vector2 collectionPos = GetEndDragPos();
+        Vector2 endDragPos = GetEndDragPos();
 
         Vector2 startPos = cam.ScreenToWorldPoint(startDrag);
-        Vector2 endPos = cam.ScreenToWorldPoint(collectionPos);
+        Vector2 endPos = cam.ScreenToWorldPoint(endDragPos);
         Vector2 fireVec = (endPos - startPos).normalized;
 
         float dis = Vector2.Distance(startPos, endPos);
