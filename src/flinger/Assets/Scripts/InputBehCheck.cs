@@ -411,8 +411,8 @@ public class InputBehCheck : MonoBehaviour
 
     void MovePickable(Vector2 screenPos)
     {
-        Vector3 newScreenPos = Camera.main.ScreenToWorldPoint(screenPos);
-        Vector3 posToGo = new Vector3(newScreenPos.x, newScreenPos.y, objectToMove.transform.position.z);
+        Vector3 worldPos = Camera.main.ScreenToWorldPoint(screenPos);
+        Vector3 posToGo = new Vector3(worldPos.x, worldPos.y, objectToMove.transform.position.z);
         pickableBeh.MoveToTouch(posToGo);
     }
 
